@@ -474,7 +474,7 @@ public class ArrowMovement : MonoBehaviour
             rigidBody.AddForce(dir * speed, ForceMode2D.Impulse);
         }
 
-        if (SingletonBehaviour<InventoryController>.instance.CurrentArrow == ArrowType.Normal)
+        if (SingletonBehaviour<InventoryController>.instance.CurrentArrow == ArrowType.Standard)
             SingletonBehaviour<SoundController>.instance.PlayArrowThrowSound();
         else if (SingletonBehaviour<InventoryController>.instance.CurrentArrow == ArrowType.Flamed)
             SingletonBehaviour<SoundController>.instance.PlayArrowThrowFlamedSound();

@@ -400,7 +400,7 @@ public class ArrowMovementTraining : MonoBehaviour
             rigidBody.AddForce(_dir * mag, ForceMode2D.Force);
         }
 
-        if(InventoryController.instance.CurrentArrow == ArrowType.Regular)
+        if(InventoryController.instance.CurrentArrow == ArrowType.Standard)
         {
             SoundController.instance.PlayArrowThrowSound(0.0f);
         }

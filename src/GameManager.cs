@@ -476,7 +476,7 @@ public class GameManager : SingletonBehaviour<GameManager>
     public void SetCurrentItems()
     {
         //arrow
-        arrowPrefab = arrowPrefabs[(int) ArrowType.Normal];
+        arrowPrefab = arrowPrefabs[(int) ArrowType.Standard];
         int bowInt = 0;
         if (InventoryController.instance != null)
         {
@@ -1997,7 +1997,7 @@ public class GameManager : SingletonBehaviour<GameManager>
             // The counter is raised before the ad plays. The reward path,
             // ContinueGameAfterUnityAd, does not raise it a second time.
             continueCnt++;
-            IronSourceController.instance.ShowRewardedVideo(RewardedResult.Continue);
+            IronSourceController.instance.ShowRewardedVideo(RewardedResult.Revive);
         }
         else
         {

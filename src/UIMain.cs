@@ -237,7 +237,7 @@ public class UIMain : SingletonBehaviour<UIMain>
             Debug.Log("Unity ad not readyyyyy");
             yield return new WaitForSeconds(0.2f);
         }
-        SingletonBehaviour<IronSourceController>.instance.ShowRewardedVideo(RewardedResult.Continue);
+        SingletonBehaviour<IronSourceController>.instance.ShowRewardedVideo(RewardedResult.Revive);
     }
 
 

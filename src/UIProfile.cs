@@ -344,7 +344,7 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 	public void ButtonBows(int index){
 		// Picking a separate bow, helmet or armour drops the current character; bow index 8 is the
 		// exception and keeps it.
-		if (index != 8 && InventoryController.instance.CurrentCharacter != CharacterType.None) {
+		if (index != 8 && InventoryController.instance.CurrentCharacter != CharacterType.Standard) {
 			// we will need to set current character to none
 			ButtonCharacters (0);
 		}
@@ -357,7 +357,7 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// helmet buttons will be placed under container 3
 	public void ButtonHelmets(int index){
-		if (InventoryController.instance.CurrentCharacter != CharacterType.None) {
+		if (InventoryController.instance.CurrentCharacter != CharacterType.Standard) {
 			// we will need to set current character to none
 			ButtonCharacters (0);
 		}
@@ -368,7 +368,7 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// armor buttons wiill be placed under container 4
 	public void ButtonArmors(int index){
-		if (InventoryController.instance.CurrentCharacter != CharacterType.None) {
+		if (InventoryController.instance.CurrentCharacter != CharacterType.Standard) {
 			// we will need to set current character to none
 			ButtonCharacters (0);
 		}

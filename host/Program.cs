@@ -1,0 +1,197 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: does Unity's part. It loads the first scene, then reads commands, one a line, from
+/// standard input or a file, and prints what the game logs and what is asked.
+/// </summary>
+public static class Host
+{
+    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+    public static int Main(string[] args)
+    {
+        string data = Environment.GetEnvironmentVariable("GAME_DATA") ?? Path.Combine(Directory.GetCurrentDirectory(), ".gamedata");
+        Start(data);
+        using (TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In)
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                if (!Execute(line)) break;
+            }
+        }
+        return 0;
+    }
+
+    /// <summary>Resets the engine over a persistent data folder and loads the first scene.</summary>
+    public static void Start(string persistentDataPath)
+    {
+        Engine.Reset(persistentDataPath);
+        SceneTable.Install();
+        Engine.LoadScene("SplashScreen");
+    }
+
+    /// <summary>Runs one command; false on quit.</summary>
+    public static bool Execute(string line)
+    {
+        int hash = line.IndexOf('#');
+        if (hash >= 0) line = line.Substring(0, hash);
+        var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return true;
+        try
+        {
+            switch (words[0])
+            {
+                case "quit": return false;
+                case "scene": Engine.LoadScene(words[1]); break;
+                case "wait": Engine.Run(float.Parse(words[1], Inv)); break;
+                case "call": Call(words[1], words.Skip(2).ToArray()); Engine.Frame(); break;
+                case "button": Click(words[1]); Engine.Frame(); break;
+                case "press": Engine.MousePress(Point(words, 1)); Engine.Frame(); break;
+                case "drag": Engine.MouseDrag(Point(words, 1)); Engine.Frame(); break;
+                case "release": Engine.MouseRelease(Point(words, 1)); Engine.Frame(); break;
+                case "touch":
+                    Engine.Touch((TouchPhase)Enum.Parse(typeof(TouchPhase), words[1], true), Point(words, 2), words.Length > 4 ? int.Parse(words[4], Inv) : 0);
+                    Engine.Frame();
+                    break;
+                case "key": Engine.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Engine.Frame(); break;
+                case "hit":
+                    Print(Engine.Contact(Need(words[1]), Need(words[2])) ? "hit " + words[1] + " " + words[2] : "no contact (a collider is missing, disabled or ignored)");
+                    Engine.Frame();
+                    break;
+                case "show": Show(words[1]); break;
+                case "text": ShowText(words[1]); break;
+                case "tree": foreach (var g in Engine.SceneObjects.Where(g => g.transform.parent == null)) Tree(g.transform, ""); break;
+                case "prefs": foreach (var k in words.Skip(1)) Print(k + " = " + EncryptedPlayerPrefs.GetString(k, "(none)")); break;
+                case "pref": EncryptedPlayerPrefs.SetString(words[1], string.Join(" ", words.Skip(2))); break;
+                default: Print("unknown command: " + words[0]); break;
+            }
+        }
+        catch (Exception e) when (!(e is OutOfMemoryException))
+        {
+            Print("error: " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e).Message);
+        }
+        return true;
+    }
+
+    static void Print(string s) { Engine.Output.WriteLine(s); }
+
+    static Vector2 Point(string[] w, int i) => new Vector2(float.Parse(w[i], Inv), float.Parse(w[i + 1], Inv));
+
+    /// <summary>A type of the game or of the engine by its simple name.</summary>
+    public static Type FindType(string name)
+    {
+        foreach (var asm in new[] { typeof(InventoryController).Assembly, typeof(GameObject).Assembly })
+        {
+            var t = asm.GetTypes().FirstOrDefault(x => x.Name == name);
+            if (t != null) return t;
+        }
+        throw new ArgumentException("no type " + name);
+    }
+
+    /// <summary>The live component of a type: an active one first, else one on an inactive object.</summary>
+    public static Component Live(Type type)
+    {
+        var all = Engine.SceneObjects.SelectMany(g => g.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c)).ToList();
+        return all.FirstOrDefault(c => c.gameObject.activeInHierarchy) ?? all.FirstOrDefault() ?? throw new ArgumentException("no live " + type.Name);
+    }
+
+    /// <summary>An object by name or path ("Enemy/head"), active ones first; a clone answers to its prefab's name.</summary>
+    public static GameObject Find(string path)
+    {
+        var parts = path.Split(new[] { '/' }, 2);
+        var candidates = Engine.SceneObjects.Where(g => g.name == parts[0] || g.name == parts[0] + "(Clone)")
+            .OrderBy(g => g.activeInHierarchy ? 0 : 1).ToList();
+        foreach (var g in candidates)
+        {
+            if (parts.Length == 1) return g;
+            var t = g.transform.Find(parts[1]);
+            if (t != null) return t.gameObject;
+        }
+        return null;
+    }
+
+    static GameObject Need(string path) => Find(path) ?? throw new ArgumentException("no object " + path);
+
+    static void Call(string target, string[] args)
+    {
+        int dot = target.LastIndexOf('.');
+        var type = FindType(target.Substring(0, dot));
+        string name = target.Substring(dot + 1);
+        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length) ?? throw new ArgumentException("no method " + target + " with " + args.Length + " arguments");
+        var ps = method.GetParameters();
+        var values = ps.Select((p, i) => Parse(args[i], p.ParameterType)).ToArray();
+        object result = method.Invoke(method.IsStatic ? null : Live(type), values);
+        if (method.ReturnType != typeof(void) && !(result is IEnumerator)) Print(target + " = " + Format(result));
+    }
+
+    static object Parse(string s, Type t)
+    {
+        if (t.IsEnum) return int.TryParse(s, out int n) ? Enum.ToObject(t, n) : Enum.Parse(t, s, true);
+        if (t == typeof(string)) return s;
+        return Convert.ChangeType(s, t, Inv);
+    }
+
+    static void Click(string path)
+    {
+        var go = Need(path);
+        if (!go.activeInHierarchy) throw new ArgumentException(path + " is not active");
+        var b = go.GetComponent<Button>() ?? throw new ArgumentException(path + " has no Button");
+        if (!b.interactable) throw new ArgumentException(path + " is not interactable");
+        b.onClick.Invoke();
+    }
+
+    static void Show(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        var type = FindType(target.Substring(0, dot));
+        string name = target.Substring(dot + 1);
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        object owner = null;
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, all | BindingFlags.DeclaredOnly);
+            var p = f == null ? t.GetProperty(name, all | BindingFlags.DeclaredOnly) : null;
+            if (f == null && p == null) continue;
+            bool isStatic = f != null ? f.IsStatic : p.GetMethod.IsStatic;
+            if (!isStatic) owner = Live(type);
+            Print(target + " = " + Format(f != null ? f.GetValue(owner) : p.GetValue(owner)));
+            return;
+        }
+        throw new ArgumentException("no member " + target);
+    }
+
+    static string Format(object v)
+    {
+        if (v == null) return "null";
+        if (v is string s) return s;
+        if (v is IEnumerable e) return "[" + string.Join(", ", e.Cast<object>().Select(Format)) + "]";
+        if (v is IFormattable f) return f.ToString(null, Inv);
+        return v.ToString();
+    }
+
+    static void ShowText(string path)
+    {
+        var go = Need(path);
+        var text = go.GetComponent<Text>();
+        var mesh = go.GetComponent<TextMesh>();
+        Print(path + ": " + (text != null ? text.text : mesh != null ? mesh.text : "(no text)") + (go.activeInHierarchy ? "" : " (inactive)"));
+    }
+
+    static void Tree(Transform t, string indent)
+    {
+        if (!t.gameObject.activeSelf) return;
+        var comps = t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name);
+        string tag = t.gameObject.tag == "Untagged" ? "" : " [" + t.gameObject.tag + "]";
+        Print(indent + t.gameObject.name + tag + (comps.Any() ? " (" + string.Join(", ", comps) + ")" : ""));
+        foreach (Transform c in t) Tree(c, indent + "  ");
+    }
+}
