@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 
 public static partial class SceneTable
@@ -15,8 +17,21 @@ public static partial class SceneTable
     /// <summary>One object holding every persistent singleton; InventoryController keeps it across scenes.</summary>
     static void Managers()
     {
-        Obj("Managers", null, null, typeof(InventoryController), typeof(BGMusicController), typeof(TimeManager), typeof(GPGSController));
+        var managers = Obj("Managers", null, null, typeof(InventoryController), typeof(SoundController), typeof(BGMusicController),
+            typeof(LocalizationManager), typeof(TimeManager), typeof(GPGSController), typeof(FirebaseController), typeof(GoWController),
+            typeof(Purchaser), typeof(LocalNotificationController), typeof(RemoteImageDownloader), typeof(OwnAdController),
+            typeof(FlurryController));
+        Set(managers.GetComponent<LocalizationManager>(), "languagesFile", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Localization", "Languages.json"))));
+        // The game's servers, pointed at the stand-ins on this machine.
+        Ntp.NtpServer.Start("127.0.0.1");
+        Set(managers.GetComponent<TimeManager>(), "ntpServer", "127.0.0.1");
+        string web = Web.WebServer.Start(WebFolder);
+        Set(managers.GetComponent<OwnAdController>(), "serverURL", web + "promo/");
+        Set(managers.GetComponent<RemoteImageDownloader>(), "ImageURL", web + "images/");
     }
+
+    /// <summary>The folder the web stand-in serves: the host's own, or one a test sets.</summary>
+    public static string WebFolder = Path.Combine(AppContext.BaseDirectory, "web");
 
     static void Menus()
     {

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class OwnAdController : SingletonBehaviour<OwnAdController>
 {
-    private string serverURL = "http://data.promo-server.example/promo/android/dialog/";
+    [SerializeField] private string serverURL = "http://data.promo-server.example/promo/android/dialog/";
     private string gameFilename = "archers_en.txt";
 
     private Texture2D texture;

@@ -12,7 +12,7 @@ public class RemoteImageDownloader : SingletonBehaviour<RemoteImageDownloader>
     /// <summary>
     /// File names from imagesToDownload are appended directly, so this base must end with a slash.
     /// </summary>
-    string ImageURL = "http://cdn.archergame.example/archer/";
+    [SerializeField] string ImageURL = "http://cdn.archergame.example/archer/";
     string playerprefskey;
     /// <summary>
     /// Each entry is both the remote file name and the local file name; index positions are used by

@@ -5,9 +5,11 @@ using System.Net.Sockets;
 
 public class TimeManager : SingletonBehaviour<TimeManager>
 {
+	[SerializeField] string ntpServer = "pool.ntp.org";
+
 	public DateTime GetOnlineDateTime()
     {
-        double serverTime = GetOnlineTime("pool.ntp.org");
+        double serverTime = GetOnlineTime(ntpServer);
 
         if (serverTime <= 0)
         {

@@ -193,7 +193,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         {
             // The scene loads right after the interstitial call, whether it showed or not. The
             // returned flag is not used.
-            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial();
+            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(true, false);
             SceneManager.LoadScene("SingleMain");
         } 
         else
@@ -207,7 +207,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
         if(EncryptedPlayerPrefs.GetInt("ShowAd", 0) == 1)
         {
-            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false);
+            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false, false);
         }
 
         if(!SingletonBehaviour<InventoryController>.instance.CampaignMode)
@@ -509,7 +509,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
 		if(EncryptedPlayerPrefs.GetInt("ShowAd", 0) == 1)
 		{
-			SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false);
+			SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false, false);
 		}
 
         Back2CampaignMap();
@@ -528,12 +528,12 @@ public class UIMain : SingletonBehaviour<UIMain>
                     && SingletonBehaviour<InventoryController>.instance.CampaignLevel != SingletonBehaviour<FirebaseController>.instance.GetRateScreenShow2Level()
                     && SingletonBehaviour<InventoryController>.instance.CampaignLevel != SingletonBehaviour<FirebaseController>.instance.GetRateScreenShow3Level())
                 {
-                    SingletonBehaviour<IronSourceController>.instance.ShowInterstitialCampaign(false);
+                    SingletonBehaviour<IronSourceController>.instance.ShowInterstitialCampaign(false, false);
                 }                
             }
             else
             {
-                SingletonBehaviour<IronSourceController>.instance.ShowInterstitialCampaign(false);
+                SingletonBehaviour<IronSourceController>.instance.ShowInterstitialCampaign(false, false);
             }
         }
         
