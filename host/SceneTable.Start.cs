@@ -7,11 +7,11 @@ public static partial class SceneTable
     /// <summary>The first scene: the splash and the persistent singletons.</summary>
     static void Splash()
     {
-        scenes["SplashScreen"] = () =>
+        Scene("SplashScreen", () =>
         {
             Obj("SplashScript", null, null, typeof(SplashScript));
             Managers();
-        };
+        });
     }
 
     /// <summary>One object holding every persistent singleton; InventoryController keeps it across scenes.</summary>
@@ -35,6 +35,6 @@ public static partial class SceneTable
 
     static void Menus()
     {
-        scenes["MainMenu"] = () => { };
+        Scene("MainMenu", () => { });
     }
 }
