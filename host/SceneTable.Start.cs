@@ -23,7 +23,8 @@ public static partial class SceneTable
             typeof(FlurryController));
         Set(managers.GetComponent<LocalizationManager>(), "languagesFile", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Localization", "Languages.json"))));
         // The game's servers, pointed at the stand-ins on this machine.
-        Ntp.NtpServer.Start("127.0.0.1");
+        // Port 123 may be held by another host or test run on this machine, whose stand-in answers as well.
+        try { Ntp.NtpServer.Start("127.0.0.1"); } catch (System.Net.Sockets.SocketException) { }
         Set(managers.GetComponent<TimeManager>(), "ntpServer", "127.0.0.1");
         string web = Web.WebServer.Start(WebFolder);
         Set(managers.GetComponent<OwnAdController>(), "serverURL", web + "promo/");

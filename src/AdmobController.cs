@@ -26,6 +26,8 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 		// Rewarded video ads
 		this.rewardBasedVideo.OnAdRewarded += HandleRewardBasedVideoRewarded;
 		this.rewardBasedVideo.OnAdClosed += HandleRewardBasedVideoClosed;
+		// The first video is requested here; each later one after the previous closes.
+		this.RequestRewardBasedVideo();
 
 
 		// Waits five seconds before checking the ShowAd flag and the remote banner setting.
@@ -145,7 +147,6 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 
 	// reward based video ad functions
 	public bool IsRewardedVideoAvailable () {
-		// The first rewarded video is only requested after a rewarded video closes.
 		return rewardBasedVideo.IsLoaded ();
 	}
 

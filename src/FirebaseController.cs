@@ -74,6 +74,19 @@ public class FirebaseController : SingletonBehaviour<FirebaseController>
     public Task FetchDataAsync()
     {
         Debug.Log("Fetching data...");
+        // Keys the remote table lacks answer these coded defaults rather than 0/false.
+        FirebaseRemoteConfig.SetDefaults(new System.Collections.Generic.Dictionary<string, object> {
+            { "banner_ad_android", bannerAd }, { "interstitial_ad_android", interstitialAd }, { "main_menu_interstitial", mainMenuInterstitial },
+            { "Interstitial_Campaign_Level_Count_android", interstitialCampaignLevelCnt }, { "Interstitial_Single_Time_Interval_android", interstitialSingleTimeInterval },
+            { "local_notification_1_after_days", localNotif1AfterDays }, { "local_notification_2_after_days", localNotif2AfterDays },
+            { "local_notification_3_after_days", localNotif3AfterDays }, { "local_notification_4_after_days", localNotif4AfterDays },
+            { "rate_screen_show_after_minutes", rateScreenShowAfterMinutes }, { "rate_screen_show_1_level", rateScreenShow1AfterLevel },
+            { "rate_screen_show_2_level", rateScreenShow2AfterLevel }, { "rate_screen_show_3_level", rateScreenShow3AfterLevel },
+            { "special_offer_lovely_bow_time", specialOfferLovelyBowTime }, { "special_offer_compound_bow_time", specialOfferCompoundBowTime },
+            { "special_offer_indian_bow_time", specialOfferIndianBowTime }, { "special_offer_sorcerer_bow_time", specialOfferSorcererBowTime },
+            { "special_offer_elvis_bow_time", specialOfferElvisBowTime }, { "special_offer_chukonu_bow_time", specialOfferChukonuBowTime },
+            { "special_offer_flaming_arrow_time", specialOfferFlamingArrowTime }, { "special_offer_piercing_arrow_time", specialOfferPiercingArrowTime },
+            { "special_offer_ice_shield_time", specialOfferIceShieldTime }, { "special_offer_fire_shield_time", specialOfferFireShieldTime } });
         // A zero cache expiry asks for fresh values on every fetch, which makes throttling by the
         // service more likely.
         System.Threading.Tasks.Task fetchTask = FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero);

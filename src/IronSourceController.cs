@@ -312,6 +312,11 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         // Closed and rewarded events can arrive in either order. The reward is granted by
         // whichever of the two comes second.
         isVideoClosed = true;
+        // The music comes back when the video closes, rewarded or not.
+        if (EncryptedPlayerPrefs.GetInt("MusicOn", 1) == 1)
+        {
+            SingletonBehaviour<BGMusicController>.instance.VolumeOn();
+        }
         if (isRewardedVideoWatched)
         {
             RewardUser();
@@ -355,6 +360,8 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
     //Invoked when the Rewarded Video failed to show
     void RewardedVideoAdShowFailedEvent(IronSourceError error)
     {
+        // A video that cannot show ends as one closed without a reward.
+        RewardedVideoAdClosedEvent();
     }
 
     /// <summary>
@@ -366,8 +373,8 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         isVideoClosed = false;
         rewardedResult = rr;
 
-        // Music is silenced whatever the setting. RewardUser turns it back on only if MusicOn is
-        // 1.
+        // Music is silenced whatever the setting. The close of the video turns it back on only if
+        // MusicOn is 1.
         SingletonBehaviour<BGMusicController>.instance.VolumeOff();
         if (isRewardedVideoAvailable)
         {

@@ -83,7 +83,7 @@ public class LocalNotificationController : SingletonBehaviour<LocalNotificationC
         DateTime closestTime;
 
         DateTime now = DateTime.Now;
-        // The day offset comes from remote config, defaulting to 1.
+        // The day offset comes from remote config, defaulting to 2.
         int days = SingletonBehaviour<FirebaseController>.instance.GetLocalNotifAfterDaysValue(1);
         // Thursday adds one extra day. Example: with days = 1, Monday gives Tuesday 18:55, and
         // Thursday gives Saturday 18:55.

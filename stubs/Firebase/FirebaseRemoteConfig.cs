@@ -1,7 +1,7 @@
 // Stand-in for Firebase Remote Config (the static API): the server's values are an in-memory table,
 // empty unless a test or the host sets some. A fetch completes on a later frame and copies the table;
-// ActivateFetched makes the copy the values GetValue answers. A key with no value answers as the
-// real SDK answers an unknown key: false, 0.
+// ActivateFetched makes the copy the values GetValue answers. A key with no value answers its
+// default (SetDefaults) or, with none, as the real SDK answers an unknown key: false, 0.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -47,7 +47,7 @@ namespace Firebase.RemoteConfig
         public static readonly Dictionary<string, string> ServerValues = new Dictionary<string, string>();
         /// <summary>While true, fetches fail (no connection to the server).</summary>
         public static bool FetchFails;
-        static Dictionary<string, string> fetched, active = new Dictionary<string, string>();
+        static Dictionary<string, string> fetched, active = new Dictionary<string, string>(), defaults = new Dictionary<string, string>();
 
         public static ConfigInfo Info { get; private set; } = new ConfigInfo();
 
@@ -59,6 +59,7 @@ namespace Firebase.RemoteConfig
                 FetchFails = false;
                 fetched = null;
                 active = new Dictionary<string, string>();
+                defaults = new Dictionary<string, string>();
                 Info = new ConfigInfo();
             });
         }
@@ -99,9 +100,15 @@ namespace Firebase.RemoteConfig
             return true;
         }
 
+        /// <summary>The values GetValue answers for keys the active values lack.</summary>
+        public static void SetDefaults(IDictionary<string, object> values)
+        {
+            foreach (var kv in values) defaults[kv.Key] = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+        }
+
         public static ConfigValue GetValue(string key)
         {
-            return new ConfigValue(active.TryGetValue(key, out string text) ? text : "");
+            return new ConfigValue(active.TryGetValue(key, out string text) || defaults.TryGetValue(key, out text) ? text : "");
         }
     }
 }
