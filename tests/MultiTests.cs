@@ -26,7 +26,7 @@ public class MultiTests : GameTest
             FB.StandIn.AddFriend(id, name);
             Photon = PhotonCloud.AddRemotePlayer(id);
             Chat = new ChatClient(this);
-            Chat.Connect("local-chat-app", "1.0", new AuthenticationValues { UserId = id });
+            Chat.Connect(PhotonNetwork.PhotonServerSettings.ChatAppID, "1.0", new AuthenticationValues { UserId = id });
             Chat.Service();
         }
         public void DebugReturn(DebugLevel level, string message) { }
