@@ -304,7 +304,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (InventoryController.instance.CampaignMode)
         {
             int savedLevel = EncryptedPlayerPrefs.GetInt("StateCampaignLevel", -1);
-            int unluckedLevel = EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1);
+            int unluckedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
             int currLevel = InventoryController.instance.CampaignLevel;
             // A campaign save is resumed only for the highest unlocked level, and only when that
             // is the level being played. Any other level starts fresh.

@@ -133,7 +133,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
     void CampaignSaveStateAndGo2Map()
     {
-        int campaignUslocked = EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1);
+        int campaignUslocked = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
         int campaignLevel = SingletonBehaviour<InventoryController>.instance.CampaignLevel;
 
         // In a running game, replaying the highest unlocked level offers to save and go back.
@@ -170,7 +170,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
     public void DiscardCampaignState()
     {
-        int campaignUslocked = EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1);
+        int campaignUslocked = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
         int campaignLevel = SingletonBehaviour<InventoryController>.instance.CampaignLevel;
 
         if(SingletonBehaviour<GameManager>.instance.IsGameOver)
