@@ -85,12 +85,12 @@ public static class Host
 
     static Vector2 Point(string[] w, int i) => new Vector2(float.Parse(w[i], Inv), float.Parse(w[i + 1], Inv));
 
-    /// <summary>A type of the game or of the engine by its simple name.</summary>
+    /// <summary>A type of the game or of the stand-ins by its name (a nested one as Outer.Inner).</summary>
     public static Type FindType(string name)
     {
         foreach (var asm in new[] { typeof(InventoryController).Assembly, typeof(GameObject).Assembly })
         {
-            var t = asm.GetTypes().FirstOrDefault(x => x.Name == name);
+            var t = asm.GetTypes().FirstOrDefault(x => x.Name == name || x.FullName.Replace('+', '.').EndsWith("." + name));
             if (t != null) return t;
         }
         throw new ArgumentException("no type " + name);
