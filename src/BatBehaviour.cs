@@ -117,6 +117,11 @@ public class BatBehaviour : MonoBehaviour
                 StartCoroutine(_Die());
             }
         }
+        else if (!isDead && coll.gameObject.name == "head" && coll.transform.parent != null && coll.transform.parent.tag == "Player")
+        {
+            // A bat that reaches the player's head bites.
+            SingletonBehaviour<GameManager>.instance.BatCollide();
+        }
     }
 
     IEnumerator _CoinGainAnim(GameObject go, bool isDiamond, int earnedCoin)

@@ -355,7 +355,7 @@ public class GameManager : SingletonBehaviour<GameManager>
             isGamePaused = false;
             LoadState();
             // The flag is cleared after loading, so a restart does not resume the same save again.
-            // InstantiateEnemy still reads this flag to use the saved spawn points.
+            // InstantiateEnemy uses the saved spawn points that LoadState put in loadSPIs.
             EncryptedPlayerPrefs.SetInt("StateReturn", 0);
         }
 
@@ -668,7 +668,7 @@ public class GameManager : SingletonBehaviour<GameManager>
     private IEnumerator _PlayerHealthPotion()
     {
         // Heals 1 point every 0.02 s until health reaches the slider's maximum.
-        for (int i = playerHealth; i <= playerHealthSlider.maxValue; i++)
+        for (int i = playerHealth; i < playerHealthSlider.maxValue; i++)
         {
             playerHealth += 1;
             yield return new WaitForSeconds(0.02f);
@@ -684,7 +684,7 @@ public class GameManager : SingletonBehaviour<GameManager>
                (InventoryController.instance.CurrentCharacter == CharacterType.Bogatyr
                                          && playerHealth < 200))
         {
-            for (int i = playerHealth; i <= playerHealthSlider.maxValue; i++)
+            for (int i = playerHealth; i < playerHealthSlider.maxValue; i++)
             {
                 playerHealth += 1;
                 yield return new WaitForSeconds(0.09f);
@@ -1577,8 +1577,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         int spawnPointIndex = GetRandomSpawnPointIndex();
         // When resuming a saved game, enemies go back to their saved spawn points in saved order.
         // Random picks are used only once that list runs out.
-        if (EncryptedPlayerPrefs.GetInt("StateReturn", 0) == 1 && 
-            loadSPIs.Count > 0)
+        if (loadSPIs.Count > 0)
         {
             spawnPointIndex = loadSPIs[0];
             loadSPIs.RemoveAt(0);
@@ -1930,7 +1929,6 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
 
         int playTime = (int) (Time.time - playTimeStart);
-        InventoryController.instance.Add2HoursPlayed(playTime);
         System.TimeSpan t = System.TimeSpan.FromSeconds(playTime);
 
         string playTimeStr = string.Format("{0:D2}:{1:D2}:{2:D2}",
@@ -2169,10 +2167,13 @@ public class GameManager : SingletonBehaviour<GameManager>
         EncryptedPlayerPrefs.SetFloat("StateContCnt", continueCnt);
         for (int i = 0; i < activeEnemies.Count; i++)
         {
-            int sPI = activeEnemies[i].GetComponent<EnemyBehaviour>().SpawnPointIndex;
             // Entries are stored by position in the list and read back in that order, so the first
-            // saved enemy gets the first spawn point.
-            EncryptedPlayerPrefs.SetInt("StateEnemy" + i + "SPI", sPI);
+            // saved enemy gets the first spawn point. Enemies already killed are skipped.
+            if (activeEnemies[i])
+            {
+                int sPI = activeEnemies[i].GetComponent<EnemyBehaviour>().SpawnPointIndex;
+                EncryptedPlayerPrefs.SetInt("StateEnemy" + i + "SPI", sPI);
+            }
         }
         EncryptedPlayerPrefs.SetInt("StateNumOfEnemies", activeEnemies.Count);
         GameObject[] eas = GameObject.FindGameObjectsWithTag("EnemyArrow");
@@ -2291,8 +2292,7 @@ public class GameManager : SingletonBehaviour<GameManager>
             BGMusicController.instance.VolumeOn();
         }
         
-        // Play time is counted from the scene start. GameOverScreenShow adds the same span, so a
-        // game that ends and then closes adds its time twice.
+        // Play time is counted from the scene start and added once, when the scene closes.
         int playTime = (int) (Time.time - playTimeStart);
         InventoryController.instance.Add2HoursPlayed(playTime);
     }

@@ -533,8 +533,9 @@ public class InventoryController : SingletonBehaviour<InventoryController>
         if (ownedBows.Contains(type))
         {
             ownedBows.Remove(type);
-            // Falls back to the last owned bow. If the list is now empty, this throws.
-            SetCurrentBow(ownedBows[ownedBows.Count - 1]);
+            // An equipped bow falls back to the last owned bow. If the list is now empty, this throws.
+            if (currentBow == type)
+                SetCurrentBow(ownedBows[ownedBows.Count - 1]);
         }
     }
 

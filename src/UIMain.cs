@@ -41,6 +41,8 @@ public class UIMain : SingletonBehaviour<UIMain>
         if(EncryptedPlayerPrefs.GetInt("FirstStart", 1) == 1)
         {
             EncryptedPlayerPrefs.SetInt("FirstStart", 0);
+            // Ads are on from the first start, unless a purchase has already turned them off.
+            EncryptedPlayerPrefs.SetInt("ShowAd", EncryptedPlayerPrefs.GetInt("ShowAd", 1));
         }
 
         // Banner ads controlled by remote config

@@ -169,7 +169,13 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parentT == null ? localRot : parentT.rotation * localRot;
-            set => localRot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
+            set
+            {
+                // Unity keeps a transform's rotation normalized (e.g. the scripts' new Quaternion(0, 0, q.z, q.w)).
+                float m = Mathf.Sqrt(value.x * value.x + value.y * value.y + value.z * value.z + value.w * value.w);
+                if (m > 0f) value = new Quaternion(value.x / m, value.y / m, value.z / m, value.w / m);
+                localRot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
+            }
         }
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
