@@ -90,8 +90,8 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 	// Interstitial Ad functions
 	public bool IsInterstitialReady () {
 		// If InterstitialSetup has not run, because ShowAd was off or the key is blank,
-		// interstitial is null here.
-		return this.interstitial.IsLoaded ();
+		// there is no interstitial to show.
+		return this.interstitial != null && this.interstitial.IsLoaded ();
 	}
 
 	public void InterstitialSetup() {

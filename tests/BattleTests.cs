@@ -223,6 +223,11 @@ public class BattleTests : GameTest
     public void Job8_PauseStopsTheGameAndTheButtonsAndEscapeResumeRestartAndGoHome()
     {
         Play();
+        Do("key Escape");
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, Pref("StateReturn"));
+
+        Do("scene SingleMain");
         var arrow = EnemyArrow();
         Do("button PauseButton");
         Assert.Equal(0f, Time.timeScale);
@@ -241,7 +246,6 @@ public class BattleTests : GameTest
 
         Do("button PauseButton\nbutton PauseHomeButton");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-        Assert.Equal(1, Pref("StateReturn"));
         Assert.Equal(1f, Time.timeScale);
     }
 
