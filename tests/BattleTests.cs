@@ -192,7 +192,7 @@ public class BattleTests : GameTest
 
         Do("call GameManager.InstantiateCampaignEnemy bat");
         Assert.True(Engine.Contact(Find("Bat"), Find("Player/head")));
-        Assert.Equal(50, Gm.GetType().GetField("playerHealth", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Gm));
+        Assert.Equal(50, Field<int>(Gm, "playerHealth"));
     }
 
     [Fact]
@@ -403,16 +403,20 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void EnemiesAimBetterWithTimeAndTheirArrowsFollowTheirEnemy()
+    public void EnemiesAimAtTheHeadAfterFifteenSecondsAndTheirNockedArrowGoesWithThem()
     {
         Play();
         var enemy = Enemy;
         Engine.Run(15.1f);
-        var speed = Gm.HeadShotSpeeds[enemy.SpawnPointIndex];
-        Assert.Equal(speed, enemy.AimSpeed());
+        var old = UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().Where(a => a.isThrown).ToList();
+        Rigidbody2D shot = null;
+        for (int i = 0; i < 300 && !shot; i++)
+        {
+            Engine.Frame();
+            shot = UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().Where(a => a.isThrown && !old.Contains(a)).Select(a => a.GetComponent<Rigidbody2D>()).FirstOrDefault();
+        }
+        Assert.Equal(Gm.HeadShotSpeeds[enemy.SpawnPointIndex], shot.velocity.magnitude, 0);
 
-        enemy.ResetEnemyArrow();
-        Engine.Frame();
         Engine.Run(1.1f);
         Engine.Contact(Shoot(), enemy.transform.Find("head").gameObject);
         Engine.Run(1.6f);
