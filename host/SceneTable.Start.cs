@@ -19,8 +19,8 @@ public static partial class SceneTable
     {
         var managers = Obj("Managers", null, null, typeof(InventoryController), typeof(SoundController), typeof(BGMusicController),
             typeof(LocalizationManager), typeof(TimeManager), typeof(GPGSController), typeof(FirebaseController), typeof(GoWController),
-            typeof(Purchaser), typeof(LocalNotificationController), typeof(RemoteImageDownloader), typeof(OwnAdController),
-            typeof(FlurryController));
+            typeof(Purchaser), typeof(RemoteImageDownloader), typeof(OwnAdController), typeof(FlurryController),
+            typeof(IronSourceController), typeof(AdmobController));
         Set(managers.GetComponent<LocalizationManager>(), "languagesFile", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Localization", "Languages.json"))));
         // The game's servers, pointed at the stand-ins on this machine.
         // Port 123 may be held by another host or test run on this machine, whose stand-in answers as well.

@@ -321,6 +321,10 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         {
             RewardUser();
         }
+        else if (rewardedResult == RewardedResult.Revive)
+        {
+            StartCoroutine(_GameOverIfNotRewarded());
+        }
         else if (rewardedResult == RewardedResult.DailyRewardX2)
         {
             SingletonBehaviour<DailyRewardController>.instance.GiveRewardAfterVideoCancelled();
@@ -383,6 +387,17 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         else if(rewardedResult != RewardedResult.DailyRewardX2)
         {
             SingletonBehaviour<AdmobController>.instance.ShowRewardBasedVideo();
+        }
+    }
+
+    // The continue screen is gone while a revive video plays: one that ends without its reward
+    // (unless the reward follows the close shortly) leaves the player on the game-over screen.
+    private IEnumerator _GameOverIfNotRewarded()
+    {
+        yield return new WaitForSecondsRealtime(1f);
+        if (!isRewardedVideoWatched)
+        {
+            SingletonBehaviour<GameManager>.instance.GameOverScreenShow();
         }
     }
 

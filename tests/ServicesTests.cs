@@ -40,6 +40,94 @@ public class ServicesTests : GameTest
     // ---- one test per job ----
 
     [Fact]
+    public void InterstitialsKeepTheRemoteIntervalAndTheSecondOneBringsTheDontLikeAdsPopup()
+    {
+        FirebaseRemoteConfig.SetServerValue("interstitial_ad_android", true);
+        FirebaseRemoteConfig.SetServerValue("Interstitial_Single_Time_Interval_android", 30);
+        FirebaseRemoteConfig.SetServerValue("Interstitial_Campaign_Level_Count_android", 2);
+        Do("pref ShowAd 1");
+        ToMenu();
+        Engine.Run(2.5f);
+        Assert.Single(BannerView.Created);
+        Assert.False(BannerView.Created[0].IsVisible);
+        Do("call AdmobController.BannerShow");
+        Assert.True(BannerView.Created[0].IsVisible);
+
+        Do("call IronSourceController.ShowInterstitial false false");
+        Assert.Equal(0, IronSource.InterstitialsShown);
+        Engine.Run(25f);
+        Do("call IronSourceController.ShowInterstitial false false");
+        Assert.Equal(1, IronSource.InterstitialsShown);
+        Assert.Equal(0f, Music.volume);
+        Assert.Equal(0f, Time.timeScale);
+        Engine.Run(2f);
+        Assert.Equal(0.8f, Music.volume);
+        Do("call IronSourceController.ShowInterstitial true false");
+        Assert.Equal(1, IronSource.InterstitialsShown);
+
+        Do("call IronSourceController.ShowInterstitialCampaign false false");
+        Assert.Equal(1, IronSource.InterstitialsShown);
+        Do("call IronSourceController.ShowInterstitialCampaign false false");
+        Assert.Equal(2, IronSource.InterstitialsShown);
+        Engine.Run(2f);
+        Assert.True(Active("DontLikeAdsPopup"));
+        Do("button DontLikeAdsOkButton");
+        Assert.False(Active("DontLikeAdsPopup"));
+        Assert.True(Active("IAPPanel"));
+        Assert.Equal(1, EncryptedPlayerPrefs.GetInt("DontLikeAdsPopupShowed", 0));
+        Do("call IronSourceController.ShowInterstitialCampaign false false\ncall IronSourceController.ShowInterstitialCampaign false false");
+        Engine.Run(2f);
+        Assert.Equal(3, IronSource.InterstitialsShown);
+        Assert.False(Active("DontLikeAdsPopup"));
+    }
+
+    [Fact]
+    public void ADiamondPackIsAddedOnlyWhenTheStorePaysAndThenAdsAreOff()
+    {
+        GameOfWhales.AddOffer(new SpecialOffer("offer1", "500diamonds", 1f, 2f, DateTime.UtcNow.AddHours(1)));
+        Do("pref ShowAd 1");
+        ToMenu();
+        Do("call UIMainMenu.ShowDontLikeAdsPopup\nbutton DontLikeAdsOkButton");
+
+        Do("button Buy90Button");
+        Engine.Frame(2);
+        Assert.Equal(0, Diamonds);
+        Assert.Equal(PurchaseFailureReason.PaymentDeclined, UnityPurchasing.Failed.Single().Value);
+
+        UnityPurchasing.StorePays = true;
+        Do("button Buy90Button");
+        Engine.Frame(2);
+        Do("button Buy500Button");
+        Engine.Frame(2);
+
+        Assert.Equal(90 + 1000, Diamonds);
+        Assert.Equal("1090", Text("IAPPanel/DiamondText"));
+        Assert.Equal(0, EncryptedPlayerPrefs.GetInt("ShowAd", 1));
+        Assert.Equal(new[] { "90diamonds", "500diamonds" }, GameOfWhales.Purchases.Select(p => p.Sku));
+        Assert.Empty(UnityPurchasing.unfinished);
+
+        Restart();
+        Engine.Run(6f);
+        Assert.Empty(BannerView.Created);
+        Assert.False(IronSource.Agent.isInterstitialReady());
+    }
+
+    [Fact]
+    public void OfferwallCreditsBecomeDiamondsOnceOnTheOpenMenu()
+    {
+        IronSource.AddOfferwallCredits(50);
+        ToMenu();
+        Engine.Run(2.5f);
+        Assert.Equal(50, Diamonds);
+        Assert.Equal("50", Text("DiamondsText"));
+
+        Restart();
+        ToMenu();
+        Engine.Run(2.5f);
+        Assert.Equal(50, Diamonds);
+    }
+
+    [Fact]
     public void RemoteConfigAppliesTheTableAndKeepsTheDefaultsOfMissingKeys()
     {
         FirebaseRemoteConfig.SetServerValue("banner_ad_android", false);
@@ -66,7 +154,148 @@ public class ServicesTests : GameTest
         Assert.Equal(-1, fc.GetRateScreenShowTime());
     }
 
+    [Fact]
+    public void OfferBadgesFollowOffersAppearingAndDisappearing()
+    {
+        ToMenu();
+        Assert.False(Active("SpecialOfferButton"));
+
+        GameOfWhales.AddOffer(new SpecialOffer("offer2", "2500diamonds", 1f, 1.5f, DateTime.UtcNow.AddHours(1)));
+        Do("scene MainMenu\nwait 0.1");
+        Assert.True(Active("SpecialOfferButton"));
+        Do("call UIMainMenu.ShowDontLikeAdsPopup\nbutton DontLikeAdsOkButton");
+        Assert.True(Active("IAPPanel/Offer2500"));
+        Assert.Equal("3750", Text("IAPPanel/Offer2500/AmountText"));
+        Assert.False(Active("IAPPanel/Offer90"));
+
+        GameOfWhales.WithdrawOffer("2500diamonds");
+        Assert.False(Active("SpecialOfferButton"));
+        Assert.False(Active("IAPPanel/Offer2500"));
+        Assert.True(GoWController.instance.IsOfferDisappeared(new SpecialOffer("offer2", "2500diamonds", 1f, 1.5f, DateTime.UtcNow)));
+        GameOfWhales.DeliverPush(null, "camp7", "Sale", "Diamonds x1.5");
+        Assert.Equal("camp7", GameOfWhales.PushesReacted.Single());
+    }
+
+    [Fact]
+    public void RemindersAreScheduledForTheRemoteDayAndTheComingSaturdayEvening()
+    {
+        FirebaseRemoteConfig.SetServerValue("local_notification_1_after_days", 3);
+        ToMenu();
+
+        Assert.Equal(2, NotificationManager.Scheduled.Count);
+        var weekly = NotificationManager.Scheduled.Single(n => n.Repeat);
+        var next = NotificationManager.Scheduled.Single(n => !n.Repeat);
+        DateTime saturday = DateTime.Now + weekly.Delay, day = DateTime.Now + next.Delay;
+        Assert.Equal(DayOfWeek.Saturday, saturday.DayOfWeek);
+        Assert.Equal(new TimeSpan(18, 55, 0), new TimeSpan(saturday.Hour, saturday.Minute, 0));
+        Assert.Equal(TimeSpan.FromDays(7), weekly.RepeatInterval);
+        Assert.InRange((saturday.Date - DateTime.Today).TotalDays, 0, 7);
+        Assert.Equal(DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Thursday ? 4 : 3), day.Date);
+        Assert.Equal("Archers", next.Title);
+    }
+
+    [Fact]
+    public void TextsShowTheirKeyMusicFollowsTheSceneAndSettingsSilenceIt()
+    {
+        ToMenu();
+        var ui = Host.Find("HighscoreText").GetComponent<Text>();
+        Assert.Equal(LocalizationManager.Instance.GetText("HIGHSCORE"), ui.text);
+        Assert.NotEqual("HIGHSCORE", ui.text);
+        Assert.Same(LocalizationManager.Instance.CocogooseFont, ui.font);
+        Assert.Equal(LocalizationManager.Instance.GetText("WATCH_VIDEO_1"), Host.Find("WatchVideoText").GetComponent<TextMesh>().text);
+        Assert.Equal("mainMenuClip", Music.clip.name);
+        Assert.True(Music.isPlaying);
+        int played = Field<AudioSource>(SoundController.instance, "source").playCount;
+        Do("call UIMainMenu.DiamondAdd 5");
+        Assert.Equal(played + 1, Field<AudioSource>(SoundController.instance, "source").playCount);
+
+        Do("pref MusicOn 0\npref SFXOn 0");
+        Restart();
+        ToMenu();
+        Assert.Equal(0f, Music.volume);
+        played = Field<AudioSource>(SoundController.instance, "source").playCount;
+        Do("call UIMainMenu.DiamondAdd 5");
+        Assert.Equal(played, Field<AudioSource>(SoundController.instance, "source").playCount);
+        Assert.Equal(10, Diamonds);
+    }
+
+    [Fact]
+    public void ASignedInPlayerReachesPlayGamesAndMailCarriesTheDevice()
+    {
+        ToMenu();
+        Engine.Run(1.5f);
+        Do("button LeaderboardButton");
+        Assert.Equal(1, PlayGamesPlatform.LeaderboardUIShown);
+        GPGSController.instance.ReportScore2Leaderboard(1234);
+        Do("call GPGSController.UnlockingAchievement first_blood\ncall GPGSController.UnlockingAchievement first_blood");
+        Assert.Equal(1234, PlayGamesPlatform.Scores.Values.Single());
+        Assert.Equal(1, PlayGamesPlatform.Achievements["first_blood"]);
+
+        Do("call SendMail.OpenMailApp");
+        string mail = Uri.UnescapeDataString(Engine.OpenedUrls.Single());
+        Assert.StartsWith("mailto:feedback@studio.example?subject=", mail);
+        Assert.Contains("Model: " + SystemInfo.deviceModel, mail);
+        Assert.Contains("OS: " + SystemInfo.operatingSystem, mail);
+    }
+
     // ---- rules and error paths ----
+
+    [Fact]
+    public void ASkippedReviveVideoEndsOnTheGameOverScreen()
+    {
+        ToMenu();
+        Do("scene SingleMain\nwait 0.1");
+        GameObject arrow = null;
+        for (int i = 0; i < 600 && !arrow; i++, Engine.Frame())
+            arrow = UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().FirstOrDefault(a => a.isThrown && !a.GetComponent<Rigidbody2D>().isKinematic)?.gameObject;
+        Assert.True(Engine.Contact(arrow, Host.Find("Player/head")));
+        Engine.Run(2.1f);
+        IronSource.NextVideoSkipsReward = true;
+        Do("button ContinueVideoButton");
+        Engine.Run(0.5f);
+        Assert.False(Active("GameOverScreen"));
+        Engine.Run(1.5f);
+        Assert.True(Active("GameOverScreen"));
+        Assert.True(GameManager.instance.IsGameOver);
+        Assert.Equal(0.8f, Music.volume);
+    }
+
+    [Fact]
+    public void WithoutAnIronSourceVideoAdMobPlaysOneAndTheMusicComesBack()
+    {
+        ToMenu();
+        IronSourceEvents.VideoAvailabilityChanged(false);
+        Do("call IronSourceController.ShowRewardedVideo AutoCollectX2");
+        Engine.Run(0.5f);
+        Assert.Equal(1, RewardBasedVideoAd.Shown);
+        Assert.Equal(0, IronSource.RewardedVideosShown);
+        Assert.Equal(0.8f, Music.volume);
+    }
+
+    [Fact]
+    public void AdsTurnedOnAfterTheStartSetupShowTheNextInterstitialWithoutError()
+    {
+        ToMenu();
+        Engine.Run(3f);
+        Do("pref ShowAd 1");
+        Engine.Run(120f);
+        Do("call IronSourceController.ShowInterstitial false false");
+        Assert.Equal(0, IronSource.InterstitialsShown);
+        Do("call IronSourceController.ShowInterstitial false false");
+        Assert.Equal(1, IronSource.InterstitialsShown);
+    }
+
+    [Fact]
+    public void WithoutSignInTheLeaderboardButtonTurnsOffAndNothingIsReported()
+    {
+        Do("scene MainMenu");
+        Engine.Run(1.5f);
+        Assert.False(Host.Find("LeaderboardButton").GetComponent<Button>().interactable);
+        GPGSController.instance.ReportScore2Leaderboard(10);
+        GPGSController.instance.UnlockingAchievement("first_blood");
+        Assert.Empty(PlayGamesPlatform.Scores);
+        Assert.Empty(PlayGamesPlatform.Achievements);
+    }
 
     [Fact]
     public void AFailedFetchKeepsEveryDefault()
@@ -77,4 +306,5 @@ public class ServicesTests : GameTest
         Assert.True(FirebaseController.instance.GetBannerAdValue());
         Assert.Equal(120f, FirebaseController.instance.GetInterstitialSingleTimeInterval());
     }
+
 }
