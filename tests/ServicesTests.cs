@@ -37,10 +37,20 @@ public class ServicesTests : GameTest
     static int Diamonds => EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
     static string Text(string name) => Host.Find(name).GetComponent<Text>().text;
 
+    /// <summary>An enemy arrow hits the player's head: the continue screen comes.</summary>
+    static void Die()
+    {
+        GameObject arrow = null;
+        for (int i = 0; i < 600 && !arrow; i++, Engine.Frame())
+            arrow = UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().FirstOrDefault(a => a.isThrown && !a.GetComponent<Rigidbody2D>().isKinematic)?.gameObject;
+        Assert.True(Engine.Contact(arrow, Host.Find("Player/head")));
+        Engine.Run(2.1f);
+    }
+
     // ---- one test per job ----
 
     [Fact]
-    public void InterstitialsKeepTheRemoteIntervalAndTheSecondOneBringsTheDontLikeAdsPopup()
+    public void InterstitialsOnRestartAndHomeKeepTheIntervalAndTheSecondBringsTheDontLikeAdsPopup()
     {
         FirebaseRemoteConfig.SetServerValue("interstitial_ad_android", true);
         FirebaseRemoteConfig.SetServerValue("Interstitial_Single_Time_Interval_android", 30);
@@ -48,35 +58,32 @@ public class ServicesTests : GameTest
         Do("pref ShowAd 1");
         ToMenu();
         Engine.Run(2.5f);
-        Assert.Single(BannerView.Created);
-        Assert.False(BannerView.Created[0].IsVisible);
-        Do("call AdmobController.BannerShow");
-        Assert.True(BannerView.Created[0].IsVisible);
+        Assert.False(BannerView.Created.Single().IsVisible);
+        Do("scene SingleMain\nwait 0.1");
+        Assert.True(BannerView.Created.Single().IsVisible);
 
-        Do("call IronSourceController.ShowInterstitial false false");
+        Do("button PauseButton\nbutton PauseRestartButton\nbutton RestartYesButton\nwait 0.1");
         Assert.Equal(0, IronSource.InterstitialsShown);
         Engine.Run(25f);
-        Do("call IronSourceController.ShowInterstitial false false");
+        Do("button PauseButton\nbutton PauseRestartButton\nbutton RestartYesButton");
         Assert.Equal(1, IronSource.InterstitialsShown);
-        Assert.Equal(0f, Music.volume);
-        Assert.Equal(0f, Time.timeScale);
-        Engine.Run(2f);
-        Assert.Equal(0.8f, Music.volume);
-        Do("call IronSourceController.ShowInterstitial true false");
-        Assert.Equal(1, IronSource.InterstitialsShown);
+        Engine.Run(1f);
+        Assert.Equal(0.8f, Music.volume); // back on after the ad (it starts at 1)
+        Assert.Equal(1f, Time.timeScale);
 
-        Do("call IronSourceController.ShowInterstitialCampaign false false");
-        Assert.Equal(1, IronSource.InterstitialsShown);
-        Do("call IronSourceController.ShowInterstitialCampaign false false");
+        Engine.Run(30f);
+        Die();
+        Engine.Run(3.1f);
+        Do("button GameOverHomeButton\nwait 2");
         Assert.Equal(2, IronSource.InterstitialsShown);
-        Engine.Run(2f);
         Assert.True(Active("DontLikeAdsPopup"));
         Do("button DontLikeAdsOkButton");
-        Assert.False(Active("DontLikeAdsPopup"));
         Assert.True(Active("IAPPanel"));
         Assert.Equal(1, EncryptedPlayerPrefs.GetInt("DontLikeAdsPopupShowed", 0));
-        Do("call IronSourceController.ShowInterstitialCampaign false false\ncall IronSourceController.ShowInterstitialCampaign false false");
-        Engine.Run(2f);
+
+        Do("call IronSourceController.ShowInterstitialCampaign false false");
+        Assert.Equal(2, IronSource.InterstitialsShown);
+        Do("call IronSourceController.ShowInterstitialCampaign false false\nwait 2");
         Assert.Equal(3, IronSource.InterstitialsShown);
         Assert.False(Active("DontLikeAdsPopup"));
     }
@@ -113,7 +120,7 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void OfferwallCreditsBecomeDiamondsOnceOnTheOpenMenu()
+    public void OfferwallCreditsBecomeDiamondsOnceOnTheOpenScreen()
     {
         IronSource.AddOfferwallCredits(50);
         ToMenu();
@@ -121,10 +128,14 @@ public class ServicesTests : GameTest
         Assert.Equal(50, Diamonds);
         Assert.Equal("50", Text("DiamondsText"));
 
-        Restart();
-        ToMenu();
-        Engine.Run(2.5f);
-        Assert.Equal(50, Diamonds);
+        Do("scene SingleMain\nwait 0.1");
+        IronSource.AddOfferwallCredits(30);
+        Do("call UIMain.ButtonOfferWall");
+        Assert.Equal(0f, Time.timeScale);
+        Engine.Frame(5);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(80, Diamonds);
+        Assert.Contains("totalCredits = 80  realized = 80", Log.ToString());
     }
 
     [Fact]
@@ -245,11 +256,7 @@ public class ServicesTests : GameTest
     {
         ToMenu();
         Do("scene SingleMain\nwait 0.1");
-        GameObject arrow = null;
-        for (int i = 0; i < 600 && !arrow; i++, Engine.Frame())
-            arrow = UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().FirstOrDefault(a => a.isThrown && !a.GetComponent<Rigidbody2D>().isKinematic)?.gameObject;
-        Assert.True(Engine.Contact(arrow, Host.Find("Player/head")));
-        Engine.Run(2.1f);
+        Die();
         IronSource.NextVideoSkipsReward = true;
         Do("button ContinueVideoButton");
         Engine.Run(0.5f);
