@@ -318,6 +318,17 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         }
         else if (rewardedResult == RewardedResult.DailyRewardX2)
         {
+            StartCoroutine(_GiveDailyRewardIfNotRewarded());
+        }
+    }
+
+    // The rewarded event may still follow the closed one: the base daily reward is paid only if it
+    // has not come after a short wait, so the doubled one is not paid on top of it.
+    private IEnumerator _GiveDailyRewardIfNotRewarded()
+    {
+        yield return new WaitForSecondsRealtime(1f);
+        if (!isRewardedVideoWatched)
+        {
             SingletonBehaviour<DailyRewardController>.instance.GiveRewardAfterVideoCancelled();
         }
     }

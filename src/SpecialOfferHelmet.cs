@@ -47,7 +47,7 @@ public class SpecialOfferHelmet : MonoBehaviour {
                 t.Hours,
                 t.Minutes);
 
-            if (t.TotalSeconds <= 0)
+            if (t.TotalSeconds <= 0 || GameOfWhales.Instance.GetSpecialOffer(productType.ToString()) == null)
             {
                 specialOfferTimerText.transform.parent.gameObject.SetActive(false);
             }

@@ -1016,6 +1016,11 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	public void ButtonEquipBow(int typeInt)
 	{
+		// A bow other than the Chukonu, a helmet or an armour takes the character off, as in UIProfile.
+		if ((BowType)typeInt != BowType.Chukonu)
+		{
+			this.TakeOffCharacter();
+		}
 		SingletonBehaviour<InventoryController>.instance.SetCurrentBow((BowType)typeInt);
 		SingletonBehaviour<SoundController>.instance.PlayButtonClickSound(0f);
 		this.ResetEquipButtons("bow");
@@ -1027,6 +1032,7 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	public void ButtonEquipHelmet(int typeInt)
 	{
+		this.TakeOffCharacter();
 		SingletonBehaviour<InventoryController>.instance.SetCurrentHelmet((HelmetType)typeInt);
 		SingletonBehaviour<SoundController>.instance.PlayButtonClickSound(0f);
 		this.ResetEquipButtons("helmet");
@@ -1038,6 +1044,7 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	public void ButtonEquipArmor(int typeInt)
 	{
+		this.TakeOffCharacter();
 		SingletonBehaviour<InventoryController>.instance.SetCurrentArmor((ArmorType)typeInt);
 		SingletonBehaviour<SoundController>.instance.PlayButtonClickSound(0f);
 		this.ResetEquipButtons("armor");
@@ -1045,6 +1052,14 @@ public class UIShop : SingletonBehaviour<UIShop>
 		this.armorTicks[typeInt - 1].GetComponent<Image>().sprite = this.tickSprite;
 		this.armorTicks[typeInt - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
 		this.armorTicks[typeInt - 1].transform.Find("EquipText").gameObject.SetActive(false);
+	}
+
+	private void TakeOffCharacter()
+	{
+		if (SingletonBehaviour<InventoryController>.instance.CurrentCharacter != CharacterType.Standard)
+		{
+			SingletonBehaviour<InventoryController>.instance.SetCurrentCharacter(CharacterType.Standard);
+		}
 	}
 
 	public void ButtonEquipArrow(int typeInt)
