@@ -1020,11 +1020,11 @@ public class UIShop : SingletonBehaviour<UIShop>
 		if ((BowType)typeInt != BowType.Chukonu)
 		{
 			this.TakeOffCharacter();
+			this.ResetEquipButtons("character");
 		}
 		SingletonBehaviour<InventoryController>.instance.SetCurrentBow((BowType)typeInt);
 		SingletonBehaviour<SoundController>.instance.PlayButtonClickSound(0f);
 		this.ResetEquipButtons("bow");
-		this.ResetEquipButtons("character");
 		this.bowTicks[typeInt - 1].GetComponent<Image>().sprite = this.tickSprite;
 		this.bowTicks[typeInt - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
 		this.bowTicks[typeInt - 1].transform.Find("EquipText").gameObject.SetActive(false);
