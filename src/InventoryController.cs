@@ -533,8 +533,7 @@ public class InventoryController : SingletonBehaviour<InventoryController>
         if (ownedBows.Contains(type))
         {
             ownedBows.Remove(type);
-            // Falls back to the last owned bow when the returned one was equipped. If the list is
-            // now empty, this throws.
+            // An equipped bow falls back to the last owned bow. If the list is now empty, this throws.
             if (currentBow == type)
                 SetCurrentBow(ownedBows[ownedBows.Count - 1]);
         }
