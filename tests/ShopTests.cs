@@ -21,10 +21,156 @@ public class ShopTests : GameTest
         Do(setup + "\nscene " + scene + "\nwait 0.1");
     }
 
+    static void NtpAt(string address) =>
+        typeof(TimeManager).GetField("ntpServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TimeManager.instance, address);
+
     void MainMenuOn(DateTime utc)
     {
+        Engine.Frame();
+        // When another run on this machine holds the time server's port, this run asks a server of its own.
+        if (!Ntp.NtpServer.IsRunning)
+        {
+            string own = "127.0.1." + (Environment.ProcessId % 250 + 1);
+            Ntp.NtpServer.Start(own);
+            NtpAt(own);
+        }
         Ntp.NtpServer.SetTime(utc);
         Open("MainMenu");
+        // The own ad, when its promo has loaded in time, comes first; closing it leads to the daily reward.
+        Do("wait 2.5");
+        if (Host.Find("OwnAdHomeButton")?.activeInHierarchy == true) Do("button OwnAdHomeButton");
+    }
+
+    [Fact]
+    public void BuyInEveryCategoryPaysOwnsEquipsTicksAndSaves()
+    {
+        Open("Shop", "pref CoinCount 1000000\npref DiamondCount 2000");
+        Do("button BuyCharacter1");
+        Assert.Equal(CharacterType.Janissary, Inventory.CurrentCharacter);
+        Assert.Equal(BowType.Janissary, Inventory.CurrentBow);
+        Assert.Equal(ArmorType.Janissary, Inventory.CurrentArmor);
+        Assert.Equal(HelmetType.Janissary, Inventory.CurrentHelmet);
+        Assert.False(Active("EquipCharacter1/EquipText"));
+
+        Do("button TabBow\nbutton BuyBow1\nbutton TabHelmet\nbutton BuyHelmet1\nbutton TabArmor\nbutton BuyArmor1\n" +
+           "button TabArrow\nbutton BuyArrow1\nbutton TabShield\nbutton BuyShield1\nbutton TabItem\nbutton BuyItem8");
+
+        Assert.Equal(1000000 - 1000 - 1000 - 1000 - 150000 - 150000, Pref("CoinCount"));
+        Assert.Equal(303000, Pref("CoinsSpent"));
+        Assert.Equal(2000 - 1000 - 99, Pref("DiamondCount"));
+        Assert.Equal("901", Text("diamondsText"));
+        Assert.True(Active("EquipItem8") && !Active("BuyItem8") && !Active("TryItem8") && !Active("EquipItem8/EquipText"));
+        Restart();
+        Engine.Frame();
+        Assert.Equal(CharacterType.Standard, Inventory.CurrentCharacter);
+        Assert.Equal(new object[] { BowType.Bow1, HelmetType.Helmet1, ArmorType.Armor1, ArrowType.Flamed, ShieldType.Long },
+            new object[] { Inventory.CurrentBow, Inventory.CurrentHelmet, Inventory.CurrentArmor, Inventory.CurrentArrow, Inventory.CurrentShield });
+        Assert.Equal(new[] { ItemType.RedHerring }, Inventory.CurrentItems);
+        Assert.Contains(CharacterType.Janissary, Inventory.OwnedCharacters);
+    }
+
+    [Fact]
+    public void ShortOfCoinsPaysDiamondsAtOnePer250AndShortOfDiamondsOpensTheStore()
+    {
+        Open("Shop", "pref CoinCount 9999\npref DiamondCount 50");
+        Do("button TabBow\nbutton BuyBow3");
+        Assert.True(Active("Diamonds4CoinsPopup"));
+        Assert.Equal("40", Text("Diamonds4CoinsPopup/Button/Text"));
+
+        Do("button Diamonds4CoinsPopup/Button");
+
+        Assert.False(Active("Diamonds4CoinsPopup"));
+        Assert.Equal(10, Pref("DiamondCount"));
+        Assert.Equal(9999, Pref("CoinCount"));
+        Assert.Equal(BowType.Bow3, Inventory.CurrentBow);
+        Assert.True(Active("EquipBow3") && !Active("EquipBow3/EquipText"));
+        Do("button TabCharacter\nbutton BuyCharacter2");
+        Assert.True(Active("IAPPanel"));
+        Assert.DoesNotContain(CharacterType.Bogatyr, Inventory.OwnedCharacters);
+        Assert.Equal(10, Pref("DiamondCount"));
+    }
+
+    [Fact]
+    public void EquippingGearTakesTheCharacterOffAndACharacterBringsItsGear()
+    {
+        Open("Shop", "call InventoryController.HelmetBought Helmet2\ncall InventoryController.CharacterBought Janissary");
+        Assert.False(Active("EquipCharacter1/EquipText"));
+
+        Do("button TabHelmet\nbutton EquipHelmet2");
+
+        Assert.Equal(CharacterType.Standard, Inventory.CurrentCharacter);
+        Assert.Equal(HelmetType.Helmet2, Inventory.CurrentHelmet);
+        Assert.Equal(BowType.Standard, Inventory.CurrentBow);
+        Assert.Equal(0, Pref("CurrentCharacter"));
+        Assert.Equal(2, Pref("CurrentHelmet"));
+        Assert.False(Active("EquipHelmet2/EquipText"));
+        Assert.True(Host.Find("EquipCharacter1/EquipText").activeSelf);
+
+        Do("button TabCharacter\nbutton EquipCharacter1");
+
+        Assert.Equal(CharacterType.Janissary, Inventory.CurrentCharacter);
+        Assert.Equal(HelmetType.Janissary, Inventory.CurrentHelmet);
+        Assert.Equal(BowType.Janissary, Inventory.CurrentBow);
+        Assert.True(Host.Find("EquipHelmet2/EquipText").activeSelf);
+    }
+
+    [Fact]
+    public void TheChukonuIsRentedForTwoHoursAndHandedBackAtExpiry()
+    {
+        Open("Shop", "call InventoryController.BowBought Bow2\npref DiamondCount 45");
+        Do("button TabBow\nbutton BuyBow8\nwait 0.1");
+        Assert.Equal(BowType.Chukonu, Inventory.CurrentBow);
+        Assert.Equal(5, Pref("DiamondCount"));
+        Assert.StartsWith("Time left: \n01:59:5", Text("chukonuText"));
+
+        var start = DateTime.Now.AddHours(-2).AddSeconds(-1);
+        Do($"pref ChukonuStartTime {start.Year},{start.Month},{start.Day},{start.Hour},{start.Minute},{start.Second}\nwait 0.1");
+
+        Assert.DoesNotContain(BowType.Chukonu, Inventory.OwnedBows);
+        Assert.Equal(0, Pref("Chukonu"));
+        Assert.Equal(BowType.Bow2, Inventory.CurrentBow);
+        Assert.Equal("Rental expired", Text("chukonuText"));
+        Assert.True(Active("BuyBow8") && !Active("EquipBow8"));
+    }
+
+    [Fact]
+    public void SpecialOffersShowBadgesAndCountsChargeTheReducedPriceAndHideWhenWithdrawn()
+    {
+        GameOfWhales.AddOffer(new SpecialOffer("o1", "Helmet3", 0.5f, 1f, DateTime.UtcNow.AddHours(3)));
+        GameOfWhales.AddOffer(new SpecialOffer("o2", "Helmet5", 0.8f, 1f, DateTime.UtcNow.AddHours(3)));
+        GameOfWhales.AddOffer(new SpecialOffer("o3", "Bow2", 0.5f, 1f, DateTime.UtcNow.AddHours(1)));
+        Open("Shop", "pref CoinCount 6000");
+        Assert.Equal("2", Text("helmetIndicatorText"));
+        Assert.Equal("1", Text("bowIndicatorText"));
+        Assert.False(Active("charIndicator"));
+
+        Do("button TabHelmet");
+        Assert.True(Active("Helmet3/SpecialOffer"));
+        Assert.Equal("5000", Text("Helmet3/SpecialOffer/AmountText"));
+        Assert.StartsWith("02:5", Text("Helmet3/SpecialOffer/TimerText"));
+        Assert.False(Active("Helmet2/SpecialOffer"));
+
+        GameOfWhales.WithdrawOffer("Helmet5");
+        Engine.Frame();
+        Assert.False(Active("Helmet5/SpecialOffer"));
+        Assert.Equal("1", Text("helmetIndicatorText"));
+
+        Do("button BuyHelmet3");
+        Assert.Equal(1000, Pref("CoinCount"));
+        Assert.Equal(HelmetType.Helmet3, Inventory.CurrentHelmet);
+    }
+
+    [Fact]
+    public void TryRecordsTheItemAndTabAndLoadsTraining()
+    {
+        Open("Shop", "call InventoryController.BowBought Bow2");
+        Do("button TabHelmet\nbutton TryHelmet4");
+
+        Assert.Equal("Training", SceneManager.GetActiveScene().name);
+        Assert.Equal(HelmetType.Helmet4, Inventory.TryHelmet);
+        Assert.Equal(BowType.Standard, Inventory.TryBow);
+        Assert.Equal(2, Inventory.ShopReturnCategory);
+        Assert.Equal(BowType.Bow2, Inventory.CurrentBow);
     }
 
     [Fact]
@@ -62,6 +208,79 @@ public class ShopTests : GameTest
         Assert.Equal(3, Pref("ActiveItemsCount"));
         Assert.Equal(0, Pref("DiamondCount"));
         Assert.False(Active("Diamonds4CoinsPopup"));
+    }
+
+    [Fact]
+    public void DailyRewardContinuesTheStreakOnTheNextDayAndRestartsAfterAGap()
+    {
+        MainMenuOn(Day);
+        Assert.True(Active("DailyRewardPopup"));
+        Assert.Equal(new[] { "1000", "2", "2000", "3" }, new[] { Text("coinRewardTexts0"), Text("diamondRewardTexts0"), Text("coinRewardTexts1"), Text("diamondRewardTexts1") });
+        Do("button CollectButton\nwait 2.5");
+        Assert.False(Active("DailyRewardPopup"));
+        Assert.Equal(1000, Pref("CoinCount"));
+        Assert.Equal(2, Pref("DiamondCount"));
+
+        Restart();
+        MainMenuOn(Day.AddHours(5));
+        Assert.False(Active("DailyRewardPopup"));
+
+        Restart();
+        MainMenuOn(Day.AddDays(1));
+        Assert.Equal("2000", Text("coinRewardTexts0"));
+        Do("button CollectButton\nwait 2.5");
+        Assert.Equal(3000, Pref("CoinCount"));
+        Assert.Equal(5, Pref("DiamondCount"));
+
+        Restart();
+        MainMenuOn(Day.AddDays(4));
+        Assert.True(Active("DailyRewardPopup"));
+        Assert.Equal("1000", Text("coinRewardTexts0"));
+        Assert.Equal(1, Pref("DR_LastRewardDay"));
+    }
+
+    // ---- rules and error paths ----
+
+    [Fact]
+    public void StreakRewardsStopGrowingAtTheirCapsAndNoTimeServerSkipsThePopup()
+    {
+        Do($"pref DR_LastDOY {Day.DayOfYear - 1}\npref DR_LastRewardDay 19");
+        MainMenuOn(Day);
+        Assert.Equal(new[] { "15000", "8" }, new[] { Text("coinRewardTexts0"), Text("diamondRewardTexts0") });
+
+        Restart();
+        Engine.Frame();
+        NtpAt("127.0.0.2");
+        Open("MainMenu");
+        Assert.False(Active("DailyRewardPopup"));
+        Assert.True(Inventory.DailyRewardShow);
+        Assert.Equal(20, Pref("DR_LastRewardDay"));
+    }
+
+    [Fact]
+    public void AnExpiredChukonuThatIsNotEquippedLeavesTheChosenBow()
+    {
+        var start = DateTime.Now.AddHours(-3);
+        Open("Shop", $"call InventoryController.BowBought Chukonu\ncall InventoryController.BowBought Bow1\ncall InventoryController.SetCurrentBow Standard\n" +
+                     $"pref ChukonuStartTime {start.Year},{start.Month},{start.Day},{start.Hour},{start.Minute},{start.Second}");
+
+        Assert.DoesNotContain(BowType.Chukonu, Inventory.OwnedBows);
+        Assert.Equal(BowType.Standard, Inventory.CurrentBow);
+    }
+
+    [Fact]
+    public void TheChukonuKeepsTheCharacterAndOwnedItemsAreNotSoldTwice()
+    {
+        var now = DateTime.Now;
+        Open("Shop", "call InventoryController.CharacterBought Janissary\ncall InventoryController.BowBought Chukonu\npref CoinCount 5000\n" +
+                     $"pref ChukonuStartTime {now.Year},{now.Month},{now.Day},{now.Hour},{now.Minute},{now.Second}");
+        Do("button TabBow\nbutton EquipBow8\ncall UIShop.ButtonBuyBow 8\ncall UIShop.ButtonBuyCharacter 1");
+
+        Assert.Equal(CharacterType.Janissary, Inventory.CurrentCharacter);
+        Assert.Equal(BowType.Chukonu, Inventory.CurrentBow);
+        Assert.False(Host.Find("EquipCharacter1/EquipText").activeSelf);
+        Assert.Equal(5000, Pref("CoinCount"));
+        Assert.False(Active("Diamonds4CoinsPopup") || Active("IAPPanel"));
     }
 
     [Fact]
