@@ -21,19 +21,8 @@ public class ShopTests : GameTest
         Do(setup + "\nscene " + scene + "\nwait 0.1");
     }
 
-    static void NtpAt(string address) =>
-        typeof(TimeManager).GetField("ntpServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TimeManager.instance, address);
-
     void MainMenuOn(DateTime utc)
     {
-        Engine.Frame();
-        // When another run on this machine holds the time server's port, this run asks a server of its own.
-        if (!Ntp.NtpServer.IsRunning)
-        {
-            string own = "127.0.1." + (Environment.ProcessId % 250 + 1);
-            Ntp.NtpServer.Start(own);
-            NtpAt(own);
-        }
         Ntp.NtpServer.SetTime(utc);
         Open("MainMenu");
         // The own ad, when its promo has loaded in time, comes first; closing it leads to the daily reward.
@@ -250,7 +239,8 @@ public class ShopTests : GameTest
 
         Restart();
         Engine.Frame();
-        NtpAt("127.0.0.2");
+        // An address where no time server answers.
+        typeof(TimeManager).GetField("ntpServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TimeManager.instance, "127.0.0.2");
         Open("MainMenu");
         Assert.False(Active("DailyRewardPopup"));
         Assert.True(Inventory.DailyRewardShow);
