@@ -90,7 +90,7 @@ public static class Host
     {
         foreach (var asm in new[] { typeof(InventoryController).Assembly, typeof(GameObject).Assembly })
         {
-            var t = asm.GetTypes().FirstOrDefault(x => x.Name == name || x.FullName.Replace('+', '.').EndsWith("." + name));
+            var t = asm.GetTypes().FirstOrDefault(x => ("." + x.FullName.Replace('+', '.')).EndsWith("." + name));
             if (t != null) return t;
         }
         throw new ArgumentException("no type " + name);

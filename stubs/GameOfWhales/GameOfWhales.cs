@@ -90,6 +90,12 @@ public class GameOfWhales
         Instance.OnSpecialOfferAppeared?.Invoke(offer);
     }
 
+    /// <summary>The same for the host's `call`: an offer for a product running for some hours from now.</summary>
+    public static void AddOffer(string product, float priceFactor, float countFactor, float hours)
+    {
+        AddOffer(new SpecialOffer("offer-" + product, product, priceFactor, countFactor, DateTime.UtcNow.AddHours(hours)));
+    }
+
     /// <summary>The service ends the offer running for a product before its time.</summary>
     public static void WithdrawOffer(string productId)
     {
