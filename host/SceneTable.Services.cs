@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public static partial class SceneTable
 {
-    /// <summary>The main menu's service objects: diamonds, the "don't like ads" popup, the diamond store, offers, leaderboard, texts.</summary>
+    /// <summary>The main menu's service objects: diamonds, the "don't like ads" popup, the diamond store, the own ad, offers, leaderboard, texts.</summary>
     static partial void ServiceScenes()
     {
         arraySizes["IAPPanelScript.packOffers"] = 6;
@@ -34,6 +34,13 @@ public static partial class SceneTable
             var dontLike = Inactive(Obj("DontLikeAdsPopup", null, canvas));
             OnClick(Obj("DontLikeAdsOkButton", null, dontLike), menu.ButtonDontLikeAdsOk);
             Set(menu, "dontLikeAdsPopup", dontLike);
+
+            // The own ad: the popup is the parent of the promoted image.
+            var ownAd = Obj("OwnAdScript", null, canvas, typeof(OwnAdScript)).GetComponent<OwnAdScript>();
+            var popup = Inactive(Obj("OwnAdPopup", null, canvas));
+            Set(ownAd, "adImage", Obj("AdImage", null, popup, typeof(Image)).GetComponent<Image>());
+            OnClick(Obj("OwnAdHomeButton", null, popup), ownAd.ButtonOwnAdHome);
+            OnClick(Obj("OwnAdDownloadButton", null, popup), ownAd.ButtonOwnAdDownload);
 
             var offer = Obj("SpecialOfferController", null, canvas, typeof(SpecialOfferController));
             Set(offer.GetComponent<SpecialOfferController>(), "specialOfferButton", Inactive(Obj("SpecialOfferButton", null, canvas)));

@@ -37,6 +37,15 @@ public class ServicesTests : GameTest
     static int Diamonds => EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
     static string Text(string name) => Host.Find(name).GetComponent<Text>().text;
 
+    /// <summary>The own ad popup of the first launch is closed: the daily reward popup comes.</summary>
+    void ToDailyReward()
+    {
+        ToMenu();
+        Run(1f);
+        Do("button OwnAdHomeButton");
+        Assert.True(DailyRewardController.instance.DailyRewardPopup.activeSelf);
+    }
+
     /// <summary>An enemy arrow hits the player's head: the continue screen comes.</summary>
     static void Die()
     {
@@ -48,6 +57,23 @@ public class ServicesTests : GameTest
     }
 
     // ---- one test per job ----
+
+    [Fact]
+    public void RewardedVideoMutesTheMusicAndDoublesTheDailyReward()
+    {
+        ToDailyReward();
+        Assert.Equal(1f, Music.volume);
+
+        Do("button X2Button");
+        Assert.Equal(0f, Music.volume);
+        Engine.Run(3f);
+
+        Assert.Equal(1, IronSource.RewardedVideosShown);
+        Assert.Equal(0.8f, Music.volume);
+        Assert.Equal(4, Diamonds);
+        Assert.Equal(2000, EncryptedPlayerPrefs.GetInt("CoinCount", 0));
+        Assert.False(DailyRewardController.instance.DailyRewardPopup.activeSelf);
+    }
 
     [Fact]
     public void InterstitialsOnRestartAndHomeKeepTheIntervalAndTheSecondBringsTheDontLikeAdsPopup()
@@ -136,6 +162,12 @@ public class ServicesTests : GameTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(80, Diamonds);
         Assert.Contains("totalCredits = 80  realized = 80", Log.ToString());
+
+        Do("scene Shop\nwait 0.1");
+        IronSource.AddOfferwallCredits(20);
+        Do("call UIShop.ButtonOfferWall");
+        Engine.Frame(5);
+        Assert.Equal(100, Diamonds);
     }
 
     [Fact]
@@ -183,6 +215,12 @@ public class ServicesTests : GameTest
         Assert.False(Active("SpecialOfferButton"));
         Assert.False(Active("IAPPanel/Offer2500"));
         Assert.True(GoWController.instance.IsOfferDisappeared(new SpecialOffer("offer2", "2500diamonds", 1f, 1.5f, DateTime.UtcNow)));
+        GameOfWhales.AddOffer(new SpecialOffer("offer3", "Bow3", 0.5f, 1f, DateTime.UtcNow.AddHours(1)));
+        Do("scene Shop\nwait 0.1");
+        Assert.True(Active("bowIndicator"));
+        Assert.Equal("1", Text("bowIndicatorText"));
+        GameOfWhales.WithdrawOffer("Bow3");
+        Assert.False(Active("bowIndicator"));
         GameOfWhales.DeliverPush(null, "camp7", "Sale", "Diamonds x1.5");
         Assert.Equal("camp7", GameOfWhales.PushesReacted.Single());
     }
@@ -203,6 +241,26 @@ public class ServicesTests : GameTest
         Assert.InRange((saturday.Date - DateTime.Today).TotalDays, 0, 7);
         Assert.Equal(DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Thursday ? 4 : 3), day.Date);
         Assert.Equal("Archers", next.Title);
+    }
+
+    [Fact]
+    public void MapImagesAreSavedAndTheOwnAdShowsThePromotedApp()
+    {
+        ToMenu();
+        Run(1f);
+        var image = Host.Find("OwnAdPopup/AdImage").GetComponent<Image>();
+        Assert.True(image.gameObject.activeInHierarchy);
+        Assert.Equal(1, image.sprite.texture.width);
+        Do("button OwnAdDownloadButton");
+        Assert.Equal("market://details?id=com.example.promoted", Engine.OpenedUrls.Single());
+        Assert.False(Active("OwnAdPopup"));
+
+        for (int i = 0; i < 200 && !RemoteImageDownloader.instance.IsImagedSavedToPlayerPrefs(107); i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); }
+        for (int i = 0; i < 108; i++)
+        {
+            Assert.True(RemoteImageDownloader.instance.IsImagedSavedToPlayerPrefs(i));
+            Assert.True(File.Exists(Path.Combine(DataPath, RemoteImageDownloader.instance.GetFileName(i))));
+        }
     }
 
     [Fact]
@@ -250,6 +308,18 @@ public class ServicesTests : GameTest
     }
 
     // ---- rules and error paths ----
+
+    [Fact]
+    public void AFailedOrSkippedVideoPaysOnlyTheBaseRewardAndGivesTheMusicBack()
+    {
+        ToDailyReward();
+        IronSource.NextVideoFailsToShow = true;
+        Do("button X2Button");
+        Engine.Run(3f);
+        Assert.Equal(2, Diamonds);
+        Assert.Equal(0.8f, Music.volume);
+        Assert.False(DailyRewardController.instance.DailyRewardPopup.activeSelf);
+    }
 
     [Fact]
     public void ASkippedReviveVideoEndsOnTheGameOverScreen()
@@ -314,4 +384,28 @@ public class ServicesTests : GameTest
         Assert.Equal(120f, FirebaseController.instance.GetInterstitialSingleTimeInterval());
     }
 
+    [Fact]
+    public void TheSamePromotionIsNotShownAgainAndAnUnreachableServerSkipsIt()
+    {
+        ToMenu();
+        Restart();
+        ToMenu();
+        Run(2.5f);
+        Assert.False(Active("OwnAdPopup"));
+        Assert.Equal(1, EncryptedPlayerPrefs.GetInt("OwnAdInstalled", 0));
+
+        string web = SceneTable.WebFolder;
+        SceneTable.WebFolder = Path.Combine(DataPath, "empty");
+        try
+        {
+            Directory.CreateDirectory(SceneTable.WebFolder);
+            PlayerPrefs.DeleteAll();
+            Restart();
+            ToMenu();
+            Run(2.5f);
+            Assert.False(Active("OwnAdPopup"));
+            Assert.False(OwnAdController.instance.IsAdLoaded);
+        }
+        finally { SceneTable.WebFolder = web; }
+    }
 }
