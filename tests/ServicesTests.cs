@@ -274,6 +274,10 @@ public class ServicesTests : GameTest
         Assert.Equal(LocalizationManager.Instance.GetText("WATCH_VIDEO_1"), Host.Find("WatchVideoText").GetComponent<TextMesh>().text);
         Assert.Equal("mainMenuClip", Music.clip.name);
         Assert.True(Music.isPlaying);
+        Do("scene SingleMain\nwait 0.1");
+        Assert.Equal("singlePlayerClip", Music.clip.name);
+        Do("scene MainMenu\nwait 0.1");
+        Assert.Equal("mainMenuClip", Music.clip.name);
         int played = Field<AudioSource>(SoundController.instance, "source").playCount;
         Do("call UIMainMenu.DiamondAdd 5");
         Assert.Equal(played + 1, Field<AudioSource>(SoundController.instance, "source").playCount);
@@ -291,13 +295,12 @@ public class ServicesTests : GameTest
     [Fact]
     public void ASignedInPlayerReachesPlayGamesAndMailCarriesTheDevice()
     {
+        Do("pref SingleMaxKillStreak 7");
         ToMenu();
         Engine.Run(1.5f);
         Do("button LeaderboardButton");
         Assert.Equal(1, PlayGamesPlatform.LeaderboardUIShown);
-        GPGSController.instance.ReportScore2Leaderboard(1234);
         Do("call GPGSController.UnlockingAchievement first_blood\ncall GPGSController.UnlockingAchievement first_blood");
-        Assert.Equal(1234, PlayGamesPlatform.Scores.Values.Single());
         Assert.Equal(1, PlayGamesPlatform.Achievements["first_blood"]);
 
         Do("call SendMail.OpenMailApp");
@@ -305,6 +308,11 @@ public class ServicesTests : GameTest
         Assert.StartsWith("mailto:feedback@studio.example?subject=", mail);
         Assert.Contains("Model: " + SystemInfo.deviceModel, mail);
         Assert.Contains("OS: " + SystemInfo.operatingSystem, mail);
+
+        Do("scene SingleMain\nwait 0.1");
+        Die();
+        Engine.Run(3.1f);
+        Assert.Equal(7, PlayGamesPlatform.Scores.Values.Single());
     }
 
     // ---- rules and error paths ----
