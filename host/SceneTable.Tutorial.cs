@@ -26,7 +26,7 @@ public static partial class SceneTable
             Set(tm, "shieldTimer", RangeShieldTimer());
             Set(tm, "enemyPrefab", TutorialEnemyPrefab());
             var spawn = Obj("EnemySpawnPoint");
-            spawn.transform.position = new Vector3(6f, -2f, 0f);
+            spawn.transform.position = new Vector3(6f, -1.5f, 0f);
             Set(tm, "enemySpawnPoint", spawn.transform);
             Set(tm, "overlayUI", Obj("overlayUI", null, tm.gameObject));
             Set(tm, "popupLeft", Obj("popupLeft", null, tm.gameObject));
@@ -53,10 +53,10 @@ public static partial class SceneTable
             RangeButton("BackButton", tm.gameObject, tm.ButtonBack);
 
             var target = Obj("Target", "Enemy");
-            target.transform.position = new Vector3(5f, -2f, 0f);
-            RangePart("head", target, 1.2f, typeof(HeadScriptTraining));
-            RangePart("body", target, 0f, typeof(BodyScriptTraining));
-            RangePart("legs", target, -1.2f, typeof(LegScriptTraining));
+            target.transform.position = new Vector3(5f, -1.5f, 0f);
+            RangePart("head", target, 1.6f, typeof(HeadScriptTraining));
+            RangePart("body", target, 0.8f, typeof(BodyScriptTraining));
+            RangePart("legs", target, 0f, typeof(LegScriptTraining));
         });
     }
 
@@ -64,10 +64,10 @@ public static partial class SceneTable
     static GameObject RangePlayer()
     {
         var player = Obj("Player", "Player");
-        player.transform.position = new Vector3(-6f, -2f, 0f);
-        RangePart("head", player, 1.2f);
-        RangePart("body", player, 0f);
-        RangePart("legs", player, -1.2f);
+        player.transform.position = new Vector3(-6f, -1.5f, 0f);
+        RangePart("head", player, 1.6f);
+        RangePart("body", player, 0.8f);
+        RangePart("legs", player, 0f);
         return player;
     }
 
@@ -85,10 +85,10 @@ public static partial class SceneTable
     static GameObject RangeBow(string name, GameObject parent)
     {
         var bow = Obj(name, null, parent, typeof(SpriteRenderer));
-        bow.transform.position = new Vector3(-5.8f, -1.6f, 0f);
+        bow.transform.position = new Vector3(-5.6f, -0.6f, 0f);
         foreach (var part in new[] { "upperArmRight", "lowerArmRight", "handRight" }) Obj(part, null, bow, typeof(SpriteRenderer));
         var arrow = Obj("Arrow", null, bow, typeof(SpriteRenderer));
-        arrow.transform.localPosition = new Vector3(0.3f, 0f, 0f);
+        arrow.transform.localPosition = new Vector3(0.1f, 0f, 0f);
         Inactive(Obj("fireAnim", null, arrow, typeof(AudioSource)));
         Inactive(Obj("strongAnim", null, arrow));
         return bow;
@@ -97,7 +97,7 @@ public static partial class SceneTable
     static GameObject RangeShield()
     {
         var shield = Obj("shield", "Shield", null, typeof(CircleCollider2D), typeof(SpriteRenderer));
-        shield.transform.position = new Vector3(-4.8f, -1.5f, 0f);
+        shield.transform.position = new Vector3(-4.8f, -0.5f, 0f);
         shield.GetComponent<CircleCollider2D>().isTrigger = true;
         return Inactive(shield);
     }
@@ -122,7 +122,7 @@ public static partial class SceneTable
     static GameObject RangeArrow(Type script, string name, string tag = "Arrow") => RangePrefab(() =>
     {
         var arrow = Obj(name, tag, null, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpriteRenderer), script);
-        arrow.transform.position = new Vector3(-5.5f, -1.6f, 0f);
+        arrow.transform.position = new Vector3(-5.5f, -0.6f, 0f);
         arrow.GetComponent<BoxCollider2D>().isTrigger = true;
         arrow.GetComponent<Rigidbody2D>().mass = 0.0347f;
         return arrow;
@@ -136,12 +136,12 @@ public static partial class SceneTable
         return RangePrefab(() =>
         {
             var enemy = Obj("TutorialEnemy", "Enemy", null, typeof(TutorialEnemy));
-            RangePart("head", enemy, 1.2f, typeof(TutorialHeadScript));
-            RangePart("body", enemy, 0f);
-            RangePart("legs", enemy, -1.2f, typeof(TutorialLegScript));
+            RangePart("head", enemy, 1.6f, typeof(TutorialHeadScript));
+            RangePart("body", enemy, 0.8f);
+            RangePart("legs", enemy, 0f, typeof(TutorialLegScript));
             Inactive(Obj("headshotText", null, enemy, typeof(TextMesh))).GetComponent<TextMesh>().text = "HEADSHOT";
             var place = Obj("arrowPlace", null, enemy);
-            place.transform.localPosition = new Vector3(-0.5f, 0.5f, 0f);
+            place.transform.localPosition = new Vector3(-0.4f, 1f, 0f);
             Set(enemy.GetComponent<TutorialEnemy>(), "arrowPlace", place.transform);
             Set(enemy.GetComponent<TutorialEnemy>(), "enemyArrowPrefab", enemyArrow);
             return enemy;
