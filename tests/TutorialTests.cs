@@ -224,4 +224,20 @@ public class TutorialTests : GameTest
         Engine.Run(0.3f);
         Assert.False(Host.Find("shield").activeSelf);
     }
+
+    [Fact]
+    public void APausedRangeTakesNoShotAndTheBackKeyLeavesForTheShop()
+    {
+        Engine.Run(3.1f);
+        Scene("Training");
+        Engine.Run(1.1f);
+        Do("button PauseButton");
+        Shoot();
+        Assert.Equal(0f, Time.timeScale);
+        Assert.DoesNotContain(All<ArrowMovementTraining>(), a => a.isThrown);
+
+        Do("key Escape");
+        Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+        Assert.Equal(1f, Time.timeScale);
+    }
 }
