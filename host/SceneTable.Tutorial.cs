@@ -10,17 +10,12 @@ public static partial class SceneTable
 {
     static partial void TutorialScenes()
     {
-        // The bow poses are the battle's prefabs; these stand in only where the battle's table
-        // has not registered them.
-        foreach (var bow in new[] { "PlayerBow", "PlayerBow2", "PlayerBow3", "PlayerBow4", "PlayerBowShieldActive", "PlayerBowChukonu" })
-            if (!prefabs.ContainsKey("Single/" + bow)) Prefab("Single/" + bow, () => RangeBow(bow, null));
-
         Scene("Tutorial", () =>
         {
             var player = RangePlayer();
             var tm = Obj("TutorialManager", null, null, typeof(TutorialManager)).GetComponent<TutorialManager>();
             Set(tm, "player", player);
-            Set(tm, "playerBow", RangeBow("PlayerBow", null));
+            Set(tm, "playerBow", RangeBow("PlayerBow"));
             Set(tm, "arrowPrefab", RangeArrow(typeof(TutorialArrow), "TutorialArrow"));
             Set(tm, "shield", RangeShield());
             Set(tm, "shieldTimer", RangeShieldTimer());
@@ -30,7 +25,18 @@ public static partial class SceneTable
             Set(tm, "enemySpawnPoint", spawn.transform);
             Set(tm, "overlayUI", Obj("overlayUI", null, tm.gameObject));
             Set(tm, "popupLeft", Obj("popupLeft", null, tm.gameObject));
-            Set(tm, "popupReady", Inactive(Obj("popupReady", null, tm.gameObject)));
+            var ready = Inactive(Obj("popupReady", null, tm.gameObject));
+            Set(tm, "popupReady", ready);
+
+            // The ad controllers, unless the Managers object already brought them (UITutorial hides the banner).
+            if (!IronSourceController.instance) Obj("AdControllers", null, null, typeof(IronSourceController), typeof(AdmobController));
+            var ui = Obj("UITutorial", null, null, typeof(UITutorial)).GetComponent<UITutorial>();
+            var pause = Inactive(Obj("pauseScreen", null, ui.gameObject));
+            Set(ui, "pauseScreen", pause);
+            RangeButton("PauseButton", ui.gameObject, ui.ButtonPause);
+            RangeButton("ResumeButton", pause, ui.ButtonPauseScreenResume);
+            RangeButton("HomeButton", pause, ui.ButtonPauseScreenHome);
+            RangeButton("StartRealBattleButton", ready, ui.ButtonStartRealBattle);
         });
 
         arraySizes["TrainingManager.bowSprites"] = Enum.GetValues(typeof(BowType)).Length;
@@ -43,7 +49,7 @@ public static partial class SceneTable
             var tm = Obj("TrainingManager", null, null, typeof(TrainingManager)).GetComponent<TrainingManager>();
             Set(tm, "playerHelmetSR", Obj("helmet", null, player.transform.Find("head").gameObject, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
             Set(tm, "playerArmorSR", Obj("armor", null, player.transform.Find("body").gameObject, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
-            Set(tm, "playerBow", RangeBow("PlayerBow", null));
+            Set(tm, "playerBow", RangeBow("PlayerBow"));
             Set(tm, "arrowPrefab", RangeArrow(typeof(ArrowMovementTraining), "TrainingArrow"));
             var shield = RangeShield();
             Set(tm, "shield", shield);
@@ -82,9 +88,9 @@ public static partial class SceneTable
     }
 
     /// <summary>A bow pose: the parts the managers hide while an arrow is nocked, and the arrow with its flame and strong looks.</summary>
-    static GameObject RangeBow(string name, GameObject parent)
+    static GameObject RangeBow(string name)
     {
-        var bow = Obj(name, null, parent, typeof(SpriteRenderer));
+        var bow = Obj(name, null, null, typeof(SpriteRenderer));
         bow.transform.position = new Vector3(-5.6f, -0.6f, 0f);
         foreach (var part in new[] { "upperArmRight", "lowerArmRight", "handRight" }) Obj(part, null, bow, typeof(SpriteRenderer));
         var arrow = Obj("Arrow", null, bow, typeof(SpriteRenderer));

@@ -42,7 +42,10 @@ public class TutorialTests : GameTest
     void StartTutorial()
     {
         Engine.Run(3.1f);
+        // As map A's first level sets them.
         InventoryController.instance.CampaignMode = true;
+        InventoryController.instance.CampaignIslandNo = 0;
+        InventoryController.instance.CampaignLevel = 1;
         Scene("Tutorial");
     }
 
@@ -117,6 +120,34 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void StartRealBattleFinishesTheTutorialAndPauseResumeAndHomeWork()
+    {
+        StartTutorial();
+        Do("button PauseButton");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Active("pauseScreen"));
+        Do("button ResumeButton");
+        Assert.Equal(1f, Time.timeScale);
+        Do("key Escape");
+        Do("button HomeButton");
+        Assert.Equal("CampaignMapA", SceneManager.GetActiveScene().name);
+        Assert.Equal(1f, Time.timeScale);
+
+        InventoryController.instance.CampaignMode = false;
+        Scene("Tutorial");
+        Do("call TutorialManager.ShieldUsed");
+        Do("button StartRealBattleButton");
+        Assert.Equal("CampaignIsland", SceneManager.GetActiveScene().name);
+
+        InventoryController.instance.CampaignMode = true;
+        Scene("Tutorial");
+        Do("call TutorialManager.ShieldUsed");
+        Do("button StartRealBattleButton");
+        Assert.Equal("SingleMain", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, EncryptedPlayerPrefs.GetInt("TutorialFinished", 0));
+    }
+
+    [Fact]
     public void TrainingWearsTheTriedChukonuShootsThreeArrowsCountsHitsAndGoesBackToTheShopTab()
     {
         Engine.Run(3.1f);
@@ -156,13 +187,17 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
-    public void ATutorialArrowReleasedBeforeItIsNockedOrOutsideTheLowerLeftStays()
+    public void ATutorialArrowReleasedBeforeItIsNockedWhilePausedOrOutsideTheLowerLeftStays()
     {
         StartTutorial();
         Shoot();
         Assert.DoesNotContain(All<TutorialArrow>(), a => a.isThrown);
-
         Engine.Run(1f);
+        Do("key Escape");
+        Shoot();
+        Assert.DoesNotContain(All<TutorialArrow>(), a => a.isThrown);
+
+        Do("key Escape");
         Do("press 2 -3");
         Do("drag 1 -3.5");
         Do("release 1 -3.5");
