@@ -152,9 +152,11 @@ public class TutorialTests : GameTest
     {
         Engine.Run(3.1f);
         Do("call InventoryController.HelmetBought 2");
-        InventoryController.instance.TryBow = BowType.Chukonu;
-        InventoryController.instance.ShopReturnCategory = 1;
-        Scene("Training");
+        Scene("Shop");
+        Do("button TabBow");
+        Do("button TryBow8");
+        Engine.Frame();
+        Assert.Equal("Training", SceneManager.GetActiveScene().name);
         Assert.Equal("bowSprites8", Host.Find("PlayerBow").GetComponent<SpriteRenderer>().sprite.name);
         Assert.Equal("helmetSprites2", Host.Find("Player/head/helmet").GetComponent<SpriteRenderer>().sprite.name);
 
@@ -182,8 +184,10 @@ public class TutorialTests : GameTest
         Assert.False(Host.Find("shield").activeSelf);
 
         Do("button BackButton");
+        Engine.Frame();
         Assert.Equal("Shop", SceneManager.GetActiveScene().name);
-        Assert.Equal(1, InventoryController.instance.ShopReturnCategory);
+        Assert.True(Active("ContainerBow"));
+        Assert.False(Active("ContainerCharacter"));
     }
 
     [Fact]
