@@ -231,6 +231,30 @@ public class ShopTests : GameTest
     // ---- rules and error paths ----
 
     [Fact]
+    public void DoubledDailyRewardIsPaidOnceEvenWhenTheVideoClosesBeforeItsReward()
+    {
+        MainMenuOn(Day);
+        IronSource.NextVideoClosesBeforeReward = true;
+        Do("button X2Button\nwait 3\ncall DailyRewardController.ButtonGiveDailyReward\nwait 2.5");
+
+        Assert.Equal(1, IronSource.RewardedVideosShown);
+        Assert.Equal(2000, Pref("CoinCount"));
+        Assert.Equal(4, Pref("DiamondCount"));
+        Assert.False(Active("DailyRewardPopup"));
+    }
+
+    [Fact]
+    public void ASkippedVideoPaysTheBaseRewardOnce()
+    {
+        MainMenuOn(Day);
+        IronSource.NextVideoSkipsReward = true;
+        Do("button X2Button\nwait 3");
+
+        Assert.Equal(1000, Pref("CoinCount"));
+        Assert.Equal(2, Pref("DiamondCount"));
+    }
+
+    [Fact]
     public void StreakRewardsStopGrowingAtTheirCapsAndNoTimeServerSkipsThePopup()
     {
         Do($"pref DR_LastDOY {Day.DayOfYear - 1}\npref DR_LastRewardDay 19");
