@@ -200,12 +200,13 @@ public class CampaignTests : GameTest
         Assert.StartsWith(DateTime.Now.Year + ",", EncryptedPlayerPrefs.GetString("Campaign_A_Town1StartTime", ""));
         Assert.Contains("100", Find("AutoColCoinsText").GetComponent<Text>().text);
 
-        Do("button AutoColCoinsOK");
-        Assert.Equal(100, Pref("CoinCount"));
+        Do("button AutoColCoinsX2");
+        Engine.Run(1f);
+        Assert.Equal(200, Pref("CoinCount"));
         Assert.False(Find("AutoColCoinsPopup").activeSelf);
 
         Do("button Town-2");
-        Assert.Equal(200, Pref("CoinCount"));
+        Assert.Equal(300, Pref("CoinCount"));
         Assert.True(Find("Slider2").activeSelf);
         Assert.False(Find("Coin2").activeSelf);
         Assert.StartsWith(DateTime.Now.Year + ",", EncryptedPlayerPrefs.GetString("Campaign_A_Town2StartTime", ""));
