@@ -346,14 +346,16 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void WithoutAnIronSourceVideoAdMobPlaysOneAndTheMusicComesBack()
+    public void AnAutoCollectVideoFromAdMobDoublesTheMapCoins()
     {
         ToMenu();
+        Do("pref Campaign_A_UnlockedLevel 4\npref Campaign_A_Town3StartTime 2020,1,1,0,0,0\npref Campaign_A_AutoCollectLevel3 1");
+        Do("scene CampaignMapA\nwait 2");
         IronSourceEvents.VideoAvailabilityChanged(false);
-        Do("call IronSourceController.ShowRewardedVideo AutoCollectX2");
-        Engine.Run(0.5f);
+        Do("button AutoColCoinsX2\nwait 0.5");
         Assert.Equal(1, RewardBasedVideoAd.Shown);
-        Assert.Equal(0, IronSource.RewardedVideosShown);
+        Assert.Equal(200, EncryptedPlayerPrefs.GetInt("CoinCount", 0));
+        Assert.False(Active("AutoColCoinsPopup"));
         Assert.Equal(0.8f, Music.volume);
     }
 
