@@ -28,8 +28,6 @@ public static partial class SceneTable
             var ready = Inactive(Obj("popupReady", null, tm.gameObject));
             Set(tm, "popupReady", ready);
 
-            // The ad controllers, unless the Managers object already brought them (UITutorial hides the banner).
-            if (!IronSourceController.instance) Obj("AdControllers", null, null, typeof(IronSourceController), typeof(AdmobController));
             var ui = Obj("UITutorial", null, null, typeof(UITutorial)).GetComponent<UITutorial>();
             var pause = Inactive(Obj("pauseScreen", null, ui.gameObject));
             Set(ui, "pauseScreen", pause);

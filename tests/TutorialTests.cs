@@ -39,14 +39,14 @@ public class TutorialTests : GameTest
         Engine.Frame();
     }
 
+    /// <summary>Map A's first level while the tutorial is not finished.</summary>
     void StartTutorial()
     {
         Engine.Run(3.1f);
-        // As map A's first level sets them.
-        InventoryController.instance.CampaignMode = true;
-        InventoryController.instance.CampaignIslandNo = 0;
-        InventoryController.instance.CampaignLevel = 1;
-        Scene("Tutorial");
+        Do("scene CampaignMapA");
+        Engine.Run(0.5f);
+        Do("button Town-1");
+        Engine.Frame();
     }
 
     /// <summary>Runs the tutorial past the pull demo (a release ends it) to the enemy's coming.</summary>
@@ -62,6 +62,7 @@ public class TutorialTests : GameTest
     public void TutorialShowsThePullThenTheEnemyAndUsingTheShieldShowsTheReadyPopup()
     {
         StartTutorial();
+        Assert.Equal("Tutorial", SceneManager.GetActiveScene().name);
         Assert.True(Active("leftHalf"));
         Engine.Run(3.2f);
         Assert.False(Active("popupLeft"));
@@ -143,7 +144,9 @@ public class TutorialTests : GameTest
         Scene("Tutorial");
         Do("call TutorialManager.ShieldUsed");
         Do("button StartRealBattleButton");
+        Engine.Run(1f);
         Assert.Equal("SingleMain", SceneManager.GetActiveScene().name);
+        Assert.True(GameManager.instance && CampaignAManager.instance);
         Assert.Equal(1, EncryptedPlayerPrefs.GetInt("TutorialFinished", 0));
     }
 
