@@ -1,45 +1,15 @@
-using UnityEngine;
-using UnityEngine.UI;
-
 /// <summary>
-/// Campaign of island 2 (map C, levels 31 to 60) in SingleMain: picks each wave of the played level, moves the
-/// level's progress slider with the score and ends the level in victory at its kill goal. All three
-/// island managers sit in SingleMain; only the one of the played island works.
+/// Campaign of island 2 (map C, levels 31 to 60, the same unlocked key as map B): 11 kills win level
+/// 31, one more each level after, up to three enemies a wave; a dragon level is three dragons, one a
+/// wave.
 /// </summary>
-public class CampaignCManager : SingletonBehaviour<CampaignCManager>
+public class CampaignCManager : CampaignManager<CampaignCManager>
 {
-    [SerializeField] private Slider levelSlider;
-    [SerializeField] private GameObject victoryScreen;
-    [SerializeField] private Text victoryText;
+    protected override int IslandNo { get { return 2; } }
 
-    private bool isVictory;
-    private float bat2ManTotal;
+    protected override string UnlockedLevelKey { get { return "CampaignUnlockedLevel"; } }
 
-    #region Getters/Setters
-
-    /// <summary>Bat kills add their Bat2ManRatio here; GameManager scores a man at each whole one.</summary>
-    public float Bat2ManTotal
-    {
-        get { return bat2ManTotal; }
-        set { bat2ManTotal = value; }
-    }
-
-    #endregion
-
-    private void Start()
-    {
-        if (!InventoryController.instance.CampaignMode || InventoryController.instance.CampaignIslandNo != 2)
-        {
-            levelSlider.gameObject.SetActive(false);
-            return;
-        }
-        levelSlider.minValue = 0;
-        levelSlider.maxValue = LevelKills();
-        levelSlider.value = 0;
-    }
-
-    /// <summary>Kills that win a level: 11 on level 31, one more on each level after; 3 dragons on a dragon level.</summary>
-    private int LevelKills()
+    protected override int LevelKills()
     {
         if (InventoryController.instance.DragonLevels.Contains(InventoryController.instance.CampaignLevel))
         {
@@ -48,93 +18,29 @@ public class CampaignCManager : SingletonBehaviour<CampaignCManager>
         return InventoryController.instance.CampaignLevel - 20;
     }
 
-    #region Waves
-
-    /// <summary>
-    /// Spawns the next wave: one enemy at first, then up to three as the kills pass a third and two
-    /// thirds of the goal, never more than the kills still missing. The kinds harden every five
-    /// levels and take turns within the wave. On a dragon level each wave is one dragon.
-    /// </summary>
-    public void InstantiateActiveEnemies(int score)
+    protected override string[] WaveKinds(int level)
     {
-        if (isVictory)
-        {
-            return;
-        }
-        int level = InventoryController.instance.CampaignLevel;
-        int kills = LevelKills();
-        string[] kinds;
         if (InventoryController.instance.DragonLevels.Contains(level))
         {
-            kinds = new string[] { "dragon" };
+            return new string[] { "dragon" };
         }
-        else if (level <= 35)
+        if (level <= 35)
         {
-            kinds = new string[] { "red", "janissary", "bogatyr" };
+            return new string[] { "red", "janissary", "bogatyr" };
         }
-        else if (level <= 40)
+        if (level <= 40)
         {
-            kinds = new string[] { "janissary", "bogatyr", "templar" };
+            return new string[] { "janissary", "bogatyr", "templar" };
         }
-        else if (level <= 45)
+        if (level <= 45)
         {
-            kinds = new string[] { "bogatyr", "templar", "templarBoss" };
+            return new string[] { "bogatyr", "templar", "templarBoss" };
         }
-        else
-        {
-            kinds = new string[] { "templar", "templarBoss", "templarBossBig" };
-        }
-        int maxWave = kinds[0] == "dragon" ? 1 : 3;
-        int wave = Mathf.Min(Mathf.Min(1 + score * 3 / kills, maxWave), kills - score);
-        for (int i = 0; i < wave; i++)
-        {
-            GameManager.instance.InstantiateCampaignEnemy(kinds[(score + i) % kinds.Length]);
-        }
+        return new string[] { "templar", "templarBoss", "templarBossBig" };
     }
 
-    #endregion
-
-    #region Progress
-
-    public void ChangeSliderValue(int score)
+    protected override int MaxWave(int level)
     {
-        levelSlider.maxValue = LevelKills();
-        levelSlider.value = score;
-        if (score >= LevelKills() && !isVictory)
-        {
-            Victory();
-        }
+        return InventoryController.instance.DragonLevels.Contains(level) ? 1 : 3;
     }
-
-    /// <summary>
-    /// Ends the match won: IsGameOver stops the next wave and the player's death, and the victory
-    /// screen offers the coins earned once more for a video (UIMain's victory buttons).
-    /// </summary>
-    private void Victory()
-    {
-        isVictory = true;
-        GameManager.instance.IsGameOver = true;
-        victoryScreen.SetActive(true);
-        victoryText.text = LocalizationManager.Instance.GetText("WATCH_VIDEO_1") + GameManager.instance.CoinsEarned + LocalizationManager.Instance.GetText("WATCH_VIDEO_2");
-        victoryText.font = LocalizationManager.Instance.GetFont();
-    }
-
-    /// <summary>Opens the next town of maps B and C when the highest unlocked level was won, then goes back to the map.</summary>
-    public void LevelPassed()
-    {
-        int level = InventoryController.instance.CampaignLevel;
-        if (level >= EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1))
-        {
-            EncryptedPlayerPrefs.SetInt("CampaignUnlockedLevel", level + 1);
-        }
-        UIMain.instance.Back2CampaignMap();
-    }
-
-    public void GiveX2CoinsAfterUnityAd()
-    {
-        GameManager.instance.CoinAdd(GameManager.instance.CoinsEarned);
-        LevelPassed();
-    }
-
-    #endregion
 }
