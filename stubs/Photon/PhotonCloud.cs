@@ -47,6 +47,51 @@ public static class PhotonCloud
         return r;
     }
 
+    /// <summary>
+    /// A Facebook friend (added to FB.StandIn too) online in chat who answers an invitation by
+    /// itself on its next frame: accepting joins the invitation's room, declining answers
+    /// "decline,". For the host, whose commands cannot play the friend's side.
+    /// </summary>
+    public static void AddAnsweringFriend(string id, string name, bool accepts)
+    {
+        Facebook.Unity.FB.StandIn.AddFriend(id, name);
+        new AnsweringFriend(AddRemotePlayer(id), id, accepts).Tick();
+    }
+
+    sealed class AnsweringFriend : ExitGames.Client.Photon.Chat.IChatClientListener
+    {
+        readonly RemotePlayer player;
+        readonly bool accepts;
+        readonly ExitGames.Client.Photon.Chat.ChatClient chat;
+
+        internal AnsweringFriend(RemotePlayer player, string id, bool accepts)
+        {
+            this.player = player;
+            this.accepts = accepts;
+            chat = new ExitGames.Client.Photon.Chat.ChatClient(this);
+            chat.Connect(PhotonNetwork.PhotonServerSettings.ChatAppID, "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues { UserId = id });
+        }
+
+        internal void Tick() { chat.Service(); EngineLoop.Later(Tick); }
+
+        public void OnPrivateMessage(string sender, object message, string channelName)
+        {
+            string text = message as string;
+            if (sender == chat.UserId || text == null || !text.StartsWith("invite,")) return;
+            if (accepts) player.JoinRoom(text.Substring("invite,".Length));
+            else chat.SendPrivateMessage(sender, "decline,", true);
+        }
+
+        public void OnConnected() { chat.SetOnlineStatus(ExitGames.Client.Photon.Chat.ChatUserStatus.Online); }
+        public void DebugReturn(ExitGames.Client.Photon.DebugLevel level, string message) { }
+        public void OnDisconnected() { }
+        public void OnChatStateChange(ExitGames.Client.Photon.Chat.ChatState state) { }
+        public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+        public void OnSubscribed(string[] channels, bool[] results) { }
+        public void OnUnsubscribed(string[] channels) { }
+        public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+    }
+
     /// <summary>Every room on the server.</summary>
     public static IReadOnlyList<Room> Rooms => rooms;
     /// <summary>The RPCs the local client sent to other players, in order.</summary>
