@@ -71,6 +71,7 @@ public static class Host
                 case "tree": foreach (var g in Engine.SceneObjects.Where(g => g.transform.parent == null)) Tree(g.transform, ""); break;
                 case "prefs": foreach (var k in words.Skip(1)) Print(k + " = " + EncryptedPlayerPrefs.GetString(k, "(none)")); break;
                 case "pref": EncryptedPlayerPrefs.SetString(words[1], string.Join(" ", words.Skip(2))); break;
+                case "remote": Remote(words[1], words[2], words.Skip(3).ToArray()); Engine.Frame(); break;
                 default: Print("unknown command: " + words[0]); break;
             }
         }
@@ -133,8 +134,51 @@ public static class Host
         if (method.ReturnType != typeof(void) && !(result is IEnumerator)) Print(target + " = " + Format(result));
     }
 
+    /// <summary>
+    /// Plays another player on the Photon stand-in: connect, create/join/random (a room), leave,
+    /// rpc METHOD ARGS (to the scene's [PunRPC] method of that name, each argument read as its
+    /// parameter's type), serialize OBJECT TYPE:VALUE... (to that object's view), and sent (prints
+    /// the RPCs and serialized values the game sent since the last time).
+    /// </summary>
+    static void Remote(string name, string action, string[] args)
+    {
+        var player = action == "connect" ? PhotonCloud.AddRemotePlayer(name)
+            : PhotonCloud.remotes.FirstOrDefault(r => r.Player.NickName == name) ?? throw new ArgumentException("no remote player " + name);
+        switch (action)
+        {
+            case "connect": break;
+            case "create": Print("created = " + player.CreateRoom(args.FirstOrDefault(), new RoomOptions { IsVisible = true, MaxPlayers = 2 })); break;
+            case "join": Print("joined = " + player.JoinRoom(args[0])); break;
+            case "random": Print("joined = " + player.JoinRandomRoom()); break;
+            case "leave": player.LeaveRoom(); break;
+            case "rpc":
+                var method = Engine.SceneObjects.SelectMany(g => g.GetComponents<MonoBehaviour>())
+                    .SelectMany(m => m.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    .FirstOrDefault(m => m.Name == args[0] && m.IsDefined(typeof(PunRPC), true)
+                        && m.GetParameters().Count(p => p.ParameterType != typeof(PhotonMessageInfo)) == args.Length - 1)
+                    ?? throw new ArgumentException("no [PunRPC] " + args[0] + " with " + (args.Length - 1) + " arguments in the scene");
+                player.RpcToScene(args[0], method.GetParameters().Take(args.Length - 1).Select((p, i) => Parse(args[i + 1], p.ParameterType)).ToArray());
+                break;
+            case "serialize":
+                player.Serialize(Need(args[0]).GetComponent<PhotonView>().viewID, args.Skip(1)
+                    .Select(a => a.Split(new[] { ':' }, 2)).Select(a => Parse(a[1], Type.GetType("System." + a[0], true))).ToArray());
+                break;
+            case "sent":
+                foreach (var rpc in PhotonCloud.sent.Skip(sentShown)) Print("rpc " + rpc.Method + " " + Format(rpc.Args));
+                foreach (var w in PhotonCloud.written.Skip(writtenShown)) Print("serialized " + Format(w.Values));
+                sentShown = PhotonCloud.sent.Count;
+                writtenShown = PhotonCloud.written.Count;
+                break;
+            default: throw new ArgumentException("unknown remote action " + action);
+        }
+    }
+
+    static int sentShown, writtenShown;
+
     static object Parse(string s, Type t)
     {
+        if (t == typeof(Vector3)) { var v = s.Split(',').Select(x => float.Parse(x, Inv)).ToArray(); return new Vector3(v[0], v[1], v[2]); }
+        if (t.IsArray) return s.Split(',').Select(x => Parse(x, t.GetElementType())).Aggregate(new ArrayList(), (l, x) => { l.Add(x); return l; }).ToArray(t.GetElementType());
         if (t.IsEnum) return int.TryParse(s, out int n) ? Enum.ToObject(t, n) : Enum.Parse(t, s, true);
         if (t == typeof(string)) return s;
         return Convert.ChangeType(s, t, Inv);
