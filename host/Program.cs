@@ -178,7 +178,13 @@ public static class Host
     static object Parse(string s, Type t)
     {
         if (t == typeof(Vector3)) { var v = s.Split(',').Select(x => float.Parse(x, Inv)).ToArray(); return new Vector3(v[0], v[1], v[2]); }
-        if (t.IsArray) return s.Split(',').Select(x => Parse(x, t.GetElementType())).Aggregate(new ArrayList(), (l, x) => { l.Add(x); return l; }).ToArray(t.GetElementType());
+        if (t.IsArray)
+        {
+            var parts = s.Split(',');
+            var array = Array.CreateInstance(t.GetElementType(), parts.Length);
+            for (int i = 0; i < parts.Length; i++) array.SetValue(Parse(parts[i], t.GetElementType()), i);
+            return array;
+        }
         if (t.IsEnum) return int.TryParse(s, out int n) ? Enum.ToObject(t, n) : Enum.Parse(t, s, true);
         if (t == typeof(string)) return s;
         return Convert.ChangeType(s, t, Inv);

@@ -321,22 +321,27 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         {
             RewardUser();
         }
-        else if (rewardedResult == RewardedResult.Revive)
+        else if (rewardedResult == RewardedResult.Revive || rewardedResult == RewardedResult.DailyRewardX2)
         {
-            StartCoroutine(_GameOverIfNotRewarded());
-        }
-        else if (rewardedResult == RewardedResult.DailyRewardX2)
-        {
-            StartCoroutine(_GiveDailyRewardIfNotRewarded());
+            StartCoroutine(_NotRewarded());
         }
     }
 
-    // The rewarded event may still follow the closed one: the base daily reward is paid only if it
-    // has not come after a short wait, so the doubled one is not paid on top of it.
-    private IEnumerator _GiveDailyRewardIfNotRewarded()
+    // The rewarded event may still follow the closed one, so a video without it counts as unrewarded
+    // only after a short wait: the base daily reward is paid (not on top of the doubled one), and a
+    // revive, whose continue screen is gone, leaves the player on the game-over screen.
+    private IEnumerator _NotRewarded()
     {
         yield return new WaitForSecondsRealtime(1f);
-        if (!isRewardedVideoWatched)
+        if (isRewardedVideoWatched)
+        {
+            yield break;
+        }
+        if (rewardedResult == RewardedResult.Revive)
+        {
+            SingletonBehaviour<GameManager>.instance.GameOverScreenShow();
+        }
+        else
         {
             SingletonBehaviour<DailyRewardController>.instance.GiveRewardAfterVideoCancelled();
         }
@@ -398,17 +403,6 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
         else if(rewardedResult != RewardedResult.DailyRewardX2)
         {
             SingletonBehaviour<AdmobController>.instance.ShowRewardBasedVideo();
-        }
-    }
-
-    // The continue screen is gone while a revive video plays: one that ends without its reward
-    // (unless the reward follows the close shortly) leaves the player on the game-over screen.
-    private IEnumerator _GameOverIfNotRewarded()
-    {
-        yield return new WaitForSecondsRealtime(1f);
-        if (!isRewardedVideoWatched)
-        {
-            SingletonBehaviour<GameManager>.instance.GameOverScreenShow();
         }
     }
 
