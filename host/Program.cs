@@ -199,24 +199,37 @@ public static class Host
         b.onClick.Invoke();
     }
 
+    /// <summary>Prints TYPE.MEMBER[.MEMBER...]: a member of the live component, then members of that value.</summary>
     static void Show(string target)
     {
-        int dot = target.LastIndexOf('.');
-        var type = FindType(target.Substring(0, dot));
-        string name = target.Substring(dot + 1);
+        var parts = target.Split('.');
+        int n = parts.Length - 1;
+        while (n > 1 && TypeOrNull(string.Join(".", parts.Take(n))) == null) n--;
+        object value = Member(FindType(string.Join(".", parts.Take(n))), null, parts[n], true);
+        for (int i = n + 1; i < parts.Length; i++)
+            value = Member((value ?? throw new ArgumentException(string.Join(".", parts.Take(i)) + " is null")).GetType(), value, parts[i], false);
+        Print(target + " = " + Format(value));
+    }
+
+    static Type TypeOrNull(string name)
+    {
+        try { return FindType(name); } catch (ArgumentException) { return null; }
+    }
+
+    /// <summary>A field or property (private too) of owner; of the live component of type when live.</summary>
+    static object Member(Type type, object owner, string name, bool live)
+    {
         const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        object owner = null;
         for (var t = type; t != null; t = t.BaseType)
         {
             var f = t.GetField(name, all | BindingFlags.DeclaredOnly);
             var p = f == null ? t.GetProperty(name, all | BindingFlags.DeclaredOnly) : null;
             if (f == null && p == null) continue;
             bool isStatic = f != null ? f.IsStatic : p.GetMethod.IsStatic;
-            if (!isStatic) owner = Live(type);
-            Print(target + " = " + Format(f != null ? f.GetValue(owner) : p.GetValue(owner)));
-            return;
+            if (live && !isStatic) owner = Live(type);
+            return f != null ? f.GetValue(isStatic ? null : owner) : p.GetValue(isStatic ? null : owner);
         }
-        throw new ArgumentException("no member " + target);
+        throw new ArgumentException("no member " + type.Name + "." + name);
     }
 
     static string Format(object v)

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public static partial class SceneTable
 {
-    /// <summary>The main menu's service objects: diamonds, the "don't like ads" popup, the diamond store, the own ad, offers, leaderboard, texts.</summary>
+    /// <summary>The main menu's service objects: diamonds, the play button and the music and sound switches, the "don't like ads" popup, the diamond store, the own ad, offers, leaderboard, texts.</summary>
     static partial void ServiceScenes()
     {
         arraySizes["IAPPanelScript.packOffers"] = 6;
@@ -13,6 +13,9 @@ public static partial class SceneTable
             var canvas = GameObject.Find("Canvas") ?? Obj("Canvas", "Canvas");
             var menu = Obj("UIMainMenu", null, canvas, typeof(UIMainMenu)).GetComponent<UIMainMenu>();
             Set(menu, "diamondsText", Obj("DiamondsText", null, canvas, typeof(Text)).GetComponent<Text>());
+            OnClick(Obj("PlayButton", null, canvas), menu.ButtonPlay);
+            OnClick(Obj("MusicButton", null, canvas), menu.ButtonMusic);
+            OnClick(Obj("SoundButton", null, canvas), menu.ButtonSound);
 
             // The diamond store: its diamonds, one offer badge and one buy button per pack.
             var iap = Inactive(Obj("IAPPanel", "IAPPanel", canvas, typeof(IAPPanelScript)));

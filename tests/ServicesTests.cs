@@ -115,6 +115,45 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
+    public void PlayStartsTheEndlessGameAfterItsInterstitialEvenAfterACampaignLevelAndTheTutorialFirst()
+    {
+        FirebaseRemoteConfig.SetServerValue("Interstitial_Single_Time_Interval_android", 0);
+        Do("pref ShowAd 1\npref TutorialFinished 1");
+        ToMenu();
+        Do("scene CampaignMapA\nwait 0.5\nbutton Town-1\nwait 0.5\nscene MainMenu\nwait 2");
+        Assert.True(InventoryController.instance.CampaignMode);
+
+        Do("button PlayButton");
+        Assert.Equal(1, IronSource.InterstitialsShown);
+        Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Do("wait 1");
+        Assert.Equal("SingleMain", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.False(InventoryController.instance.CampaignMode);
+
+        Do("pref ShowAd 0\npref TutorialFinished 0\nscene MainMenu\nwait 0.5\nbutton PlayButton");
+        Assert.Equal("Tutorial", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(1, IronSource.InterstitialsShown);
+    }
+
+    [Fact]
+    public void TheMusicAndSoundSwitchesFlipTheirSettingAtOnce()
+    {
+        ToMenu();
+        Do("button MusicButton");
+        Assert.Equal(0, EncryptedPlayerPrefs.GetInt("MusicOn", 1));
+        Assert.Equal(0f, Music.volume);
+        Do("button MusicButton");
+        Assert.Equal(1, EncryptedPlayerPrefs.GetInt("MusicOn", 1));
+        Assert.Equal(0.8f, Music.volume);
+
+        Do("button SoundButton");
+        Assert.Equal(0, EncryptedPlayerPrefs.GetInt("SFXOn", 1));
+        int played = Field<AudioSource>(SoundController.instance, "source").playCount;
+        Do("call UIMainMenu.DiamondAdd 5");
+        Assert.Equal(played, Field<AudioSource>(SoundController.instance, "source").playCount);
+    }
+
+    [Fact]
     public void ADiamondPackIsAddedOnlyWhenTheStorePaysAndThenAdsAreOff()
     {
         GameOfWhales.AddOffer(new SpecialOffer("offer1", "500diamonds", 1f, 2f, DateTime.UtcNow.AddHours(1)));
