@@ -120,7 +120,9 @@ public static partial class SceneTable
 
         var cont = Inactive(Obj("ContinueScreen", null, canvas));
         Set(gm, "continueScreen", cont);
-        Set(gm, "continueSlider", Obj("ContinueSlider", null, cont, typeof(Slider)).GetComponent<Slider>());
+        var countdown = Obj("ContinueSlider", null, cont, typeof(Slider)).GetComponent<Slider>();
+        countdown.maxValue = 3f; // the 3 s that ContinueScreenActivate counts down
+        Set(gm, "continueSlider", countdown);
         Set(gm, "continueVideoAdButton", BattleButton("ContinueVideoButton", cont, ui.ButtonContinueScreenVideoAd));
         var pay = BattleButton("ContinueCoinButton", cont, ui.ButtonContinueScreenPayCoin);
         Set(gm, "continuePayCoinButton", pay);

@@ -2165,17 +2165,20 @@ public class GameManager : SingletonBehaviour<GameManager>
         EncryptedPlayerPrefs.SetInt("StatePlayerHealth", playerHealth);
         EncryptedPlayerPrefs.SetInt("StateCoinsEarned", coinsEarned);
         EncryptedPlayerPrefs.SetFloat("StateContCnt", continueCnt);
+        int eCnt = 0;
         for (int i = 0; i < activeEnemies.Count; i++)
         {
-            // Entries are stored by position in the list and read back in that order, so the first
-            // saved enemy gets the first spawn point. Enemies already killed are skipped.
+            // Entries are stored in list order and read back in that order, so the first saved
+            // enemy gets the first spawn point. Enemies already killed are skipped; eCnt keeps the
+            // saved keys numbered with no gaps.
             if (activeEnemies[i])
             {
                 int sPI = activeEnemies[i].GetComponent<EnemyBehaviour>().SpawnPointIndex;
-                EncryptedPlayerPrefs.SetInt("StateEnemy" + i + "SPI", sPI);
+                EncryptedPlayerPrefs.SetInt("StateEnemy" + eCnt + "SPI", sPI);
+                eCnt++;
             }
         }
-        EncryptedPlayerPrefs.SetInt("StateNumOfEnemies", activeEnemies.Count);
+        EncryptedPlayerPrefs.SetInt("StateNumOfEnemies", eCnt);
         GameObject[] eas = GameObject.FindGameObjectsWithTag("EnemyArrow");
         Debug.Log("eas length:  " + eas.Length);
         int eaCnt = 0;
@@ -2250,16 +2253,18 @@ public class GameManager : SingletonBehaviour<GameManager>
         EncryptedPlayerPrefs.SetInt("StateCampaignPlayerHealth", playerHealth);
         EncryptedPlayerPrefs.SetInt("StateCampaignCoinsEarned", coinsEarned);
         EncryptedPlayerPrefs.SetFloat("StateCampaignContCnt", continueCnt);
+        int eCnt = 0;
         for (int i = 0; i < activeEnemies.Count; i++)
         {
             if (activeEnemies[i] && activeEnemies[i].GetComponent<EnemyBehaviour>())
             {
                 int sPI = activeEnemies[i].GetComponent<EnemyBehaviour>().SpawnPointIndex; 
-                EncryptedPlayerPrefs.SetInt("StateCampaignEnemy" + i + "SPI", sPI);
+                EncryptedPlayerPrefs.SetInt("StateCampaignEnemy" + eCnt + "SPI", sPI);
+                eCnt++;
             }
         }
 
-        EncryptedPlayerPrefs.SetInt("StateCampaignNumOfEnemies", activeEnemies.Count);
+        EncryptedPlayerPrefs.SetInt("StateCampaignNumOfEnemies", eCnt);
         GameObject[] eae = GameObject.FindGameObjectsWithTag("EnemyArrow");
         Debug.Log("eas length:  " + eae.Length);
         int eaCnt = 0;

@@ -270,13 +270,17 @@ public class BattleTests : GameTest
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1, Pref("StateReturn"));
         Assert.Equal(26, Pref("StateScore"));
+        Assert.Equal(1, Pref("StateNumOfEnemies"));
+        Assert.Equal(1, Pref("StateEnemy0SPI"));
         int flying = Pref("StateNumOfEnemyArrows");
         Assert.True(flying > 0);
 
         Do("scene SingleMain");
         Engine.Run(3.2f);
         Assert.Equal(26, Score);
-        Assert.Contains(1, UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Select(e => e.SpawnPointIndex));
+        var points = UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Select(e => e.SpawnPointIndex).ToList();
+        Assert.Equal(1, points[0]);
+        Assert.Equal(points.Count, points.Distinct().Count());
         Assert.Equal(flying, UnityEngine.Object.FindObjectsOfType<EnemyArrowMovement>().Count(a => a.isThrown));
     }
 
@@ -369,7 +373,9 @@ public class BattleTests : GameTest
         Die();
         Assert.False(Find("ContinueVideoButton").activeSelf);
         Assert.Equal("1000", Find("ContinuePriceText").GetComponent<Text>().text);
-        Engine.Run(3.1f);
+        Engine.Run(2.5f);
+        Assert.True(Find("ContinueScreen").activeSelf);
+        Engine.Run(0.6f);
         Assert.True(Find("GameOverScreen").activeSelf);
         Assert.Equal("Total kills: 0", Find("TotalKillsText").GetComponent<Text>().text);
         Assert.Equal("Highscore: 7", Find("HighScoreText").GetComponent<Text>().text);
