@@ -169,6 +169,18 @@ public static partial class SceneTable
         BattleButton("OfferArrowButton", offer, ui.ButtonInGameArrowWatchVideo);
         BattleButton("OfferShieldButton", offer, ui.ButtonInGameShieldWatchVideo);
         BattleButton("OfferCloseButton", offer, ui.ButtonInGameOfferScreenX);
+        Set(ui, "iAPPanel", DiamondStore(canvas, ui.ButtonIAPDone));
+        var dontLike = Inactive(Obj("DontLikeAdsPopup", null, canvas));
+        Set(ui, "dontLikeAdsPopup", dontLike);
+        BattleButton("DontLikeAdsOkButton", dontLike, ui.ButtonDontLikeAdsOk);
+        var back = Inactive(Obj("CampBack2MapScreen", null, canvas));
+        Set(ui, "campBack2MapScreen", back);
+        BattleButton("CampBack2MapYesButton", back, ui.ButtonCampBack2MapYes);
+        BattleButton("CampBack2MapNoButton", back, ui.ButtonCampBack2MapNo);
+        var lost = Inactive(Obj("ProgressLostScreen", null, canvas));
+        Set(ui, "campFigtAgainProgressLostScreen", lost);
+        BattleButton("ProgressLostYesButton", lost, ui.ButtonCampFightAgainProgressLostYes);
+        BattleButton("ProgressLostNoButton", lost, ui.ButtonCampFightAgainProgressLostNo);
         var potion = Inactive(Obj("InGamePotionScreen", null, canvas));
         Set(ui, "inGamePotionScreen", potion);
         BattleButton("PotionVideoButton", potion, ui.ButtonInGamePotionWatchVideo);

@@ -76,9 +76,7 @@ public static partial class SceneTable
         CampaignButton(auto, "AutoColCoinsX2", map, "ButtonAutoColCoinsPopupCollectX2");
         Set(map, "coinText", Obj("CoinText", null, canvas, typeof(Text)).GetComponent<Text>());
         Set(map, "diamondsText", Obj("DiamondsText", null, canvas, typeof(Text)).GetComponent<Text>());
-        var iap = Inactive(Obj("IAPPanel", "IAPPanel", canvas, typeof(IAPPanelScript)));
-        Set(map, "iAPPanel", iap);
-        CampaignButton(iap, "IAPDone", map, "ButtonIAPDone");
+        Set(map, "iAPPanel", DiamondStore(canvas, CampaignCall(map, "ButtonIAPDone")));
         return map;
     }
 

@@ -67,7 +67,7 @@ public static partial class SceneTable
             var so = Obj("SOIndicator", null, ui, typeof(SOIndicatorController));
             foreach (var f in new[] { "char", "bow", "helmet", "armor", "arrow", "shield", "item" })
                 Set(so.GetComponent<SOIndicatorController>(), f + "IndicatorText", Obj(f + "IndicatorText", null, Obj(f + "Indicator", null, so), typeof(Text)).GetComponent<Text>());
-            Set(shop, "iAPPanel", ShopIapPanel(ui, shop.ButtonIAPDone));
+            Set(shop, "iAPPanel", DiamondStore(ui, shop.ButtonIAPDone));
             Set(shop, "diamonds4CoinsPopup", ShopDiamondsPopup(ui, shop.ButtonDiamond4CoinsPopupYes, shop.ButtonDiamond4CoinsPopupCross));
             ShopButton("Home", ui, shop.ButtonHome);
         });
@@ -127,7 +127,7 @@ public static partial class SceneTable
             Set(profile, "ownedItemImages", owned);
             Set(profile, "currentItemImages", current);
             Set(profile, "itemAddButtons", adds);
-            Set(profile, "iAPPanel", ShopIapPanel(ui, profile.ButtonIAPDone));
+            Set(profile, "iAPPanel", DiamondStore(ui, profile.ButtonIAPDone));
             Set(profile, "diamonds4CoinsPopup", ShopDiamondsPopup(ui, profile.ButtonDiamond4CoinsPopupYes, profile.ButtonDiamond4CoinsPopupCross));
             ShopButton("Home", ui, profile.ButtonHome);
         });
@@ -151,18 +151,6 @@ public static partial class SceneTable
         var go = Obj(name, null, parent, typeof(Image), typeof(Button));
         go.GetComponent<Button>().onClick.AddListener(click);
         return go;
-    }
-
-    /// <summary>The diamond store panel (tagged IAPPanel), closed.</summary>
-    static GameObject ShopIapPanel(GameObject parent, UnityAction done)
-    {
-        var panel = Inactive(Obj("IAPPanel", "IAPPanel", parent, typeof(IAPPanelScript)));
-        ShopButton("IAPDone", panel, done);
-        // One offer badge per diamond pack, its child "AmountText" showing the diamonds with the offer.
-        var offers = new GameObject[6];
-        for (int i = 0; i < 6; i++) Obj("AmountText", null, offers[i] = Inactive(Obj("PackOffer" + i, null, panel)), typeof(Text));
-        Set(panel.GetComponent<IAPPanelScript>(), "packOffers", offers);
-        return panel;
     }
 
     /// <summary>The diamonds-for-coins popup, closed; its "Button/Text" shows the diamonds asked.</summary>

@@ -214,9 +214,8 @@ public class ArrowMovementTraining : MonoBehaviour
                     {
                         trajectorySpeed = Vector3.Distance(touchStartPos, touchEndPos) * 20.0f;
 
-                        // This is checked only here: Chukonu always shows full pull and a
-                        // full-speed path.
-                        if(InventoryController.instance.TryBow == BowType.Chukonu)
+                        // Chukonu always shows full pull and a full-speed path.
+                        if(TrainingManager.instance.CurrentBow == BowType.Chukonu)
                         {
                             trajectorySpeed = maxSpeed + 1.0f;
                         }
@@ -400,11 +399,11 @@ public class ArrowMovementTraining : MonoBehaviour
             rigidBody.AddForce(_dir * mag, ForceMode2D.Force);
         }
 
-        if(InventoryController.instance.CurrentArrow == ArrowType.Standard)
+        if(TrainingManager.instance.CurrentArrow == ArrowType.Standard)
         {
             SoundController.instance.PlayArrowThrowSound(0.0f);
         }
-        else if (InventoryController.instance.CurrentArrow == ArrowType.Flamed)
+        else if (TrainingManager.instance.CurrentArrow == ArrowType.Flamed)
         {
             SoundController.instance.PlayArrowThrowFlamedSound(0.0f);
         }

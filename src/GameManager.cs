@@ -307,8 +307,9 @@ public class GameManager : SingletonBehaviour<GameManager>
             int unluckedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
             int currLevel = InventoryController.instance.CampaignLevel;
             // A campaign save is resumed only for the highest unlocked level, and only when that
-            // is the level being played. Any other level starts fresh.
-            if (savedLevel == unluckedLevel && savedLevel == currLevel)
+            // is the level and the island being played. Any other level starts fresh.
+            if (savedLevel == unluckedLevel && savedLevel == currLevel &&
+                EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == InventoryController.instance.CampaignIslandNo)
             {
                 LoadStateCampaign();
                 StartCoroutine(_Anim321());

@@ -156,9 +156,9 @@ public class UIMain : SingletonBehaviour<UIMain>
         }
         else
         {
-            // After game over on the highest unlocked level, StateCampaignLevel -1 clears the
-            // saved campaign state so it is not resumed.
-            if(campaignLevel == campaignUslocked)
+            // After game over on the highest unlocked level of the saved island, StateCampaignLevel
+            // -1 clears the saved campaign state so it is not resumed.
+            if(campaignLevel == campaignUslocked && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
             {
                 EncryptedPlayerPrefs.SetInt("StateCampaignLevel", -1);
                 ButtonHome();
@@ -177,7 +177,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
         if(SingletonBehaviour<GameManager>.instance.IsGameOver)
         {
-            if(campaignLevel == campaignUslocked)
+            if(campaignLevel == campaignUslocked && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
             {
                 EncryptedPlayerPrefs.SetInt("StateCampaignLevel", -1);
             }
@@ -327,6 +327,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         // The level is recorded before SaveStateCampaign runs, so the map can find the saved match
         // for this level.
         EncryptedPlayerPrefs.SetInt("StateCampaignLevel", SingletonBehaviour<InventoryController>.instance.CampaignLevel);
+        EncryptedPlayerPrefs.SetInt("StateCampaignIsland", SingletonBehaviour<InventoryController>.instance.CampaignIslandNo);
         SingletonBehaviour<GameManager>.instance.SaveStateCampaign();
         SingletonBehaviour<SoundController>.instance.PlayButtonClickSound();
         Back2CampaignMap();

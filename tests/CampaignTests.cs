@@ -142,20 +142,28 @@ public class CampaignTests : GameTest
     }
 
     [Fact]
-    public void LeavingTheHighestLevelSavesItAndItsNextStartResumes()
+    public void LeavingTheHighestLevelSavesItAndItsNextStartResumesOnItsIslandOnly()
     {
-        PlayTown("CampaignMapB", 4, "pref CampaignUnlockedLevel 4");
+        PlayTown("CampaignMapB", 4, "pref CampaignUnlockedLevel 4\npref Campaign_A_UnlockedLevel 4");
         KillWave();
         KillWave();
         Do("key Escape");
         Assert.True(UIMain.instance.CampBack2MapScreen.activeSelf);
-        Do("call UIMain.ButtonCampBack2MapYes");
+        Do("button CampBack2MapNoButton");
+        Assert.Equal(1f, Time.timeScale);
+        Do("key Escape\nbutton CampBack2MapYesButton");
         Engine.Run(0.5f);
         Assert.Equal("CampaignMapB", Scene());
         Assert.Equal(4, Pref("StateCampaignLevel"));
         Assert.Equal(2, Pref("StateCampaignScore"));
 
-        Do("button Town-4");
+        // Level 4 of another island starts fresh, and its game over leaves the save.
+        Do("scene CampaignMapA\nwait 0.5\nbutton Town-4\nwait 1");
+        Assert.Equal(0f, Progress("A"));
+        Do("call GameManager.GameOverScreenShow");
+        Assert.Equal(4, Pref("StateCampaignLevel"));
+
+        Do("scene CampaignMapB\nwait 0.5\nbutton Town-4");
         Engine.Run(1f);
         Assert.Equal(2f, Progress("B"));
 
@@ -164,6 +172,9 @@ public class CampaignTests : GameTest
         Do("key Escape");
         Assert.True(UIMain.instance.CampFigtAgainProgressLostScreen.activeSelf);
         Assert.False(UIMain.instance.CampBack2MapScreen.activeSelf);
+        Do("button ProgressLostYesButton");
+        Engine.Run(0.5f);
+        Assert.Equal("CampaignMapB", Scene());
     }
 
     [Fact]
@@ -298,7 +309,7 @@ public class CampaignTests : GameTest
     [Fact]
     public void AWaveNeverHoldsMoreEnemiesThanTheKillsStillMissing()
     {
-        PlayTown("CampaignMapA", 16, "pref Campaign_A_UnlockedLevel 16\npref StateCampaignLevel 16\npref StateCampaignScore 20");
+        PlayTown("CampaignMapA", 16, "pref Campaign_A_UnlockedLevel 16\npref StateCampaignLevel 16\npref StateCampaignIsland 0\npref StateCampaignScore 20");
         Engine.Run(3f);
         Assert.Equal(20f, Progress("A"));
         Assert.Single(Enemies());

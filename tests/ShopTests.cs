@@ -59,7 +59,7 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void ShortOfCoinsPaysDiamondsAtOnePer250AndShortOfDiamondsOpensTheStore()
+    public void ShortOfCoinsPaysDiamondsAtOnePer250AndShortOfDiamondsOpensTheStoreThatSellsOnlyWhenPaid()
     {
         Open("Shop", "pref CoinCount 9999\npref DiamondCount 50");
         Do("button TabBow\nbutton BuyBow3");
@@ -77,6 +77,15 @@ public class ShopTests : GameTest
         Assert.True(Active("IAPPanel"));
         Assert.DoesNotContain(CharacterType.Bogatyr, Inventory.OwnedCharacters);
         Assert.Equal(10, Pref("DiamondCount"));
+
+        Do("button IAPPanel/Buy90Button\nwait 0.1");
+        Assert.Equal(10, Pref("DiamondCount"));
+        UnityEngine.Purchasing.UnityPurchasing.StorePays = true;
+        Do("button IAPPanel/Buy90Button\nwait 0.1");
+        Assert.Equal(100, Pref("DiamondCount"));
+        Assert.Equal("100", Text("IAPPanel/DiamondText"));
+        Do("button IAPDone");
+        Assert.False(Active("IAPPanel"));
     }
 
     [Fact]
@@ -204,6 +213,7 @@ public class ShopTests : GameTest
     {
         MainMenuOn(Day);
         Assert.True(Active("DailyRewardPopup"));
+        Assert.Equal("DAY 1", Text("dayTexts0"));
         Assert.Equal(new[] { "1000", "2", "2000", "3" }, new[] { Text("coinRewardTexts0"), Text("diamondRewardTexts0"), Text("coinRewardTexts1"), Text("diamondRewardTexts1") });
         Do("button CollectButton\nwait 2.5");
         Assert.False(Active("DailyRewardPopup"));

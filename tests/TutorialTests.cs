@@ -191,6 +191,12 @@ public class TutorialTests : GameTest
         Assert.Equal("Shop", SceneManager.GetActiveScene().name);
         Assert.True(Active("ContainerBow"));
         Assert.False(Active("ContainerCharacter"));
+
+        // The equipped Chukonu pulls at full strength while an arrow is tried.
+        Do("pref DiamondCount 40\nbutton TabBow\nbutton BuyBow8\nbutton TabArrow\nbutton TryArrow2");
+        Engine.Run(1.2f);
+        Do("press -3 -3\ndrag -3.2 -3.1");
+        Assert.NotNull(Host.Find("PlayerBow4"));
     }
 
     [Fact]
