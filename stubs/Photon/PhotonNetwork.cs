@@ -106,6 +106,8 @@ public static class PhotonNetwork
     public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
     public static float BackgroundTimeout = 60f;
+    /// <summary>On reaching the master server (connect, leaving a room) the client goes on into the lobby.</summary>
+    public static bool autoJoinLobby = true;
     /// <summary>Null until the first FindFriends answer arrives.</summary>
     public static List<FriendInfo> Friends { get; private set; }
 
@@ -117,7 +119,7 @@ public static class PhotonNetwork
         inbox.Clear(); dispatchScheduled = false; queueRunning = true;
         PhotonServerSettings = new ServerSettings();
         player = new PhotonPlayer("", true);
-        sendRate = 20; sendRateOnSerialize = 10; BackgroundTimeout = 60f; Friends = null;
+        sendRate = 20; sendRateOnSerialize = 10; BackgroundTimeout = 60f; autoJoinLobby = true; Friends = null;
     }
 
     public static string playerName { get => player.NickName; set => player.NickName = value ?? ""; }
@@ -143,7 +145,7 @@ public static class PhotonNetwork
     public static bool ConnectUsingSettings(string gameVersion)
     {
         if (connected || busy) { Debug.LogWarning("ConnectUsingSettings() failed: the client is already connected or connecting."); return false; }
-        return Op(() => { state = State.Connected; Send("OnConnectedToMaster"); });
+        return Op(OnMasterServer);
     }
 
     public static void Disconnect()
@@ -188,7 +190,7 @@ public static class PhotonNetwork
         inbox.Clear();
         state = State.Connected;
         Send("OnLeftRoom");
-        Send("OnConnectedToMaster");
+        OnMasterServer();
     });
 
     /// <summary>Lobby list: the visible rooms, as snapshots (empty outside the lobby).</summary>
@@ -215,6 +217,13 @@ public static class PhotonNetwork
         if (!busy && states.Contains(state)) return true;
         Debug.LogError("Operation not allowed now: the client is " + (busy ? "busy with another operation" : state.ToString()) + ".");
         return false;
+    }
+
+    /// <summary>As PUN on the master server: into the lobby with autoJoinLobby, else OnConnectedToMaster.</summary>
+    static void OnMasterServer()
+    {
+        state = autoJoinLobby ? State.InLobby : State.Connected;
+        Send(autoJoinLobby ? "OnJoinedLobby" : "OnConnectedToMaster");
     }
 
     static bool OnMaster(Action complete) => Ready(State.Connected, State.InLobby) && Op(complete);

@@ -22,6 +22,8 @@ namespace UnityEngine
         internal static readonly List<Action> resetHooks = new List<Action>();
         internal static int buildingPrefab;
         internal static int deferAwake;
+        /// <summary>While a scene, a prefab or a clone is being built, before any of its scripts runs.</summary>
+        internal static bool Building => deferAwake > 0 || buildingPrefab > 0;
         internal static string pendingScene;
 
         class InvokeEntry { public MonoBehaviour owner; public string name; public float due; public float rate; }
@@ -429,6 +431,7 @@ namespace UnityEngine
             {
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
+                case Events.UnityEventBase e: return e.CloneForInstance();
                 case Array a:
                     var na = (Array)a.Clone();
                     for (int i = 0; i < na.Length; i++) na.SetValue(Remap(na.GetValue(i), map), i);

@@ -8,22 +8,43 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public class UnityEvent
+    /// <summary>
+    /// Listeners wired while a scene or prefab is built stand for the editor's persistent ones: an
+    /// Instantiate clone gets its own event holding those, not the listeners added at run time.
+    /// </summary>
+    public abstract class UnityEventBase
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) { listeners.Add(call); }
+        internal abstract UnityEventBase CloneForInstance();
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>(), persistent = new List<UnityAction>();
+        public void AddListener(UnityAction call) { listeners.Add(call); if (EngineLoop.Building) persistent.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
         internal int Count => listeners.Count;
+        internal override UnityEventBase CloneForInstance()
+        {
+            var e = (UnityEvent)Activator.CreateInstance(GetType(), true);
+            e.listeners.AddRange(persistent); e.persistent.AddRange(persistent);
+            return e;
+        }
     }
 
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>(), persistent = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); if (EngineLoop.Building) persistent.Add(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
+        internal override UnityEventBase CloneForInstance()
+        {
+            var e = (UnityEvent<T0>)Activator.CreateInstance(GetType(), true);
+            e.listeners.AddRange(persistent); e.persistent.AddRange(persistent);
+            return e;
+        }
     }
 }
 
