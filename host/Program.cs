@@ -54,6 +54,7 @@ public static class Host
                 case "wait": Engine.Run(float.Parse(words[1], Inv)); break;
                 case "call": Call(words[1], words.Skip(2).ToArray()); Engine.Frame(); break;
                 case "button": Click(words[1]); Engine.Frame(); break;
+                case "type": TypeInto(words[1], (line.Trim().Split(new[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries).Skip(2).FirstOrDefault() ?? "").TrimStart()); Engine.Frame(); break;
                 case "press": Engine.MousePress(Point(words, 1)); Engine.Frame(); break;
                 case "drag": Engine.MouseDrag(Point(words, 1)); Engine.Frame(); break;
                 case "release": Engine.MouseRelease(Point(words, 1)); Engine.Frame(); break;
@@ -136,9 +137,11 @@ public static class Host
 
     /// <summary>
     /// Plays another player on the Photon stand-in: connect, create/join/random (a room), leave,
+    /// chat USER TEXT (a private chat message, from a player in chat such as an answering friend),
     /// rpc METHOD ARGS (to the scene's [PunRPC] method of that name, each argument read as its
     /// parameter's type), serialize OBJECT TYPE:VALUE... (to that object's view), and sent (prints
-    /// the RPCs and serialized values the game sent since the last time).
+    /// the RPCs and serialized values the game sent since the last time, and the chat messages this
+    /// player received).
     /// </summary>
     static void Remote(string name, string action, string[] args)
     {
@@ -151,6 +154,7 @@ public static class Host
             case "join": Print("joined = " + player.JoinRoom(args[0])); break;
             case "random": Print("joined = " + player.JoinRandomRoom()); break;
             case "leave": player.LeaveRoom(); break;
+            case "chat": Print("sent = " + player.SendPrivateMessage(args[0], string.Join(" ", args.Skip(1)))); break;
             case "rpc":
                 var method = Engine.SceneObjects.SelectMany(g => g.GetComponents<MonoBehaviour>())
                     .SelectMany(m => m.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -166,6 +170,8 @@ public static class Host
             case "sent":
                 foreach (var rpc in PhotonCloud.sent.Skip(sentShown)) Print("rpc " + rpc.Method + " " + Format(rpc.Args));
                 foreach (var w in PhotonCloud.written.Skip(writtenShown)) Print("serialized " + Format(w.Values));
+                foreach (var m in player.chatReceived) Print("chat " + m);
+                player.chatReceived.Clear();
                 sentShown = PhotonCloud.sent.Count;
                 writtenShown = PhotonCloud.written.Count;
                 break;
@@ -195,8 +201,19 @@ public static class Host
         var go = Need(path);
         if (!go.activeInHierarchy) throw new ArgumentException(path + " is not active");
         var b = go.GetComponent<Button>() ?? throw new ArgumentException(path + " has no Button");
+        if (!b.enabled) throw new ArgumentException(path + " is disabled");
         if (!b.interactable) throw new ArgumentException(path + " is not interactable");
         b.onClick.Invoke();
+    }
+
+    /// <summary>Types into an InputField as a player would: an active, enabled, interactable one, within its character limit.</summary>
+    static void TypeInto(string path, string text)
+    {
+        var go = Need(path);
+        if (!go.activeInHierarchy) throw new ArgumentException(path + " is not active");
+        var field = go.GetComponent<InputField>() ?? throw new ArgumentException(path + " has no InputField");
+        if (!field.enabled || !field.interactable) throw new ArgumentException(path + " cannot be typed into");
+        field.text = field.characterLimit > 0 && text.Length > field.characterLimit ? text.Substring(0, field.characterLimit) : text;
     }
 
     /// <summary>Prints TYPE.MEMBER[.MEMBER...]: a member of the live component, then members of that value.</summary>

@@ -108,6 +108,7 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         {
             Destroy(ScrollContentTransform.GetChild(i).gameObject);
         }
+        friendStatus = null;
         faceLoginButton.enabled=true;
         faceLoginButton.gameObject.GetComponent<Image>().color = Color.white;
         faceLogoutButton.enabled=false;

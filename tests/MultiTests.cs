@@ -59,8 +59,7 @@ public class MultiTests : GameTest
     {
         OpenLobby();
         var rival = PhotonCloud.AddRemotePlayer("Rival");
-        GameObject.Find("UserNameInput").GetComponent<InputField>().text = myName;
-        Do("button PlayButton\nwait 1");
+        Do("type UserNameInput " + myName + "\nbutton PlayButton\nwait 1");
         Assert.True(rival.JoinRandomRoom());
         Engine.Run(3f);
         Assert.Equal("MultiMain", SceneManager.GetActiveScene().name);
@@ -108,21 +107,36 @@ public class MultiTests : GameTest
         Assert.Equal("IN GAME", Status(Row("Ann")));
         Assert.Equal(Color.yellow, Row("Ann").Find("StatusText").GetComponent<Text>().color);
         Assert.False(Row("Ann").Find("Button").GetComponent<Button>().enabled);
+
+        // signed in, the disabled login button does nothing; signing out and in again lists the friends anew
+        Do("button FaceLoginButton");
+        Assert.Contains("error: FaceLoginButton is disabled", Log.ToString());
+        Do("button FaceLogoutButton");
+        ann.Chat.SetOnlineStatus(ChatUserStatus.Online);
+        Run(0.5f, ann);
+        Do("button FaceLoginButton");
+        Run(2f, ann);
+        Assert.Equal(2, GameObject.Find("ScrollContent").transform.childCount);
+        Assert.Equal("ONLINE", Status(Row("Ann")));
+        Assert.Equal("OFFLINE", Status(Row("Bob")));
     }
 
     [Fact]
     public void InviteSendsTheChatInviteADeclineShowsThePopupAndAnAcceptanceJoinsBoth()
     {
         var ann = new Friend("200", "Ann");
+        var bob = new Friend("300", "Bob");
         OpenLobby();
         Do("button FaceLoginButton");
         Run(2f, ann);
 
         Row("Ann").Find("Button").GetComponent<Button>().onClick.Invoke();
         Run(1f, ann);
+        bob.Chat.Service();
         string room = PhotonNetwork.room.Name;
         Assert.False(PhotonNetwork.room.IsVisible);
         Assert.Equal(new[] { "invite," + room }, ann.Messages);
+        Assert.Empty(bob.Messages);
         Assert.Equal("Invitation sent", GameObject.Find("FriendStatusText").GetComponent<Text>().text);
 
         ann.Chat.SendPrivateMessage(Me, "decline,", true);
@@ -147,11 +161,30 @@ public class MultiTests : GameTest
     }
 
     [Fact]
+    public void AfterADeclinedInvitationPlayJoinsAWaitingRoom()
+    {
+        var ann = new Friend("200", "Ann");
+        OpenLobby();
+        Do("button FaceLoginButton");
+        Run(2f, ann);
+        Row("Ann").Find("Button").GetComponent<Button>().onClick.Invoke();
+        Run(1f, ann);
+        ann.Chat.SendPrivateMessage(Me, "decline,", true);
+        Run(1f, ann);
+        Do("button OkButton");
+        Assert.True(Row("Ann").Find("Button").GetComponent<Button>().enabled);
+
+        var rival = PhotonCloud.AddRemotePlayer("Rival");
+        Assert.True(rival.CreateRoom(null, new RoomOptions { IsVisible = true, MaxPlayers = 2 }));
+        Do("button PlayButton\nwait 1");
+        Assert.Same(rival.Room, PhotonNetwork.room);
+    }
+
+    [Fact]
     public void PlayCreatesARoomAndWhenNoOneComesTheMatchIsAgainstABot()
     {
         OpenLobby();
-        GameObject.Find("UserNameInput").GetComponent<InputField>().text = "Robin";
-        Do("button PlayButton\nwait 1");
+        Do("type UserNameInput Robin\nbutton PlayButton\nwait 1");
         Assert.Equal("Robin", EncryptedPlayerPrefs.GetString("MultiPlayerName", ""));
         Assert.True(GameObject.Find("LoadingAnim").activeSelf);
         Assert.True(PhotonNetwork.room.IsVisible);

@@ -1,7 +1,8 @@
 // Stand-in for Photon PUN classic (a game server): the in-process server, and the control that is
 // not PUN API: tests (and the host) use PhotonCloud and RemotePlayer to act as the other player:
 // connect a remote player, let it create or join rooms, read the RPCs and serialized values the
-// local client sent, and send RPCs and serialized values to the local client.
+// local client sent, and send RPCs and serialized values to the local client; an answering friend
+// also sends private chat messages and keeps those it receives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,6 +71,7 @@ public static class PhotonCloud
             this.accepts = accepts;
             chat = new ExitGames.Client.Photon.Chat.ChatClient(this);
             chat.Connect(PhotonNetwork.PhotonServerSettings.ChatAppID, "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues { UserId = id });
+            player.chat = chat;
         }
 
         internal void Tick() { chat.Service(); EngineLoop.Later(Tick); }
@@ -77,7 +79,9 @@ public static class PhotonCloud
         public void OnPrivateMessage(string sender, object message, string channelName)
         {
             string text = message as string;
-            if (sender == chat.UserId || text == null || !text.StartsWith("invite,")) return;
+            if (sender == chat.UserId || text == null) return;
+            player.chatReceived.Add(text);
+            if (!text.StartsWith("invite,")) return;
             if (accepts) player.JoinRoom(text.Substring("invite,".Length));
             else chat.SendPrivateMessage(sender, "decline,", true);
         }
@@ -111,6 +115,12 @@ public sealed class RemotePlayer
     public PhotonPlayer Player { get; }
     public Room Room => Player.room;
     public bool IsMasterClient => Player.IsMasterClient;
+    internal ExitGames.Client.Photon.Chat.ChatClient chat;
+    internal readonly List<string> chatReceived = new List<string>();
+
+    /// <summary>Sends a private chat message to a user; only a player in chat (an answering friend) can.</summary>
+    public bool SendPrivateMessage(string target, string text) =>
+        (chat ?? throw new InvalidOperationException("The remote player " + Player + " is not in chat.")).SendPrivateMessage(target, text, true);
 
     /// <summary>Creates a room (a new name when null) and enters it; false when it exists or this player is in a room.</summary>
     public bool CreateRoom(string roomName, RoomOptions options) =>
