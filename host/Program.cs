@@ -63,7 +63,7 @@ public static class Host
                     break;
                 case "key": Engine.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Engine.Frame(); break;
                 case "hit":
-                    Print(Engine.Contact(Need(words[1]), Need(words[2])) ? "hit " + words[1] + " " + words[2] : "no contact (a collider is missing, disabled or ignored)");
+                    Print(Engine.Contact(Need(words[1], true), Need(words[2], true)) ? "hit " + words[1] + " " + words[2] : "no contact (a collider is missing, disabled or ignored)");
                     Engine.Frame();
                     break;
                 case "show": Show(words[1]); break;
@@ -104,22 +104,27 @@ public static class Host
         return all.FirstOrDefault(c => c.gameObject.activeInHierarchy) ?? all.FirstOrDefault() ?? throw new ArgumentException("no live " + type.Name);
     }
 
-    /// <summary>An object by name or path ("Enemy/head"), active ones first; a clone answers to its prefab's name.</summary>
-    public static GameObject Find(string path)
+    /// <summary>
+    /// An object by name or path ("Enemy/head"), active ones first; a clone answers to its prefab's name.
+    /// For a contact (touching), one whose collider can touch comes first (a stuck arrow's is off),
+    /// and of those one on a moving body (a nocked arrow is held kinematic).
+    /// </summary>
+    public static GameObject Find(string path, bool touching = false)
     {
         var parts = path.Split(new[] { '/' }, 2);
-        var candidates = Engine.SceneObjects.Where(g => g.name == parts[0] || g.name == parts[0] + "(Clone)")
-            .OrderBy(g => g.activeInHierarchy ? 0 : 1).ToList();
-        foreach (var g in candidates)
-        {
-            if (parts.Length == 1) return g;
-            var t = g.transform.Find(parts[1]);
-            if (t != null) return t.gameObject;
-        }
-        return null;
+        return Engine.SceneObjects.Where(g => g.name == parts[0] || g.name == parts[0] + "(Clone)")
+            .OrderBy(g => g.activeInHierarchy ? 0 : 1)
+            .Select(g => parts.Length == 1 ? g : g.transform.Find(parts[1])?.gameObject).Where(g => g != null)
+            .OrderBy(g => touching ? Touch(g) : 0).FirstOrDefault();
     }
 
-    static GameObject Need(string path) => Find(path) ?? throw new ArgumentException("no object " + path);
+    static int Touch(GameObject g)
+    {
+        var c = g.activeInHierarchy ? g.GetComponents<Collider2D>().FirstOrDefault(x => x.enabled) : null;
+        return c == null ? 2 : c.attachedRigidbody && c.attachedRigidbody.isKinematic ? 1 : 0;
+    }
+
+    static GameObject Need(string path, bool touching = false) => Find(path, touching) ?? throw new ArgumentException("no object " + path);
 
     static void Call(string target, string[] args)
     {

@@ -23,13 +23,17 @@ public static partial class SceneTable
             typeof(IronSourceController), typeof(AdmobController));
         Set(managers.GetComponent<LocalizationManager>(), "languagesFile", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Localization", "Languages.json"))));
         // The game's servers, pointed at the stand-ins on this machine.
-        // Port 123 may be held by another host or test run on this machine, whose stand-in answers as well.
-        try { Ntp.NtpServer.Start("127.0.0.1"); } catch (System.Net.Sockets.SocketException) { }
-        Set(managers.GetComponent<TimeManager>(), "ntpServer", "127.0.0.1");
+        // Each run asks a time server of its own: the first loopback address whose port 123 is free.
+        for (int x = 1; ntpAddress == null && x < 255; x++)
+            try { Ntp.NtpServer.Start("127.0.0." + x); ntpAddress = "127.0.0." + x; } catch (System.Net.Sockets.SocketException) { }
+        Set(managers.GetComponent<TimeManager>(), "ntpServer", ntpAddress);
         string web = Web.WebServer.Start(WebFolder);
         Set(managers.GetComponent<OwnAdController>(), "serverURL", web + "promo/");
         Set(managers.GetComponent<RemoteImageDownloader>(), "ImageURL", web + "images/");
     }
+
+    /// <summary>The address this run's time server answers on (null while none could bind).</summary>
+    static string ntpAddress;
 
     /// <summary>The folder the web stand-in serves: the host's own, or one a test sets.</summary>
     public static string WebFolder = Path.Combine(AppContext.BaseDirectory, "web");

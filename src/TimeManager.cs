@@ -37,7 +37,7 @@ public class TimeManager : SingletonBehaviour<TimeManager>
 
 
 				//Get a known NTP ip address
-				IPAddress[] addresses = Dns.GetHostEntry(server).AddressList;
+				IPAddress[] addresses = Dns.GetHostAddresses(server);
 
 
 				Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);

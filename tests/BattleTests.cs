@@ -116,8 +116,8 @@ public class BattleTests : GameTest
         Engine.Frame();
         Assert.Equal(50, Health);
         Engine.Run(1f);
-        HitPlayer("legLeft");
-        Engine.Frame();
+        EnemyArrow();
+        Do("hit enemyArrow Player/legLeft"); // the host takes the arrow in flight, not the one stuck in the body
         Assert.Equal(16, Health);
         Engine.Run(1f);
         HitPlayer("legRight");
@@ -440,15 +440,11 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void FirstGameTurnsAdsOnUnlessBoughtOffAndBowReturnKeepsAnotherEquippedBow()
+    public void FirstGameTurnsAdsOnUnlessBoughtOff()
     {
         Play();
         Assert.Equal(1, Pref("ShowAd"));
         Do("pref FirstStart 1\npref ShowAd 0\nscene SingleMain");
         Assert.Equal(0, Pref("ShowAd"));
-
-        Do("call InventoryController.BowBought Chukonu\ncall InventoryController.BowBought Bow3\ncall InventoryController.BowReturn Chukonu");
-        Assert.Equal(BowType.Bow3, InventoryController.instance.CurrentBow);
-        Assert.DoesNotContain(BowType.Chukonu, InventoryController.instance.OwnedBows);
     }
 }

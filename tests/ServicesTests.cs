@@ -14,13 +14,8 @@ using Xunit;
 /// <summary>The services on the Managers object and the main menu (issue 9).</summary>
 public class ServicesTests : GameTest
 {
-    /// <summary>Past the splash: the main menu is open. Frames leave the web stand-in real time to answer.</summary>
-    static void ToMenu() { Run(3.2f); }
-
-    static void Run(float seconds)
-    {
-        for (float t = 0; t < seconds; t += Engine.FrameTime) { Engine.Frame(); System.Threading.Thread.Sleep(1); }
-    }
+    /// <summary>Past the splash: the main menu is open.</summary>
+    static void ToMenu() { Engine.Run(3.2f); }
 
     static T Field<T>(object o, string name)
     {
@@ -41,7 +36,7 @@ public class ServicesTests : GameTest
     void ToDailyReward()
     {
         ToMenu();
-        Run(1f);
+        Engine.Run(1f);
         Do("button OwnAdHomeButton");
         Assert.True(DailyRewardController.instance.DailyRewardPopup.activeSelf);
     }
@@ -286,7 +281,7 @@ public class ServicesTests : GameTest
     public void MapImagesAreSavedAndTheOwnAdShowsThePromotedApp()
     {
         ToMenu();
-        Run(1f);
+        Engine.Run(1f);
         var image = Host.Find("OwnAdPopup/AdImage").GetComponent<Image>();
         Assert.True(image.gameObject.activeInHierarchy);
         Assert.Equal(1, image.sprite.texture.width);
@@ -294,7 +289,6 @@ public class ServicesTests : GameTest
         Assert.Equal("market://details?id=com.example.promoted", Engine.OpenedUrls.Single());
         Assert.False(Active("OwnAdPopup"));
 
-        for (int i = 0; i < 200 && !RemoteImageDownloader.instance.IsImagedSavedToPlayerPrefs(107); i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); }
         for (int i = 0; i < 108; i++)
         {
             Assert.True(RemoteImageDownloader.instance.IsImagedSavedToPlayerPrefs(i));
@@ -357,7 +351,7 @@ public class ServicesTests : GameTest
     // ---- rules and error paths ----
 
     [Fact]
-    public void AFailedOrSkippedVideoPaysOnlyTheBaseRewardAndGivesTheMusicBack()
+    public void AVideoThatFailsToShowPaysOnlyTheBaseRewardAndGivesTheMusicBack()
     {
         ToDailyReward();
         IronSource.NextVideoFailsToShow = true;
@@ -439,7 +433,7 @@ public class ServicesTests : GameTest
         ToMenu();
         Restart();
         ToMenu();
-        Run(2.5f);
+        Engine.Run(2.5f);
         Assert.False(Active("OwnAdPopup"));
         Assert.Equal(1, EncryptedPlayerPrefs.GetInt("OwnAdInstalled", 0));
 
@@ -451,7 +445,7 @@ public class ServicesTests : GameTest
             PlayerPrefs.DeleteAll();
             Restart();
             ToMenu();
-            Run(2.5f);
+            Engine.Run(2.5f);
             Assert.False(Active("OwnAdPopup"));
             Assert.False(OwnAdController.instance.IsAdLoaded);
         }

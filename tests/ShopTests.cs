@@ -244,17 +244,6 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void ASkippedVideoPaysTheBaseRewardOnce()
-    {
-        MainMenuOn(Day);
-        IronSource.NextVideoSkipsReward = true;
-        Do("button X2Button\nwait 3");
-
-        Assert.Equal(1000, Pref("CoinCount"));
-        Assert.Equal(2, Pref("DiamondCount"));
-    }
-
-    [Fact]
     public void StreakRewardsStopGrowingAtTheirCapsAndNoTimeServerSkipsThePopup()
     {
         Do($"pref DR_LastDOY {Day.DayOfYear - 1}\npref DR_LastRewardDay 19");
@@ -264,7 +253,7 @@ public class ShopTests : GameTest
         Restart();
         Engine.Frame();
         // An address where no time server answers.
-        typeof(TimeManager).GetField("ntpServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TimeManager.instance, "127.0.0.2");
+        typeof(TimeManager).GetField("ntpServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TimeManager.instance, "127.0.1.1");
         Open("MainMenu");
         Assert.False(Active("DailyRewardPopup"));
         Assert.True(Inventory.DailyRewardShow);

@@ -289,6 +289,7 @@ namespace UnityEngine
 
         internal static void Step(float dt)
         {
+            Networking.WebResult.AwaitLocal();
             Time.Advance(dt);
             var later = nextFrame.ToList();
             nextFrame.Clear();

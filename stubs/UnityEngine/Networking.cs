@@ -2,7 +2,10 @@
 // DownloadHandlerFile, and the older UnityEngine.WWW). Requests really go over HTTP with
 // System.Net.Http.HttpClient on background threads; the game sees the outcome on the main thread,
 // when it next asks (isDone, or the coroutine that yields the request polls it between frames).
+// A transfer to this machine is kept in step with the frames: the next frame waits until it has
+// ended, so simulated time never runs past a local server's answer.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -21,6 +24,23 @@ namespace UnityEngine.Networking
         public string networkError;
 
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
+        static readonly List<Task> local = new List<Task>();
+
+        /// <summary>Runs the transfer on a background thread; one to this machine is waited for by the next frame.</summary>
+        internal static Task<WebResult> Start(string url, Func<Task<WebResult>> transfer)
+        {
+            var task = Task.Run(transfer);
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.IsLoopback) local.Add(task);
+            return task;
+        }
+
+        /// <summary>Called by the frame loop before time advances: waits (up to 5 real seconds) for the transfers to this machine.</summary>
+        internal static void AwaitLocal()
+        {
+            var pending = local.ToArray();
+            local.Clear();
+            if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
+        }
 
         /// <summary>Sends the request; the body goes to sink when given, else into body.</summary>
         internal static async Task<WebResult> Fetch(string url, string method, int timeoutSeconds, Func<Stream, CancellationToken, Task> sink)
@@ -98,7 +118,7 @@ namespace UnityEngine.Networking
         {
             if (transfer != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
             var handler = downloadHandler;
-            transfer = Task.Run(async () =>
+            transfer = WebResult.Start(url, async () =>
             {
                 var r = await WebResult.Fetch(url, method, timeout, handler == null ? null : (Func<Stream, CancellationToken, Task>)handler.Receive).ConfigureAwait(false);
                 if (handler != null && (r.networkError != null || r.status >= 400)) handler.Failed();
@@ -153,7 +173,7 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            transfer = Task.Run(() => WebResult.Fetch(url, "GET", 0, null));
+            transfer = WebResult.Start(url, () => WebResult.Fetch(url, "GET", 0, null));
         }
 
         public string url { get; }
