@@ -113,7 +113,7 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 			return false;
 		}
 
-		if (this.interstitial.IsLoaded())
+		if (this.interstitial != null && this.interstitial.IsLoaded())
 		{
 			this.interstitial.Show();
 			// Each interstitial is shown only once, so the next one starts loading right after
@@ -136,6 +136,8 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 	}
 
 	public void HandleInterstitialClosed(object sender, System.EventArgs args) {
+		// The closed ad was replaced by InterstitialSetup at Show, so it is released here.
+		((InterstitialAd)sender).Destroy();
 		// continue game
 		Time.timeScale = 1.0f;
 

@@ -101,13 +101,13 @@ public class GPGSController : SingletonBehaviour<GPGSController>
 	{
 		if (status == GPGSStatus.signIn)
 		{
-			// PlayerPrefs keeps an unlock flag per achievement id so each is reported at most once
-			// per install; the flag is set without waiting for the report to succeed.
+			// PlayerPrefs keeps an unlock flag per achievement id so each is reported until one
+			// report succeeds.
 			if (PlayerPrefs.GetInt(id) != 1)
 			{
 				Social.ReportProgress(id, 100.0, (bool success) => {
+					if (success) PlayerPrefs.SetInt(id, 1);
 				});
-				PlayerPrefs.SetInt(id, 1);
 			}
 		}
 	}

@@ -155,9 +155,13 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
             {
                 chatClient.AddFriends(friendIDs);
             }
-            StartCoroutine(_SetFriendsList());
+            // A second sign-in, from OnJoinedLobby while the first list still waits, replaces the
+            // first list rather than adding its rows a second time.
+            if(Co_SetFriendsList != null) StopCoroutine(Co_SetFriendsList);
+            Co_SetFriendsList = StartCoroutine(_SetFriendsList());
         }
     }
+    Coroutine Co_SetFriendsList;
     IEnumerator _SetFriendsList()
     {
         for(int i= 0;  i<ScrollContentTransform.childCount; i++)

@@ -56,13 +56,13 @@ public class LocalNotificationController : SingletonBehaviour<LocalNotificationC
     }
 
     /// <summary>
-    /// After 18:xx the search starts tomorrow. Example: Wednesday 10:00 gives Saturday 18:55, a
-    /// delay of 3 days 8 h 55 min. Saturday at 20:00 gives the next Saturday.
+    /// From 18:55 on the search starts tomorrow. Example: Wednesday 10:00 gives Saturday 18:55, a
+    /// delay of 3 days 8 h 55 min. Saturday at 18:57 gives the next Saturday.
     /// </summary>
     private DateTime GetClosestSaturday()
     {
         DateTime closestTime = DateTime.Today;
-        if (DateTime.Now.Hour > 18)
+        if (DateTime.Now >= closestTime.AddHours(18).AddMinutes(55))
         {
             closestTime = closestTime.AddDays(1);
         }

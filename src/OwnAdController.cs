@@ -132,7 +132,10 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
             {
                 // The texture is sized from the download and filled by LoadImageIntoTexture.
                 // isAdLoaded turns true only after this succeeds.
-                texture = new Texture2D(www.texture.width, www.texture.height, TextureFormat.DXT1, false);
+                // Each read of www.texture makes a new texture, so it is read once and released.
+                Texture2D downloaded = www.texture;
+                texture = new Texture2D(downloaded.width, downloaded.height, TextureFormat.DXT1, false);
+                Destroy(downloaded);
                 www.LoadImageIntoTexture(texture);
 
                 isAdLoaded = true;

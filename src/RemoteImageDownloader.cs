@@ -150,8 +150,9 @@ public class RemoteImageDownloader : SingletonBehaviour<RemoteImageDownloader>
             string _path = Path.Combine(Application.persistentDataPath, GetFileName(i));
             
             Debug.Log(_path);
-            // A file already on disk is never fetched again, even if the remote copy changes.
-            if (!File.Exists(_path))
+            // A file saved by a finished download is never fetched again, even if the remote copy
+            // changes; one left by a cut or failed download is fetched again.
+            if (!IsImagedSavedToPlayerPrefs(i))
             {
                 // All missing files are requested at once, one coroutine each, with no limit on
                 // how many run at the same time.
@@ -171,8 +172,7 @@ public class RemoteImageDownloader : SingletonBehaviour<RemoteImageDownloader>
 
         DownloadHandlerFile _downloadHandlerFile = new DownloadHandlerFile(_path);
         uwr.chunkedTransfer = false;
-        // A failed or aborted download deletes its partial file, so File.Exists does not later
-        // treat a truncated image as complete.
+        // A failed or aborted download deletes its partial file.
         _downloadHandlerFile.removeFileOnAbort = true;
         uwr.downloadHandler = _downloadHandlerFile; 
 
@@ -193,6 +193,7 @@ public class RemoteImageDownloader : SingletonBehaviour<RemoteImageDownloader>
             SetPlayerPrefs(index);
             Debug.Log((Time.time - startTime) + " File successfully downloaded and saved to " + _path);
         }        
+        uwr.Dispose();
     }
 
     void SetPlayerPrefs(int index)

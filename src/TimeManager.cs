@@ -40,7 +40,8 @@ public class TimeManager : SingletonBehaviour<TimeManager>
 				IPAddress[] addresses = Dns.GetHostAddresses(server);
 
 
-				Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				// Released on leaving the block, also when the send or receive throws.
+				using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				socket.Connect(new IPEndPoint(addresses[0], 123));
 
 				socket.ReceiveTimeout = 2000;

@@ -122,6 +122,19 @@ public class MultiTests : GameTest
     }
 
     [Fact]
+    public void ASignInBeforeTheLobbyIsReachedListsEachFriendOnce()
+    {
+        FB.StandIn.AddFriend("300", "Bob");
+        OpenLobby();
+        PhotonNetwork.Disconnect();
+        Do("button FaceLoginButton\nwait 1");
+        PhotonNetwork.ConnectUsingSettings("1.5.3");
+        Engine.Run(2f);
+        Assert.Equal(1, GameObject.Find("ScrollContent").transform.childCount);
+        Assert.Equal("OFFLINE", Status(Row("Bob")));
+    }
+
+    [Fact]
     public void InviteSendsTheChatInviteADeclineShowsThePopupAndAnAcceptanceJoinsBoth()
     {
         var ann = new Friend("200", "Ann");

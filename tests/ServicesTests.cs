@@ -280,6 +280,9 @@ public class ServicesTests : GameTest
     [Fact]
     public void MapImagesAreSavedAndTheOwnAdShowsThePromotedApp()
     {
+        Directory.CreateDirectory(DataPath);
+        File.WriteAllText(Path.Combine(DataPath, RemoteImageDownloader.instance.GetFileName(0)), "cut");
+        Restart();
         ToMenu();
         Engine.Run(1f);
         var image = Host.Find("OwnAdPopup/AdImage").GetComponent<Image>();
@@ -294,6 +297,7 @@ public class ServicesTests : GameTest
             Assert.True(RemoteImageDownloader.instance.IsImagedSavedToPlayerPrefs(i));
             Assert.True(File.Exists(Path.Combine(DataPath, RemoteImageDownloader.instance.GetFileName(i))));
         }
+        Assert.NotEqual("cut", File.ReadAllText(Path.Combine(DataPath, RemoteImageDownloader.instance.GetFileName(0))));
     }
 
     [Fact]
@@ -395,8 +399,10 @@ public class ServicesTests : GameTest
     [Fact]
     public void AdsTurnedOnAfterTheStartSetupShowTheNextInterstitialWithoutError()
     {
+        FirebaseRemoteConfig.SetServerValue("interstitial_ad_android", true);
         ToMenu();
         Engine.Run(3f);
+        Assert.False(AdmobController.instance.InterstitialShow());
         Do("pref ShowAd 1");
         Engine.Run(120f);
         Do("call IronSourceController.ShowInterstitial false false");

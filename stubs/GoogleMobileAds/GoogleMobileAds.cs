@@ -81,6 +81,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request) { EngineLoop.Later(() => loaded = true); }
         public bool IsLoaded() => loaded;
+        public void Destroy() { loaded = false; OnAdOpening = OnAdClosed = null; }
 
         public void Show()
         {

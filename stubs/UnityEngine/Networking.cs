@@ -113,6 +113,7 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public void Dispose() { downloadHandler = null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
