@@ -10,8 +10,8 @@ public class LeaderboardButtonScript : MonoBehaviour
     {
         lb = GetComponent<Button>();
 
-        // Checks the sign-in after 1 second and then every 3 seconds. It only ever turns the
-        // button off, so signing in later doesn't turn it back on.
+        // Checks the sign-in after 1 second and then every 3 seconds, so signing in later turns the
+        // button back on.
         InvokeRepeating("CheckSignIn", 1, 3);
     }
 
@@ -20,6 +20,10 @@ public class LeaderboardButtonScript : MonoBehaviour
         if (!SingletonBehaviour<GPGSController>.instance.IsAuthenticated())
         {
             lb.interactable = false;
+        }
+        else
+        {
+            lb.interactable = true;
         }
     }
 }

@@ -44,7 +44,7 @@ public class SpecialOfferHelmet : MonoBehaviour {
             TimeSpan t = TimeSpan.FromSeconds(remainingTime);
 
             specialOfferTimerText.text = string.Format("{0:D2}:{1:D2}",
-                t.Hours,
+                (int)t.TotalHours,
                 t.Minutes);
 
             if (t.TotalSeconds <= 0 || GameOfWhales.Instance.GetSpecialOffer(productType.ToString()) == null)
@@ -66,7 +66,7 @@ public class SpecialOfferHelmet : MonoBehaviour {
 
             specialOffer.SetActive(true);
             specialOfferTimerText.text = string.Format("{0:D2}:{1:D2}",
-                remainingTime.Hours,
+                (int)remainingTime.TotalHours,
                 remainingTime.Minutes);
             specialOfferCostText.text = "" + (productStandardCost * so.priceFactor);
         } else {

@@ -45,7 +45,7 @@ public class SpecialOfferShield : MonoBehaviour {
             TimeSpan t = TimeSpan.FromSeconds(remainingTime);
 
             specialOfferTimerText.text = string.Format("{0:D2}:{1:D2}",
-                t.Hours,
+                (int)t.TotalHours,
                 t.Minutes);
 
             if (t.TotalSeconds <= 0 || (offer != null && SingletonBehaviour<GoWController>.instance.IsOfferDisappeared(offer)))
@@ -67,7 +67,7 @@ public class SpecialOfferShield : MonoBehaviour {
 
             specialOffer.SetActive(true);
             specialOfferTimerText.text = string.Format("{0:D2}:{1:D2}",
-                remainingTime.Hours,
+                (int)remainingTime.TotalHours,
                 remainingTime.Minutes);
             specialOfferCostText.text = "" + (productStandardCost * offer.priceFactor);
         } else {

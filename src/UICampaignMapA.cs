@@ -189,7 +189,7 @@ public class UICampaignMapA : SingletonBehaviour<UICampaignMapA> {
 		// Slot 0 is never filled, so the null check skips it.
 		for (int i = 0; i < townSliders.Length; i++) {
 			if (townSliders [i]) {
-				totalAutoCollCoins += townSliders [i].GetComponentInChildren<RewardTimer> ().AutoCollectedCoins;
+				totalAutoCollCoins += townSliders [i].GetComponentInChildren<RewardTimer> (true).AutoCollectedCoins;
 			}
 		}
 		if (totalAutoCollCoins > 0) {

@@ -172,7 +172,13 @@ public class UICampaignMapB : SingletonBehaviour<UICampaignMapB>
 
         // Clearing CRActive stops the same chest coming back on the next visit.
         EncryptedPlayerPrefs.SetInt("CRActive", 0);
-        EncryptedPlayerPrefs.SetString("LastCampaignRewardTime", SingletonBehaviour<TimeManager>.instance.GetOnlineDateTime().ToOADate().ToString());
+        System.DateTime openedTime = SingletonBehaviour<TimeManager>.instance.GetOnlineDateTime();
+        // Without online time the device clock stands in, so the 16 hour wait still starts now.
+        if (openedTime == System.DateTime.MinValue)
+        {
+            openedTime = System.DateTime.Now;
+        }
+        EncryptedPlayerPrefs.SetString("LastCampaignRewardTime", openedTime.ToOADate().ToString());
 
         yield return new WaitForSeconds(1f);
         Destroy(openedChest);
@@ -240,7 +246,7 @@ public class UICampaignMapB : SingletonBehaviour<UICampaignMapB>
             // Skips slot 0 and any town whose slider was not found.
             if (townSliders[i])
             {
-                totalAutoCollCoins += townSliders[i].GetComponentInChildren<RewardTimer>().AutoCollectedCoins;
+                totalAutoCollCoins += townSliders[i].GetComponentInChildren<RewardTimer>(true).AutoCollectedCoins;
             }
         }
 

@@ -139,7 +139,13 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
         // The flag is cleared and the cooldown starts only after the reward is paid. Leaving the
         // scene before this point means the chest comes back on the next visit.
         EncryptedPlayerPrefs.SetInt("CRActive", 0);
-        EncryptedPlayerPrefs.SetString("LastCampaignRewardTime", SingletonBehaviour<TimeManager>.instance.GetOnlineDateTime().ToOADate().ToString());
+        DateTime openedTime = SingletonBehaviour<TimeManager>.instance.GetOnlineDateTime();
+        // Without online time the device clock stands in, so the 16 hour wait still starts now.
+        if (openedTime == DateTime.MinValue)
+        {
+            openedTime = DateTime.Now;
+        }
+        EncryptedPlayerPrefs.SetString("LastCampaignRewardTime", openedTime.ToOADate().ToString());
         
         yield return new WaitForSeconds(1f);
         Destroy(openedChest);
@@ -200,7 +206,7 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
         {
             if(townSliders[i])
             {
-                totalAutoCollCoins += townSliders[i].GetComponentInChildren<RewardTimer>().AutoCollectedCoins;
+                totalAutoCollCoins += townSliders[i].GetComponentInChildren<RewardTimer>(true).AutoCollectedCoins;
             }
         }
         if(totalAutoCollCoins > 0)

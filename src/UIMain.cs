@@ -336,7 +336,11 @@ public class UIMain : SingletonBehaviour<UIMain>
     public void ButtonCampBack2MapNo()
     {
         campBack2MapScreen.SetActive(false);
-        Time.timeScale = 1;
+        // The game is unfrozen only if the pause screen is not still open underneath this dialog.
+        if(!pauseScreen.activeSelf)
+        {
+            Time.timeScale = 1;
+        }
     }
 	//-------------------------- cam Fight Again Progress Lost Yes/No -------------------------//
 
@@ -362,8 +366,8 @@ public class UIMain : SingletonBehaviour<UIMain>
     //--- Single
     public void ButtonContinueScreenVideoAd()
     {
-        // The continue is granted directly when a video is available. The coin path uses false for
-        // the same call.
+        // When a video is available, ContinueGame shows it and the continue comes with its reward.
+        // The coin path uses false for the same call.
         if(SingletonBehaviour<IronSourceController>.instance.IsRewardedVideoAvailable)
 		{
 			SingletonBehaviour<GameManager>.instance.ContinueGame(true);

@@ -170,10 +170,10 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		CoinsSpentText.font = LocalizationManager.Instance.GetFont ();
 		// hours played
 		int val1 = EncryptedPlayerPrefs.GetInt ("HoursPlayed", 0);
-		// The stored value is in seconds; TimeSpan.Hours wraps every 24 hours, so 90061 seconds
-		// shows as 01:01:01.
+		// The stored value is in seconds; the hours are the total hours, so 90061 seconds shows as
+		// 25:01:01.
 		System.TimeSpan time = System.TimeSpan.FromSeconds(val1);
-		string timeText = string.Format("{0:D2}:{1:D2}:{2:D2}", time.Hours, time.Minutes, time.Seconds);
+		string timeText = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds);
 		HoursPlayedText.text = LocalizationManager.Instance.GetText("HOURS_PLAYED") + timeText;
 		HoursPlayedText.font = LocalizationManager.Instance.GetFont ();
 		// single player kills and deaths

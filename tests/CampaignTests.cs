@@ -151,6 +151,11 @@ public class CampaignTests : GameTest
         Assert.True(UIMain.instance.CampBack2MapScreen.activeSelf);
         Do("button CampBack2MapNoButton");
         Assert.Equal(1f, Time.timeScale);
+        // Declined from the pause screen, the game stays paused until it is resumed.
+        Do("button PauseButton\nbutton PauseHomeButton\nbutton CampBack2MapNoButton");
+        Assert.Equal(0f, Time.timeScale);
+        Do("button PauseButton");
+        Assert.Equal(1f, Time.timeScale);
         Do("key Escape\nbutton CampBack2MapYesButton");
         Engine.Run(0.5f);
         Assert.Equal("CampaignMapB", Scene());
@@ -221,6 +226,11 @@ public class CampaignTests : GameTest
         Assert.True(Find("Slider2").activeSelf);
         Assert.False(Find("Coin2").activeSelf);
         Assert.StartsWith(DateTime.Now.Year + ",", EncryptedPlayerPrefs.GetString("Campaign_A_Town2StartTime", ""));
+
+        // Map B counts its auto-collected town past the towns still locked.
+        Do("pref CampaignUnlockedLevel 3\npref CampaignTown2StartTime 2020,1,1,0,0,0\npref CampaignAutoCollectLevel2 1");
+        Do("scene CampaignMapB\nwait 2\nbutton AutoColCoinsOK");
+        Assert.Equal(400, Pref("CoinCount"));
     }
 
     [Fact]

@@ -415,6 +415,12 @@ public class ServicesTests : GameTest
         GPGSController.instance.UnlockingAchievement("first_blood");
         Assert.Empty(PlayGamesPlatform.Scores);
         Assert.Empty(PlayGamesPlatform.Achievements);
+
+        // Signing in later turns the button back on.
+        Do("call GPGSController.InitializeGooglePlayGames");
+        Engine.Run(3f);
+        Do("button LeaderboardButton");
+        Assert.Equal(1, PlayGamesPlatform.LeaderboardUIShown);
     }
 
     [Fact]

@@ -137,6 +137,7 @@ public class ShopTests : GameTest
         GameOfWhales.AddOffer(new SpecialOffer("o1", "Helmet3", 0.5f, 1f, DateTime.UtcNow.AddHours(3)));
         GameOfWhales.AddOffer(new SpecialOffer("o2", "Helmet5", 0.8f, 1f, DateTime.UtcNow.AddHours(3)));
         GameOfWhales.AddOffer(new SpecialOffer("o3", "Bow2", 0.5f, 1f, DateTime.UtcNow.AddHours(1)));
+        GameOfWhales.AddOffer(new SpecialOffer("o4", "Armor3", 0.5f, 1f, DateTime.UtcNow.AddHours(27)));
         Open("Shop", "pref CoinCount 6000");
         Assert.Equal("2", Text("helmetIndicatorText"));
         Assert.Equal("1", Text("bowIndicatorText"));
@@ -156,6 +157,10 @@ public class ShopTests : GameTest
         Do("button BuyHelmet3");
         Assert.Equal(1000, Pref("CoinCount"));
         Assert.Equal(HelmetType.Helmet3, Inventory.CurrentHelmet);
+
+        // An offer more than a day away counts its hours past 24.
+        Do("button TabArmor");
+        Assert.StartsWith("26:5", Text("Armor3/SpecialOffer/TimerText"));
     }
 
     [Fact]

@@ -252,15 +252,16 @@ namespace UnityEngine
         public new T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(this, true, includeInactive, list);
+            Collect(this, includeInactive, list);
             return list.ToArray();
         }
 
-        void Collect<T>(Transform t, bool self, bool includeInactive, List<T> list)
+        void Collect<T>(Transform t, bool includeInactive, List<T> list)
         {
-            if (!self && !includeInactive && !t.go.activeInHierarchy) return;
+            // As in Unity, an inactive object is skipped unless includeInactive, the one asked too.
+            if (!includeInactive && !t.go.activeInHierarchy) return;
             list.AddRange(t.go.GetComponents<T>());
-            foreach (var c in t.children) Collect(c, false, includeInactive, list);
+            foreach (var c in t.children) Collect(c, includeInactive, list);
         }
 
         public new T GetComponentInParent<T>()
