@@ -134,6 +134,7 @@ public class ArrowMovement : MonoBehaviour
                                 {
                                     touchEndPos = new Vector3(pos.x, pos.y, 0);
                                     ThrowArrow();
+                                    break;
                                 }
                                 else if (!SingletonBehaviour<GameManager>.instance.IsGameOver)
                                 {
@@ -149,6 +150,7 @@ public class ArrowMovement : MonoBehaviour
                             if (!(pos.x < -3.5f && pos.y > 3f))
                             {
                                 touchEndPos = new Vector3(pos.x, pos.y, 0);
+                                touchPressure = touches[i].pressure;
 
                                 // The aim is the vector from the release point back to the press
                                 // point, so dragging left aims right. A direction with x <= 0 is
@@ -247,6 +249,8 @@ public class ArrowMovement : MonoBehaviour
                         if (!(pos.x < -3.5f && pos.y > 3f))
                         {
                             touchEndPos = new Vector3(pos.x, pos.y, 0);
+                            if (Input.touchCount > 0)
+                                touchPressure = Input.GetTouch(0).pressure;
 
                             Vector3 l = (touchStartPos - touchEndPos).normalized;
                             if (l.x > 0)
@@ -437,7 +441,8 @@ public class ArrowMovement : MonoBehaviour
     {
         Vector3 dir = transform.right;
         // The release speed is clamped to [10, 30]. With force touch on and supported, the speed
-        // is the touch pressure times 10 instead, before the same clamp.
+        // is the pressure of the aiming touch, as last read while it was held, times 10 instead,
+        // before the same clamp.
         float speed = Vector3.Distance(this.touchStartPos, this.touchEndPos) * 20;
 
         if (Input.touchPressureSupported && isFTOn)
@@ -454,8 +459,9 @@ public class ArrowMovement : MonoBehaviour
 
         if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Chukonu)
         {
-            // The Chukonu clones this arrow twice. The clones fire after 0.2 s and 0.4 s at
-            // maxSpeed along their own facing, while this arrow fires at once at maxSpeed.
+            // The Chukonu clones this arrow twice. The clones fire after 0.2 s and 0.4 s along
+            // their own facing, one 3-6 faster and one 3-6 slower than this arrow, which fires at
+            // once at maxSpeed.
             for (int i = 0; i < 2; i++)
             {
                 GameObject t = Instantiate(gameObject);
@@ -491,17 +497,17 @@ public class ArrowMovement : MonoBehaviour
 
     public void ThrowArrowChukonu(float speed, float waitTime)
     {
-        StartCoroutine(_ThrowArrowChu(waitTime));
+        StartCoroutine(_ThrowArrowChu(speed, waitTime));
     }
 
-    IEnumerator _ThrowArrowChu(float waitTime)
+    IEnumerator _ThrowArrowChu(float speed, float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
 
         Vector3 dir = this.transform.right;
 
         rigidBody.isKinematic = false;
-        rigidBody.AddForce(dir * maxSpeed, ForceMode2D.Impulse);
+        rigidBody.AddForce(dir * speed, ForceMode2D.Impulse);
         this.isThrown = true;
 
         LeanTween.alpha(this.gameObject, 1f, 0f);
@@ -576,6 +582,8 @@ public class ArrowMovement : MonoBehaviour
         {
             if (lrList[i])
             {
+                // PlotTrajectory's read of material gave the line its own copy, which goes with it.
+                Destroy(lrList[i].material);
                 Destroy(lrList[i].gameObject);
             }
         }

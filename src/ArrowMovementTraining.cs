@@ -115,6 +115,7 @@ public class ArrowMovementTraining : MonoBehaviour
                         {
                             touchEndPos = new Vector3(_wp.x, _wp.y, 0.0f);
                             ThrowArrow();
+                            break;
                         }
                         else
                         {
@@ -389,7 +390,6 @@ public class ArrowMovementTraining : MonoBehaviour
                 {
                     _velocityDiff = Random.Range(6.0f, 3.0f);
                 }
-                // The speed argument is not used by ThrowArrowChukonu; clones always use maxSpeed.
                 _arrow.GetComponent<ArrowMovementTraining>().ThrowArrowChukonu(maxSpeed + _velocityDiff, 0.2f * (i + 1));
             }
             rigidBody.AddForce(_dir * maxSpeed, ForceMode2D.Force);
@@ -420,15 +420,15 @@ public class ArrowMovementTraining : MonoBehaviour
 
     public void ThrowArrowChukonu(float speed, float waitTime)
     {
-        StartCoroutine(_ThrowArrowChu(waitTime));
+        StartCoroutine(_ThrowArrowChu(speed, waitTime));
     }
 
-    IEnumerator _ThrowArrowChu(float waitTime)
+    IEnumerator _ThrowArrowChu(float speed, float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         Vector3 _dir = transform.right;
         rigidBody.isKinematic = false;
-        rigidBody.AddForce(_dir * maxSpeed, ForceMode2D.Force);
+        rigidBody.AddForce(_dir * speed, ForceMode2D.Force);
         isThrown = true;
         LeanTween.alpha(gameObject, 1.0f, 0.0f);
     }
@@ -467,10 +467,11 @@ public class ArrowMovementTraining : MonoBehaviour
 
     void RemoveTrajectoryLines()
     {
-        // Destroys the line objects but does not clear the list; callers replace lrList
-        // afterwards.
+        // Destroys the line objects and the material copies that PlotTrajectory's reads gave
+        // them, but does not clear the list; callers replace lrList afterwards.
         for (int i = 0; i < lrList.Count; i++)
         {
+            Destroy(lrList[i].material);
             Destroy(lrList[i].gameObject);
         }
     }

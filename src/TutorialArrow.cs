@@ -62,7 +62,7 @@ public class TutorialArrow : MonoBehaviour
                 foreach (Touch t in Input.touches)
                 {
                     Vector3 _wp = Camera.main.ScreenToWorldPoint(t.position);
-                    if (_wp.x < 0.0f && !EventSystem.current.IsPointerOverGameObject(t.fingerId))
+                    if (!isThrown && _wp.x < 0.0f && !EventSystem.current.IsPointerOverGameObject(t.fingerId))
                     {
                         Pointer(t.phase == TouchPhase.Began, t.phase == TouchPhase.Ended, t.phase == TouchPhase.Moved, _wp);
                     }

@@ -82,6 +82,7 @@ public class TutorialEnemyArrow : MonoBehaviour
         // the early return above skips this check.
         if (transform.position.y < -6f || !EnemyGO) {
             Destroy(gameObject);
+            return;
         }
 
         if (!isThrown) {

@@ -87,6 +87,22 @@ public class BattleTests : GameTest
         var second = Shoot(3f);
         Assert.Equal("PlayerBow(Clone)", Gm.Bow.name);
         Assert.Equal(30f, second.GetComponent<Rigidbody2D>().velocity.magnitude, 0);
+
+        // Force touch where the device reports pressure: the pull's pressure sets the speed. Each
+        // redrawn path takes its lines' material copies with it.
+        Engine.TouchPressureSupported = true;
+        Do("pref FTOn 1\ncall InventoryController.BowBought 3\nscene SingleMain");
+        Engine.Run(1.1f);
+        var pressed = Gm.ActiveArrow;
+        Do("touch Began -3 0");
+        Engine.Touch(TouchPhase.Moved, new Vector2(-4.2f, -0.5f), 0, 2.5f);
+        Engine.Frame();
+        var copies = UnityEngine.Object.FindObjectsOfType<LineRenderer>().Select(l => l.sharedMaterial).ToArray();
+        Engine.Frame();
+        Assert.NotEmpty(copies);
+        Assert.All(copies, m => Assert.False(m));
+        Do("touch Ended -4.2 -0.5");
+        Assert.Equal(25f, pressed.GetComponent<Rigidbody2D>().velocity.magnitude, 0);
     }
 
     [Fact]

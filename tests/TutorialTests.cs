@@ -244,6 +244,8 @@ public class TutorialTests : GameTest
         Do("drag -4 -3.5");
         var lines = All<LineRenderer>().Where(l => l.positionCount == 2).ToArray();
         Do("release -2 2");
+        // The redrawn path takes its lines' material copies with it.
+        Assert.All(lines, l => Assert.False(l.sharedMaterial));
         if (lines.Length == 0) return 0f;
         var arrow = All<ArrowMovementTraining>().First(a => !a.isThrown);
         return lines.Max(l => Vector3.Distance(arrow.transform.position, l.GetPosition(1)));

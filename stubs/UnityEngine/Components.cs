@@ -144,6 +144,9 @@ namespace UnityEngine
         public Vector2 mainTextureOffset;
         public Color color = Color.white;
         public Texture mainTexture;
+
+        public Material() { }
+        public Material(Material source) { name = source.name; mainTextureScale = source.mainTextureScale; mainTextureOffset = source.mainTextureOffset; color = source.color; mainTexture = source.mainTexture; }
     }
 
     public sealed class Font : Object { }
@@ -155,8 +158,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material material = new Material();
-        public Material sharedMaterial;
+        Material shared = new Material(), own;
+        public Material sharedMaterial { get => shared; set => shared = value; }
+        /// <summary>As in Unity, the first read gives the renderer its own copy of the shared material; the copy lives until destroyed.</summary>
+        public Material material { get { if (shared != null && !ReferenceEquals(shared, own)) shared = own = new Material(shared); return shared; } set => shared = value; }
         public int sortingOrder;
         public string sortingLayerName = "Default";
         public bool isVisible => enabled && gameObject.activeInHierarchy;

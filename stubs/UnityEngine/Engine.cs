@@ -99,12 +99,16 @@ namespace UnityEngine
         public static void MouseRelease(Vector2 world) { Input.mousePosition = WorldToScreen(world); Input.mouseUp = true; Input.mouseHeld = false; }
         public static void Key(KeyCode key) { Input.keysDown.Add(key); }
 
-        /// <summary>A touch for the next frame; finger 0 also moves the mouse, as Unity does on a device.</summary>
-        public static void Touch(TouchPhase phase, Vector2 world, int finger = 0)
+        /// <summary>Whether the device reports touch pressure (off until a test turns it on).</summary>
+        public static bool TouchPressureSupported { set => Input.touchPressureSupported = value; }
+
+        /// <summary>A touch for the next frame; finger 0 also moves the mouse, as Unity does on a device.
+        /// The pressure is 1, an average press, unless given.</summary>
+        public static void Touch(TouchPhase phase, Vector2 world, int finger = 0, float pressure = 1f)
         {
             Vector2 screen = WorldToScreen(world);
             int i = Input.touchList.FindIndex(t => t.fingerId == finger);
-            var touch = new Touch { fingerId = finger, position = screen, phase = phase, tapCount = 1 };
+            var touch = new Touch { fingerId = finger, position = screen, phase = phase, pressure = pressure, tapCount = 1 };
             if (i >= 0) { touch.deltaPosition = screen - Input.touchList[i].position; Input.touchList[i] = touch; }
             else Input.touchList.Add(touch);
             if (finger != 0) return;

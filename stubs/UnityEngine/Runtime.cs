@@ -59,7 +59,7 @@ namespace UnityEngine
         public static Touch[] touches => touchList.ToArray();
         public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];
-        public static bool touchPressureSupported => false;
+        public static bool touchPressureSupported { get; internal set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
@@ -83,7 +83,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Reset() { touchList.Clear(); keysDown.Clear(); mouseHeld = mouseDown = mouseUp = false; mousePosition = Vector3.zero; }
+        internal static void Reset() { touchList.Clear(); keysDown.Clear(); mouseHeld = mouseDown = mouseUp = touchPressureSupported = false; mousePosition = Vector3.zero; }
     }
 
     public static class Screen
