@@ -64,7 +64,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job1_DragPullsTheBowAndTheArrowFliesAtTheDragSpeed()
+    public void DragPullsTheBowAndTheArrowFliesAtTheDragSpeed()
     {
         Play();
         Engine.Run(1.1f);
@@ -106,7 +106,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job2_AHeadShotKillsScoresAndBringsTheNextWave()
+    public void AHeadShotKillsScoresAndBringsTheNextWave()
     {
         Play();
         var enemy = Enemy;
@@ -125,7 +125,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job3_EnemyArrowsTakeHealthByPartAndTheLastOneKills()
+    public void EnemyArrowsTakeHealthByPartAndTheLastOneKills()
     {
         Play();
         HitPlayer("body1");
@@ -147,7 +147,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job4_ATouchOnTheRightRaisesTheShieldThatStopsArrowsOncePerWave()
+    public void ATouchOnTheRightRaisesTheShieldThatStopsArrowsOncePerWave()
     {
         Play();
         var arrow = EnemyArrow();
@@ -171,7 +171,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job5_GiftsDropAboveTheEnemyAndShootingThemPays()
+    public void GiftsDropAboveTheEnemyAndShootingThemPays()
     {
         Play("pref CoinCount 10");
         Engine.Run(10f);
@@ -195,7 +195,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job6_ABatShotPaysTwentyCoinsAndABatThatReachesThePlayerBites()
+    public void ABatShotPaysTwentyCoinsAndABatThatReachesThePlayerBites()
     {
         Play();
         Do("call GameManager.InstantiateCampaignEnemy bat");
@@ -212,7 +212,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job7_AVideoRevivesAndAVideoDoublesTheCoinsEarned()
+    public void AVideoRevivesAndAVideoDoublesTheCoinsEarned()
     {
         Play();
         Do("call GameManager.InstantiateCampaignEnemy bat");
@@ -236,7 +236,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job8_PauseStopsTheGameAndTheButtonsAndEscapeResumeRestartAndGoHome()
+    public void PauseStopsTheGameAndTheButtonsAndEscapeResumeRestartAndGoHome()
     {
         Play();
         Do("key Escape");
@@ -266,7 +266,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job9_LeavingSavesAndTheNextGameResumesAfterTheCountdown()
+    public void LeavingSavesAndTheNextGameResumesAfterTheCountdown()
     {
         Play("pref StateReturn 1\npref StateScore 25\npref StatePlayerHealth 50\npref StateNumOfEnemies 2\npref StateEnemy0SPI 3\npref StateEnemy1SPI 1");
         Engine.Run(2.9f);
@@ -301,7 +301,7 @@ public class BattleTests : GameTest
     }
 
     [Fact]
-    public void Job10_VideoOffersLendABowForItsTimeAndThePotionHealsAndClearsArrows()
+    public void VideoOffersLendABowForItsTimeAndThePotionHealsAndClearsArrows()
     {
         FirebaseRemoteConfig.SetServerValue("special_offer_lovely_bow_time", 5);
         Play();
@@ -322,7 +322,7 @@ public class BattleTests : GameTest
         Assert.False(flying);
     }
 
-    // ---- rules the jobs rest on ----
+    // ---- rules and error paths ----
 
     [Fact]
     public void ItemsAndCharactersChangeTheDamage()

@@ -68,7 +68,7 @@ public class CampaignTests : GameTest
         Engine.Run(2.2f);
     }
 
-    // ---- jobs ----
+    // ---- the campaign as played ----
 
     [Fact]
     public void MapShowsTownsUpToTheIslandsUnlockedLevelAsPlayable()

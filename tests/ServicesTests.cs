@@ -11,7 +11,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The services on the Managers object and the main menu (issue 9).</summary>
+/// <summary>The services on the Managers object and the main menu.</summary>
 public class ServicesTests : GameTest
 {
     /// <summary>Past the splash: the main menu is open.</summary>
@@ -51,7 +51,7 @@ public class ServicesTests : GameTest
         Engine.Run(2.1f);
     }
 
-    // ---- one test per job ----
+    // ---- each service as used ----
 
     [Fact]
     public void RewardedVideoMutesTheMusicAndDoublesTheDailyReward()

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The tutorial (issue 8, jobs 1-3) and the training range (job 4).</summary>
+/// <summary>The tutorial and the training range.</summary>
 public class TutorialTests : GameTest
 {
     static bool Active(string path) => Host.Find(path).activeInHierarchy;
