@@ -135,7 +135,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
     void CampaignSaveStateAndGo2Map()
     {
-        int campaignUslocked = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
+        int unlockedLevel = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
         int campaignLevel = SingletonBehaviour<InventoryController>.instance.CampaignLevel;
 
         // In a running game, replaying the highest unlocked level offers to save and go back.
@@ -143,7 +143,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         // until answered.
         if(!SingletonBehaviour<GameManager>.instance.IsGameOver)
         {
-            if(campaignLevel == campaignUslocked)
+            if(campaignLevel == unlockedLevel)
             {
                 Time.timeScale = 0f;
                 campBack2MapScreen.SetActive(true);
@@ -158,7 +158,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         {
             // After game over on the highest unlocked level of the saved island, StateCampaignLevel
             // -1 clears the saved campaign state so it is not resumed.
-            if(campaignLevel == campaignUslocked && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
+            if(campaignLevel == unlockedLevel && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
             {
                 EncryptedPlayerPrefs.SetInt("StateCampaignLevel", -1);
                 ButtonHome();
@@ -172,12 +172,12 @@ public class UIMain : SingletonBehaviour<UIMain>
 
     public void DiscardCampaignState()
     {
-        int campaignUslocked = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
+        int unlockedLevel = EncryptedPlayerPrefs.GetInt(SingletonBehaviour<InventoryController>.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
         int campaignLevel = SingletonBehaviour<InventoryController>.instance.CampaignLevel;
 
         if(SingletonBehaviour<GameManager>.instance.IsGameOver)
         {
-            if(campaignLevel == campaignUslocked && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
+            if(campaignLevel == unlockedLevel && EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == SingletonBehaviour<InventoryController>.instance.CampaignIslandNo)
             {
                 EncryptedPlayerPrefs.SetInt("StateCampaignLevel", -1);
             }
@@ -876,8 +876,8 @@ public class UIMain : SingletonBehaviour<UIMain>
         ButtonInGamePotionScreenX();
         SingletonBehaviour<GameManager>.instance.PlayerHealthPotion();
 
-        EnemyArrowMovement[] enemygroup = FindObjectsOfType<EnemyArrowMovement>();
-        foreach(EnemyArrowMovement eArrow in enemygroup)
+        EnemyArrowMovement[] enemyArrows = FindObjectsOfType<EnemyArrowMovement>();
+        foreach(EnemyArrowMovement eArrow in enemyArrows)
         {
             if(eArrow.isThrown)
             {
