@@ -195,7 +195,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         {
             // The scene loads right after the interstitial call, whether it showed or not. The
             // returned flag is not used.
-            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(true, false);
+            SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(true, false);
             SceneManager.LoadScene("SingleMain");
         } 
         else
@@ -209,7 +209,7 @@ public class UIMain : SingletonBehaviour<UIMain>
 
         if(EncryptedPlayerPrefs.GetInt("ShowAd", 0) == 1)
         {
-            bool uploaded = SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false, false);
+            SingletonBehaviour<IronSourceController>.instance.ShowInterstitial(false, false);
         }
 
         if(!SingletonBehaviour<InventoryController>.instance.CampaignMode)
