@@ -77,11 +77,11 @@ public class UICampaignMapB : SingletonBehaviour<UICampaignMapB>
     /// </summary>
     private void Start()
     {
-        int c = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-        coinText.text = "" + c;
+        int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+        coinText.text = "" + coinCount;
 
-        int d = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-        diamondsText.text = "" + d;
+        int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+        diamondsText.text = "" + diamondCount;
 
         SetVariables();
 
@@ -481,8 +481,8 @@ public class UICampaignMapB : SingletonBehaviour<UICampaignMapB>
         System.DateTime now = System.DateTime.Now;
         // Saved as unpadded comma-separated fields, year,month,day,hour,minute,second. Readers
         // must split on commas in this order.
-        string d = now.Year + "," + now.Month + "," + now.Day + "," + now.Hour + "," + now.Minute + "," + now.Second;
-        EncryptedPlayerPrefs.SetString("CampaignTown" + townNo + "StartTime", d);
+        string startTime = now.Year + "," + now.Month + "," + now.Day + "," + now.Hour + "," + now.Minute + "," + now.Second;
+        EncryptedPlayerPrefs.SetString("CampaignTown" + townNo + "StartTime", startTime);
     }
 
     public void CoinAddAnim(int reward, int levelNo)
@@ -568,20 +568,20 @@ public class UICampaignMapB : SingletonBehaviour<UICampaignMapB>
     {
         // Adds to the stored balance rather than the shown text, then updates both and logs the
         // amount earned.
-        int c = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-        c = c + n;
-        coinText.text = "" + c;
-        EncryptedPlayerPrefs.SetInt("CoinCount", c);
+        int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+        coinCount = coinCount + n;
+        coinText.text = "" + coinCount;
+        EncryptedPlayerPrefs.SetInt("CoinCount", coinCount);
 
         Firebase.Analytics.FirebaseAnalytics.LogEvent(Firebase.Analytics.FirebaseAnalytics.EventEarnVirtualCurrency, "MapB_Coin", n);
     }
 
     public void DiamondAdd(int n)
     {
-        int c = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-        c = c + n;
-        diamondsText.text = "" + c;
-        EncryptedPlayerPrefs.SetInt("DiamondCount", c);
+        int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+        diamondCount = diamondCount + n;
+        diamondsText.text = "" + diamondCount;
+        EncryptedPlayerPrefs.SetInt("DiamondCount", diamondCount);
 
         Firebase.Analytics.FirebaseAnalytics.LogEvent(Firebase.Analytics.FirebaseAnalytics.EventEarnVirtualCurrency, "MapB_Diamond", n);
     }
