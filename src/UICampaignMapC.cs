@@ -156,8 +156,8 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
         // CRActive = 1 means a chest was spawned earlier and not yet opened, so it is placed again
         // at its saved position with no time check. This keeps one pending chest across scene
         // reloads.
-        var randomIndexActive = EncryptedPlayerPrefs.GetInt("CRActive", 0);
-        if(randomIndexActive == 1)
+        var chestActive = EncryptedPlayerPrefs.GetInt("CRActive", 0);
+        if(chestActive == 1)
         {
             var index = EncryptedPlayerPrefs.GetInt("CRChestPosIndex", 0);
             GameObject closedChest = Instantiate(closedChestPrefab, campaignRewardPlaces[index].position, Quaternion.identity);
@@ -271,19 +271,19 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
 
     void InitializeLevels()
     {
-        int levelTown = EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1);
+        int unlockedLevel = EncryptedPlayerPrefs.GetInt("CampaignUnlockedLevel", 1);
 
         // Towns up to and including the unlocked level are clickable; only the one equal to it
         // shows the next-town marker, and only earlier ones show a timer slider.
         for (int i = 31; i < towns.Length; i++)
         {
 
-            if(i <= levelTown)
+            if(i <= unlockedLevel)
             {
                 GameObject town = towns[i];
                 town.GetComponent<Button>().interactable = true;
 
-                if(i < levelTown)
+                if(i < unlockedLevel)
                 {
                     townSliders[i].SetActive(true);
                     nextTownImage[i].SetActive(false);
@@ -320,8 +320,8 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
         // popup's own text, which must hold a plain integer for int.Parse.
         if(townCoinPopup[levelNo].activeSelf)
         {
-            int sceneSavedLoaded = int.Parse(townCoinPopup[levelNo].transform.Find("Text").GetComponent<Text>().text);
-            CoinAdd(sceneSavedLoaded);
+            int coins = int.Parse(townCoinPopup[levelNo].transform.Find("Text").GetComponent<Text>().text);
+            CoinAdd(coins);
             StartCoroutine(_CoinAddAnim(levelNo));
             ResetCoinTimer(levelNo);
             
