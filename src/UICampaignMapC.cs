@@ -280,8 +280,7 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
 
             if(i <= unlockedLevel)
             {
-                GameObject town = towns[i];
-                town.GetComponent<Button>().interactable = true;
+                towns[i].GetComponent<Button>().interactable = true;
 
                 if(i < unlockedLevel)
                 {
@@ -301,8 +300,7 @@ public class UICampaignMapC : SingletonBehaviour<UICampaignMapC>
             }
             else
             {
-                GameObject town = towns[i];
-                town.GetComponent<Button>().interactable = false;
+                towns[i].GetComponent<Button>().interactable = false;
                 nextTownImage[i].SetActive(false);
             }
 
