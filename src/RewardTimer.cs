@@ -62,8 +62,8 @@ public class RewardTimer : MonoBehaviour
     private void ReadTimer()
     {
         // The map writes the start as "year,month,day,hour,minute,second" with no zero padding.
-        string[] t = EncryptedPlayerPrefs.GetString(keyPrefix + "Town" + townNo + "StartTime", "").Split(',');
-        startTime = new DateTime(int.Parse(t[0]), int.Parse(t[1]), int.Parse(t[2]), int.Parse(t[3]), int.Parse(t[4]), int.Parse(t[5]));
+        string[] fields = EncryptedPlayerPrefs.GetString(keyPrefix + "Town" + townNo + "StartTime", "").Split(',');
+        startTime = new DateTime(int.Parse(fields[0]), int.Parse(fields[1]), int.Parse(fields[2]), int.Parse(fields[3]), int.Parse(fields[4]), int.Parse(fields[5]));
         interval = EncryptedPlayerPrefs.GetFloat(keyPrefix + "Town" + townNo + "TimeInterval", 21600f);
     }
 
