@@ -568,8 +568,7 @@ public class UIMain : SingletonBehaviour<UIMain>
         diamonds4CoinsPopup.SetActive(true);
         // Coins are converted to diamonds at 250 coins per diamond, rounded up so a partial
         // diamond is still charged. For example, a cost of 600 gives 600/250 = 2.4, which rounds
-        // up to 3 diamonds. A cost of 0 gives 0 diamonds. The 1f forces float division; integer
-        // division would truncate 600/250 to 2 before rounding.
+        // up to 3 diamonds. A cost of 0 gives 0 diamonds.
         diamond4CoinDcnt = Mathf.CeilToInt(1f * cost / 250f);
         diamonds4CoinsPopup.transform.Find("Button").Find("Text").GetComponent<Text>().text = "" + diamond4CoinDcnt;
     }
