@@ -3,12 +3,12 @@ using UnityEngine.UI;
 
 public class LeaderboardButtonScript : MonoBehaviour
 {
-    Button lb;
+    Button button;
 
     // Use this for initialization
     void Start()
     {
-        lb = GetComponent<Button>();
+        button = GetComponent<Button>();
 
         // Checks the sign-in after 1 second and then every 3 seconds, so signing in later turns the
         // button back on.
@@ -19,11 +19,11 @@ public class LeaderboardButtonScript : MonoBehaviour
     {
         if (!SingletonBehaviour<GPGSController>.instance.IsAuthenticated())
         {
-            lb.interactable = false;
+            button.interactable = false;
         }
         else
         {
-            lb.interactable = true;
+            button.interactable = true;
         }
     }
 }
