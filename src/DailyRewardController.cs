@@ -216,13 +216,13 @@ public class DailyRewardController : SingletonBehaviour<DailyRewardController> {
 		GameObject coin = Instantiate(coinPrefab, GameObject.FindGameObjectWithTag("Canvas").transform, false);
 		coin.transform.position = startPlace.position;
 
-		float coincaseanimTime = 0.7f;
+		float flightTime = 0.7f;
 
-		Vector3 ctp = coinPlace.position;
-		LeanTween.move(coin, new Vector3(ctp.x, ctp.y, 0f), coincaseanimTime).setEaseInBack();
-		LeanTween.alpha(coin.GetComponent<RectTransform>(), 0.2f, coincaseanimTime).setEaseInBack();
+		Vector3 target = coinPlace.position;
+		LeanTween.move(coin, new Vector3(target.x, target.y, 0f), flightTime).setEaseInBack();
+		LeanTween.alpha(coin.GetComponent<RectTransform>(), 0.2f, flightTime).setEaseInBack();
 
-		yield return new WaitForSeconds(coincaseanimTime);
+		yield return new WaitForSeconds(flightTime);
 
 		Destroy(coin);
 	}
@@ -233,13 +233,13 @@ public class DailyRewardController : SingletonBehaviour<DailyRewardController> {
 		GameObject diamond = Instantiate(diamondPrefab, GameObject.FindGameObjectWithTag("Canvas").transform, false);
 		diamond.transform.position = startPlace.position;
 
-		float coincaseanimTime = 0.7f;
+		float flightTime = 0.7f;
 
-		Vector3 ctp = diamondPlace.position;
-		LeanTween.move(diamond, new Vector3(ctp.x, ctp.y, 0f), coincaseanimTime).setEaseInBack();
-		LeanTween.alpha(diamond.GetComponent<RectTransform>(), 0.2f, coincaseanimTime).setEaseInBack();
+		Vector3 target = diamondPlace.position;
+		LeanTween.move(diamond, new Vector3(target.x, target.y, 0f), flightTime).setEaseInBack();
+		LeanTween.alpha(diamond.GetComponent<RectTransform>(), 0.2f, flightTime).setEaseInBack();
 
-		yield return new WaitForSeconds(coincaseanimTime);
+		yield return new WaitForSeconds(flightTime);
 
 		Destroy(diamond);
 	}
