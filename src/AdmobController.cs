@@ -126,8 +126,7 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 
 	public void HandleInterstitialOpening(object sender, System.EventArgs args) {
 		// events at ad playing
-		int soundstate = EncryptedPlayerPrefs.GetInt ("MusicOn", 1);
-		if (soundstate == 1) {
+		if (EncryptedPlayerPrefs.GetInt ("MusicOn", 1) == 1) {
 			BGMusicController.instance.VolumeOff();
 		}
 
@@ -141,8 +140,7 @@ public class AdmobController : SingletonBehaviour<AdmobController> {
 		// continue game
 		Time.timeScale = 1.0f;
 
-		int soundstate = EncryptedPlayerPrefs.GetInt ("MusicOn", 1);
-		if (soundstate == 1) {
+		if (EncryptedPlayerPrefs.GetInt ("MusicOn", 1) == 1) {
 			BGMusicController.instance.VolumeOn ();
 		}
 	}

@@ -31,8 +31,7 @@ public class BGMusicController : SingletonBehaviour<BGMusicController>
         DontDestroyOnLoad(this.gameObject);
 
         // A stored value of 0 means music is off; the default of 1 plays music on a fresh install.
-        int _musicOnOff = EncryptedPlayerPrefs.GetInt("MusicOn", 1);
-        if (_musicOnOff == 0)
+        if (EncryptedPlayerPrefs.GetInt("MusicOn", 1) == 0)
         {
             VolumeOff();
         }
