@@ -85,15 +85,15 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
         if (w.error == null)
         {
             string s = w.text;
-            List<string> split = new List<string>(s.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries));
+            List<string> lines = new List<string>(s.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries));
             // With fewer than two lines, the previous bundle ID and flags stay as they were.
-            if (split.Count < 2)
+            if (lines.Count < 2)
             {
                 Debug.Log("Error .. unexpected promo data in " + fullPath);
                 yield break;
             }
-            int tempPromoteNumber;
-            bool isParsable = Int32.TryParse(split[0], out tempPromoteNumber);
+            int promoteNumber;
+            bool isParsable = Int32.TryParse(lines[0], out promoteNumber);
 
             // A non-numeric first line leaves this false, so no image is loaded, yet the bundle ID
             // below is still stored.
@@ -101,9 +101,9 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
 
             if (isParsable)
             {
-                isPromoteNumberDifferent = checkPromoteNumber(tempPromoteNumber);
+                isPromoteNumberDifferent = checkPromoteNumber(promoteNumber);
             }
-            promoteAppBundleID = split[1];
+            promoteAppBundleID = lines[1];
 
             // The image is fetched only when the promote number is new or has changed since the
             // last saved one.
@@ -153,30 +153,30 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
     /// </summary>
     private bool checkPromoteNumber(int promoteNumber)
     {
-        var isDataReceivedAtFirstTime = false;
+        var isNewNumber = false;
 
         if (!PlayerPrefs.HasKey("promoteNumber"))
         {
             PlayerPrefs.SetInt("promoteNumber", promoteNumber);
             EncryptedPlayerPrefs.SetInt("OwnAdInstalled", 0);
-            isDataReceivedAtFirstTime = true;
+            isNewNumber = true;
         }
         else
         {
             if (PlayerPrefs.GetInt("promoteNumber", 1) == promoteNumber)
             {
                 EncryptedPlayerPrefs.SetInt("OwnAdInstalled", 1);
-                isDataReceivedAtFirstTime = false;
+                isNewNumber = false;
             }
             else
             {
                 PlayerPrefs.SetInt("promoteNumber", promoteNumber);
                 EncryptedPlayerPrefs.SetInt("OwnAdInstalled", 0);
-                isDataReceivedAtFirstTime = true;
+                isNewNumber = true;
             }
         }
 
-        return isDataReceivedAtFirstTime;
+        return isNewNumber;
     }
 
     /// <summary>
