@@ -68,9 +68,7 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
     {
         // Start a download of the given URL
 
-        string filename = gameFilename;
-
-        string fullPath = serverURL + filename;
+        string fullPath = serverURL + gameFilename;
 
         if (!FileExistsInURL(fullPath))
         {
@@ -84,8 +82,7 @@ public class OwnAdController : SingletonBehaviour<OwnAdController>
 
         if (w.error == null)
         {
-            string s = w.text;
-            List<string> lines = new List<string>(s.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries));
+            List<string> lines = new List<string>(w.text.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries));
             // With fewer than two lines, the previous bundle ID and flags stay as they were.
             if (lines.Count < 2)
             {

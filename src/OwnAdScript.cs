@@ -74,8 +74,7 @@ public class OwnAdScript : SingletonBehaviour<OwnAdScript> {
             Texture2D texture = SingletonBehaviour<OwnAdController>.instance.Texture;
             Rect rec = new Rect(0, 0, texture.width, texture.height);
             // The sprite covers the whole texture, centred, at 100 pixels per unit.
-            Sprite spr = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
-            adImage.sprite = spr;
+            adImage.sprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
             ownAdPopup.SetActive(true);
             SingletonBehaviour<OwnAdController>.instance.IsAdShown = true;
         }
