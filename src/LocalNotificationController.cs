@@ -79,7 +79,7 @@ public class LocalNotificationController : SingletonBehaviour<LocalNotificationC
 
     private DateTime GetNextNotificationTime()
     {
-        DateTime dt = DateTime.Today;
+        DateTime today = DateTime.Today;
         DateTime closestTime;
 
         DateTime now = DateTime.Now;
@@ -89,11 +89,11 @@ public class LocalNotificationController : SingletonBehaviour<LocalNotificationC
         // Thursday gives Saturday 18:55.
         if (now.DayOfWeek == DayOfWeek.Thursday)
         {
-            closestTime = dt.AddDays(days + 1).AddHours(18).AddMinutes(55);
+            closestTime = today.AddDays(days + 1).AddHours(18).AddMinutes(55);
         }
         else
         {
-            closestTime = dt.AddDays(days).AddHours(18).AddMinutes(55);
+            closestTime = today.AddDays(days).AddHours(18).AddMinutes(55);
         }
 
         return closestTime;
