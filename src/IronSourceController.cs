@@ -387,11 +387,11 @@ public class IronSourceController : SingletonBehaviour<IronSourceController>
     /// <summary>
     /// Resets both flags before showing, so state from the previous video cannot grant this reward.
     /// </summary>
-    public void ShowRewardedVideo(RewardedResult rr)
+    public void ShowRewardedVideo(RewardedResult result)
     {
         isRewardedVideoWatched = false;
         isVideoClosed = false;
-        rewardedResult = rr;
+        rewardedResult = result;
 
         // Music is silenced whatever the setting. The close of the video turns it back on only if
         // MusicOn is 1.
