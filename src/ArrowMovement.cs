@@ -87,7 +87,7 @@ public class ArrowMovement : MonoBehaviour
         {
             if (!rigidBody.isKinematic && isThrown)
             {
-                Quaternion t = Quaternion.LookRotation((Vector3)rigidBody.velocity, transform.TransformDirection(Vector3.up));
+                Quaternion t = Quaternion.LookRotation(rigidBody.velocity, transform.TransformDirection(Vector3.up));
                 transform.rotation = new Quaternion(0, 0, t.z, t.w);
             }
 
@@ -313,7 +313,7 @@ public class ArrowMovement : MonoBehaviour
         else
         {
             // After release the aim direction is the current velocity.
-            lookDir = (Vector3)rigidBody.velocity;
+            lookDir = rigidBody.velocity;
         }
 
         if (isThrown)
@@ -349,15 +349,15 @@ public class ArrowMovement : MonoBehaviour
                 if (!SingletonBehaviour<GameManager>.instance.Shield.activeSelf || (SingletonBehaviour<InventoryController>.instance.CurrentShield == ShieldType.Permeable))
                 {
                     if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow3)
-                        this.PlotTrajectory(transform.position, lookDir * (float)trajectorySpeed / 50 / _PH, 0.05f, _tpk);
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, _tpk);
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow4)
-                        this.PlotTrajectory(transform.position, lookDir * (float)trajectorySpeed / 50 / _PH, 0.05f, (2 * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (2 * _tpk));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow5 || SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.SorcererBow || SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.ElvisBow)
-                        this.PlotTrajectory(transform.position, lookDir * (float)trajectorySpeed / 50 / _PH, 0.05f, (3 * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (3 * _tpk));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(ItemType.HawkEye))
-                        PlotTrajectory(transform.position, lookDir * (float)trajectorySpeed / 50 / _PH, 0.05f, (4 * _tpk));
+                        PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (4 * _tpk));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Janissary || SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Bogatyr || SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Templar)
-                        this.PlotTrajectory(transform.position, lookDir * (float)trajectorySpeed / 50 / _PH, 0.05f, (2.5f * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (2.5f * _tpk));
                 }
                 else
                 {
