@@ -155,9 +155,9 @@ public class ArrowMovement : MonoBehaviour
                                 // The aim is the vector from the release point back to the press
                                 // point, so dragging left aims right. A direction with x <= 0 is
                                 // ignored, so the arrow never turns backwards.
-                                Vector3 l = (touchStartPos - touchEndPos).normalized;
-                                if (l.x > 0)
-                                    lookDir = l;
+                                Vector3 aim = (touchStartPos - touchEndPos).normalized;
+                                if (aim.x > 0)
+                                    lookDir = aim;
 
                                 if ((Time.time - this.startTime > throwInterval))
                                 {
@@ -252,9 +252,9 @@ public class ArrowMovement : MonoBehaviour
                             if (Input.touchCount > 0)
                                 touchPressure = Input.GetTouch(0).pressure;
 
-                            Vector3 l = (touchStartPos - touchEndPos).normalized;
-                            if (l.x > 0)
-                                lookDir = l;
+                            Vector3 aim = (touchStartPos - touchEndPos).normalized;
+                            if (aim.x > 0)
+                                lookDir = aim;
 
                             if ((Time.time - this.startTime > throwInterval) )
                             {
@@ -341,23 +341,23 @@ public class ArrowMovement : MonoBehaviour
                 // 17.3. The last argument caps the path length in multiples of 2.3: Bow3 2.3, Bow4
                 // 4.6, Bow5/Sorcerer/Elvis 6.9, HawkEye 9.2, and those three characters 5.75. Any
                 // other setup draws no path.
-                float _PH = 0.0347f;
-                float _tpk = 2.3f;
+                float plotSpeedDivisor = 0.0347f;
+                float pathLengthStep = 2.3f;
 
                 // A path is drawn only when no shield is up or the shield is permeable. Otherwise
                 // the wait warning is shown.
                 if (!SingletonBehaviour<GameManager>.instance.Shield.activeSelf || (SingletonBehaviour<InventoryController>.instance.CurrentShield == ShieldType.Permeable))
                 {
                     if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow3)
-                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, _tpk);
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / plotSpeedDivisor, 0.05f, pathLengthStep);
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow4)
-                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (2 * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / plotSpeedDivisor, 0.05f, (2 * pathLengthStep));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.Bow5 || SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.SorcererBow || SingletonBehaviour<InventoryController>.instance.CurrentBow == BowType.ElvisBow)
-                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (3 * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / plotSpeedDivisor, 0.05f, (3 * pathLengthStep));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(ItemType.HawkEye))
-                        PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (4 * _tpk));
+                        PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / plotSpeedDivisor, 0.05f, (4 * pathLengthStep));
                     else if (SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Janissary || SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Bogatyr || SingletonBehaviour<InventoryController>.instance.CurrentCharacter == CharacterType.Templar)
-                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / _PH, 0.05f, (2.5f * _tpk));
+                        this.PlotTrajectory(transform.position, lookDir * trajectorySpeed / 50 / plotSpeedDivisor, 0.05f, (2.5f * pathLengthStep));
                 }
                 else
                 {
@@ -407,10 +407,10 @@ public class ArrowMovement : MonoBehaviour
                     SingletonBehaviour<SoundController>.instance.PlayArrowPenetrateSound();
                 }
 
-                GameObject t = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(0, 270, 0));
+                GameObject blood = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(0, 270, 0));
                 SingletonBehaviour<SoundController>.instance.PlayBloodSquirtSound();
                 // The blood effect is parented to the enemy so it moves with it.
-                t.transform.SetParent(coll.transform);
+                blood.transform.SetParent(coll.transform);
             }
             else if (coll.tag == "HealthPotion")
             {
@@ -464,13 +464,13 @@ public class ArrowMovement : MonoBehaviour
             // once at maxSpeed.
             for (int i = 0; i < 2; i++)
             {
-                GameObject t = Instantiate(gameObject);
+                GameObject clone = Instantiate(gameObject);
                 float angle = UnityEngine.Random.Range(-6f, -3f);
 
                 if (i == 0)
                     angle = UnityEngine.Random.Range(6f, 3f);
 
-                t.GetComponent<ArrowMovement>().ThrowArrowChukonu(maxSpeed + angle, 0.2f * (i + 1));
+                clone.GetComponent<ArrowMovement>().ThrowArrowChukonu(maxSpeed + angle, 0.2f * (i + 1));
             }
 
             rigidBody.AddForce(dir * maxSpeed, ForceMode2D.Impulse);
