@@ -531,8 +531,6 @@ public class ArrowMovement : MonoBehaviour
     /// </summary>
     public void PlotTrajectory(Vector3 start, Vector3 startVelocity, float timestep, float maxDistance)
     {
-        int i = 1;
- 
         RemoveTrajectoryLines();
         lrList = new List<LineRenderer>();
 
@@ -550,8 +548,6 @@ public class ArrowMovement : MonoBehaviour
 
             if (length > maxDistance)
                 break;
-
-            i++;
 
             LineRenderer r = CreateAndGetLine();
             lrList.Add(r);
