@@ -2064,7 +2064,7 @@ public class GameManager : SingletonBehaviour<GameManager>
             }
         }
         BowEmpty();
-        shieldUse = 1;
+        shieldUse = SEMI_PERMEABLE_SHIELD_ACTIVE_USE;
         if (InventoryController.instance.CurrentCharacter == CharacterType.Templar ||
             InventoryController.instance.CurrentItems.Contains(ItemType.ExtraShield))
         {
