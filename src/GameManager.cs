@@ -291,8 +291,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         LeanTween.alphaText(killCountText.rectTransform, 0f, 0f);
         int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
         coinsText.text = "" + coinCount;
-        int dCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-        diamondsText.text = "" + dCount;
+        int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+        diamondsText.text = "" + diamondCount;
         continueCnt = 0;
         if (InventoryController.instance.CurrentCharacter == CharacterType.Templar ||
             InventoryController.instance.CurrentItems.Contains(ItemType.ExtraShield))
@@ -304,11 +304,11 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (InventoryController.instance.CampaignMode)
         {
             int savedLevel = EncryptedPlayerPrefs.GetInt("StateCampaignLevel", -1);
-            int unluckedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
+            int unlockedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
             int currLevel = InventoryController.instance.CampaignLevel;
             // A campaign save is resumed only for the highest unlocked level, and only when that
             // is the level and the island being played. Any other level starts fresh.
-            if (savedLevel == unluckedLevel && savedLevel == currLevel &&
+            if (savedLevel == unlockedLevel && savedLevel == currLevel &&
                 EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == InventoryController.instance.CampaignIslandNo)
             {
                 LoadStateCampaign();
@@ -396,14 +396,14 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else
         {
-            Touch[] tchs = Input.touches;
+            Touch[] touches = Input.touches;
             for (int i = 0; i < Input.touchCount; i++)
             {
-                Vector2 tp = Camera.main.ScreenToWorldPoint(tchs[i].position);
+                Vector2 touchPos = Camera.main.ScreenToWorldPoint(touches[i].position);
                 // Only touches on the right half of the screen (world x > 0) control the shield.
                 // The left half is left for aiming.
-                if (tchs[i].phase == TouchPhase.Began 
-                    && tp.x > 0f 
+                if (touches[i].phase == TouchPhase.Began 
+                    && touchPos.x > 0f 
                     && shieldUse > 0 
                     && !shield.activeSelf)
                 {
@@ -419,7 +419,7 @@ public class GameManager : SingletonBehaviour<GameManager>
                     {
                         // A touch in the top-right corner (x > 7, y > 3 in world units) is left
                         // for the UI button there, so it does not use up a shield charge.
-                        if (tp.x > 7f && tp.y > 3f)
+                        if (touchPos.x > 7f && touchPos.y > 3f)
                         {
                             // do not active shield
                         }
@@ -448,7 +448,7 @@ public class GameManager : SingletonBehaviour<GameManager>
                         }
                     }
                 }
-                else if (tchs[i].phase == TouchPhase.Ended && tp.x > 0f)
+                else if (touches[i].phase == TouchPhase.Ended && touchPos.x > 0f)
                 {
                     shieldImage.sprite = shieldImageNormalSprite;
                     shieldImage2.sprite = shieldImageNormalSprite;
@@ -627,14 +627,14 @@ public class GameManager : SingletonBehaviour<GameManager>
             pos = new Vector3(-4f, potY + 2.7f, 0f);
         }
 
-        GameObject prefabTemp = Instantiate(prefab, pos, Quaternion.identity);
-        if (prefabTemp.tag == "HelmetPrefab")
+        GameObject gift = Instantiate(prefab, pos, Quaternion.identity);
+        if (gift.tag == "HelmetPrefab")
         {
             HelmetType hType = InventoryController.instance.CurrentHelmet;
             List<HelmetType> allHelmetTypes = InventoryController.instance.AllHelmetTypes;
             // Here the helmet sprite is found by position in AllHelmetTypes. CreateNewHelmet casts
             // the enum directly, and the two match only while that list follows enum order.
-            prefabTemp.GetComponent<SpriteRenderer>().sprite = helmetSprites[allHelmetTypes.IndexOf(hType)];
+            gift.GetComponent<SpriteRenderer>().sprite = helmetSprites[allHelmetTypes.IndexOf(hType)];
         }
     }
 
@@ -861,9 +861,9 @@ public class GameManager : SingletonBehaviour<GameManager>
 
     private IEnumerator _SadakAnimation()
     {
-        int ind = (int) InventoryController.instance.CurrentBow;
+        int bowInt = (int) InventoryController.instance.CurrentBow;
         pstart = Instantiate(playerStartArrow);
-        pstart.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[ind];
+        pstart.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[bowInt];
 
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
@@ -1148,12 +1148,12 @@ public class GameManager : SingletonBehaviour<GameManager>
             InventoryController.instance.Add2SingleTotalKills(1);
             // The high score is stored under a key shared with InventoryController. The
             // leaderboard is sent a report only when this run beats it.
-            ObscuredInt sing = EncryptedPlayerPrefs.GetInt("SingleMaxKillStreak", 0);
-            if (score > sing)
+            ObscuredInt maxKillStreak = EncryptedPlayerPrefs.GetInt("SingleMaxKillStreak", 0);
+            if (score > maxKillStreak)
             {
-                sing = score;
-                InventoryController.instance.SetSingleMaxKillStreak(sing);
-                GPGSController.instance.ReportScore2Leaderboard(sing);
+                maxKillStreak = score;
+                InventoryController.instance.SetSingleMaxKillStreak(maxKillStreak);
+                GPGSController.instance.ReportScore2Leaderboard(maxKillStreak);
             }
         }
         
@@ -1584,9 +1584,9 @@ public class GameManager : SingletonBehaviour<GameManager>
             loadSPIs.RemoveAt(0);
         }
         Vector3 spawnPointPosition = spawnPoints[spawnPointIndex].position;
-        GameObject objTmp = Instantiate(enemyPrefab, spawnPointPosition, Quaternion.identity);
-        activeEnemies.Add(objTmp);
-        objTmp.GetComponent<EnemyBehaviour>().SpawnPointIndex = spawnPointIndex;
+        GameObject enemy = Instantiate(enemyPrefab, spawnPointPosition, Quaternion.identity);
+        activeEnemies.Add(enemy);
+        enemy.GetComponent<EnemyBehaviour>().SpawnPointIndex = spawnPointIndex;
         availableSpawnIndexes.Remove(spawnPointIndex);
         enemyInstantiateTime = Time.time;
         shieldUse = SEMI_PERMEABLE_SHIELD_ACTIVE_USE;
@@ -1908,8 +1908,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (continueCnt > 1)
         {
             continueVideoAdButton.SetActive(false);
-            Vector3 somVecTmp = continuePayCoinButton.transform.localPosition;
-            continuePayCoinButton.transform.localPosition = new Vector3(0f, somVecTmp.y, somVecTmp.z);
+            Vector3 buttonPos = continuePayCoinButton.transform.localPosition;
+            continuePayCoinButton.transform.localPosition = new Vector3(0f, buttonPos.y, buttonPos.z);
         }
 
         // Revive price doubles with each continue already used: 250 coins for the first, 500 for
@@ -2266,12 +2266,12 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
 
         EncryptedPlayerPrefs.SetInt("StateCampaignNumOfEnemies", eCnt);
-        GameObject[] eae = GameObject.FindGameObjectsWithTag("EnemyArrow");
-        Debug.Log("eas length:  " + eae.Length);
+        GameObject[] eas = GameObject.FindGameObjectsWithTag("EnemyArrow");
+        Debug.Log("eas length:  " + eas.Length);
         int eaCnt = 0;
-        for (int i = 0; i < eae.Length; i++)
+        for (int i = 0; i < eas.Length; i++)
         {
-            Rigidbody2D ear = eae[i].GetComponent<Rigidbody2D>();
+            Rigidbody2D ear = eas[i].GetComponent<Rigidbody2D>();
             if (!ear.isKinematic)
             {
                 EncryptedPlayerPrefs.SetFloat("StateCampaignEnemyArrow" + eaCnt + "PosX", ear.transform.position.x);
