@@ -758,9 +758,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         {
             coinAmount *= 2;
         }
-        string coinCnt = "" + coinAmount;
         GameObject txt = Instantiate(coinGainTextPrefab, coin.transform.position, Quaternion.identity);
-        txt.GetComponent<TextMesh>().text = coinCnt;
+        txt.GetComponent<TextMesh>().text = "" + coinAmount;
         // z is kept at -6 during the scale tween so the text stays in front.
         txt.transform.localScale = new Vector3(0.1f, 0.1f, -6f);
         LeanTween.scale(txt, new Vector3(1.5f, 1.5f, -6f), 0.5f).setEaseOutBack();
@@ -1606,8 +1605,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         // The caller must make sure at least one index is free. An empty list makes
         // Random.Range(0, 0) return 0, and indexing it then throws.
         int index = Random.Range(0, availableSpawnIndexes.Count);
-        int retIndex = availableSpawnIndexes[index];
-        return retIndex;
+        return availableSpawnIndexes[index];
     }
 
     #endregion
