@@ -1401,33 +1401,33 @@ public class GameManager : SingletonBehaviour<GameManager>
         // Chance that a campaign spawn request is replaced by bats. Any negative value means it
         // never happens, because Random.value is never below 0. The value is chosen per level, on
         // island 0 or on the other islands.
-        float r = 0.2f;
+        float batChance = 0.2f;
         int cl = InventoryController.instance.CampaignLevel;
         if(InventoryController.instance.CampaignIslandNo == 0)
         {
             if (cl < 12 || cl == 16 || cl == 19 || cl == 22 || cl == 23 || cl == 26 || cl == 30)
             {
-                r = -1f;
+                batChance = -1f;
             }
             else if (cl == 15 || cl == 24 || cl == 25 || cl == 27)
             {
-                r = 0.2f;
+                batChance = 0.2f;
             }
             else if (cl == 12 || cl == 14)
             {
-                r = 0.5f;
+                batChance = 0.5f;
             }
             else if (cl == 13 || cl == 18)
             {
-                r = 0.25f;
+                batChance = 0.25f;
             }
             else if (cl == 28)
             {
-                r = 0.1f;
+                batChance = 0.1f;
             }
             else
             {
-                r = -1f;
+                batChance = -1f;
             }
         }
         else
@@ -1437,31 +1437,31 @@ public class GameManager : SingletonBehaviour<GameManager>
                 cl == 38 || cl == 41 || cl == 42 || cl == 43 || cl == 45 || 
                 (cl > 46 && cl < 56) || cl == 57 || cl == 58 || cl == 60)
             {
-                r = -1f;
+                batChance = -1f;
             }
             else if (cl == 1 || cl == 3 || cl == 6 || cl == 8 || cl == 9 || cl == 8 || cl == 13 || cl == 17 || cl == 18 ||
                      cl == 21 || cl == 22 || cl == 24 || cl == 25 || cl == 27 || cl == 33 || cl == 35 || cl == 36 ||
                      cl == 39 || cl == 44 || cl == 46 || cl == 56 || cl == 59)
             {
-                r = 0.2f;
+                batChance = 0.2f;
             }
             else if (cl == 4)
             {
-                r = 0.25f;
+                batChance = 0.25f;
             }
             else if (cl == 12 || cl == 19 || cl == 40)
             {
-                r = 0.3f;
+                batChance = 0.3f;
             }
             else if (cl == 37)
             {
-                r = 0.5f;
+                batChance = 0.5f;
             }
         }
 
         if(type == "green")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 InstantiateBat(1f);
             }
@@ -1472,7 +1472,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else if(type == "yellow")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 InstantiateBat(1f);
             }
@@ -1483,7 +1483,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else if(type == "red")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 // A red slot becomes two bats worth half a kill each, so killing both still counts
                 // as one man.
@@ -1500,9 +1500,9 @@ public class GameManager : SingletonBehaviour<GameManager>
         }else if(type== "bat")
         {
             InstantiateBat(1f);
-        }else if(Random.value <= r)
+        }else if(Random.value <= batChance)
         {
-            // For any type not matched above, the r roll is made before the named enemy is chosen.
+            // For any type not matched above, the bat roll is made before the named enemy is chosen.
             // Three bats at 0.34 each add up to a little over one kill.
             InstantiateBat(0.34f);
             InstantiateBat(0.34f);
