@@ -193,15 +193,15 @@ public class BatBehaviour : MonoBehaviour
             lucky = Instantiate(luckyCoinPrefab, startPos, Quaternion.identity);
         }
 
-        float coincaseanimTime = 0.7f;
+        float flightTime = 0.7f;
 
         // CoinPlace and DiamondPlace positions are treated as screen coordinates.
         Vector3 ctp = Camera.main.ScreenToWorldPoint(targetPos);
 
-        LeanTween.move(lucky, new Vector3(ctp.x, ctp.y, 0), coincaseanimTime).setEase(LeanTweenType.easeInBack);
-        LeanTween.alpha(lucky, 0.2f, coincaseanimTime).setEase(LeanTweenType.easeInBack);
+        LeanTween.move(lucky, new Vector3(ctp.x, ctp.y, 0), flightTime).setEase(LeanTweenType.easeInBack);
+        LeanTween.alpha(lucky, 0.2f, flightTime).setEase(LeanTweenType.easeInBack);
 
-        yield return new WaitForSeconds(coincaseanimTime);
+        yield return new WaitForSeconds(flightTime);
 
         if (isDiamond)
             SingletonBehaviour<GameManager>.instance.DiamondAdd(earnedCoin);
