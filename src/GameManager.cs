@@ -108,7 +108,7 @@ public class GameManager : SingletonBehaviour<GameManager>
     private int sfxOn;
     private bool janissaryHealthRegenerating;
     private float lastShotTime;
-    private GameObject pstart;
+    private GameObject startArrow;
 
     #region Getters/Setters
 
@@ -600,8 +600,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         // The list always holds at least the coin case, so this index is always valid.
         GameObject prefab = prefabs[Random.Range(0, prefabs.Count)];
 
-        float potX = 2f;
-        float potY = 0f;
+        float giftX = 2f;
+        float giftY = 0f;
 
         // The gift drops above the enemy furthest to the right, or at x = 2 if none is further
         // right than that. Enemies already destroyed are skipped.
@@ -610,21 +610,21 @@ public class GameManager : SingletonBehaviour<GameManager>
             if (activeEnemies[i])
             {
                 Vector3 ep = activeEnemies[i].transform.position;
-                if (potX < ep.x)
+                if (giftX < ep.x)
                 {
-                    potX = ep.x;
-                    potY = ep.y;    
+                    giftX = ep.x;
+                    giftY = ep.y;    
                 }
             }
         }
 
-        Vector3 pos = new Vector3(potX, potY + 2.7f, 0f);
+        Vector3 pos = new Vector3(giftX, giftY + 2.7f, 0f);
 
         // On dragon levels the gift is placed at x = -4 instead.
         if (InventoryController.instance.CampaignMode && 
             InventoryController.instance.DragonLevels.Contains(InventoryController.instance.CampaignLevel))
         {
-            pos = new Vector3(-4f, potY + 2.7f, 0f);
+            pos = new Vector3(-4f, giftY + 2.7f, 0f);
         }
 
         GameObject gift = Instantiate(prefab, pos, Quaternion.identity);
@@ -640,12 +640,12 @@ public class GameManager : SingletonBehaviour<GameManager>
 
     private void CreateNewHelmet()
     {
-        GameObject goNew = Instantiate(giftPrefabs[4]);
+        GameObject helmet = Instantiate(giftPrefabs[4]);
         // Removes the prefab's first child before the helmet is put straight on the head.
-        Destroy(goNew.transform.GetChild(0).gameObject);
+        Destroy(helmet.transform.GetChild(0).gameObject);
         HelmetType hType = InventoryController.instance.CurrentHelmet;
-        goNew.GetComponent<SpriteRenderer>().sprite = helmetSprites[(int) hType];
-        PlayerShotHelmet(goNew);
+        helmet.GetComponent<SpriteRenderer>().sprite = helmetSprites[(int) hType];
+        PlayerShotHelmet(helmet);
     }
 
     #region player tag
@@ -861,8 +861,8 @@ public class GameManager : SingletonBehaviour<GameManager>
     private IEnumerator _SadakAnimation()
     {
         int bowInt = (int) InventoryController.instance.CurrentBow;
-        pstart = Instantiate(playerStartArrow);
-        pstart.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[bowInt];
+        startArrow = Instantiate(playerStartArrow);
+        startArrow.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[bowInt];
 
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
@@ -870,7 +870,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
 
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(pstart);
+        Destroy(startArrow);
 
         if (!isGameOver)
         {
@@ -1847,7 +1847,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
 
         playerBow.GetComponent<Rigidbody2D>().isKinematic = false;
-        Destroy(pstart);
+        Destroy(startArrow);
         SoundController.instance.PlayDeathPlayerSound();
         if (playerCopy.transform.Find("head").Find("helmet"))
         {
