@@ -108,7 +108,7 @@ public class GameManager : SingletonBehaviour<GameManager>
     private int sfxOn;
     private bool janissaryHealthRegenerating;
     private float lastShotTime;
-    private GameObject pstart;
+    private GameObject startArrow;
 
     #region Getters/Setters
 
@@ -291,8 +291,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         LeanTween.alphaText(killCountText.rectTransform, 0f, 0f);
         int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
         coinsText.text = "" + coinCount;
-        int dCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-        diamondsText.text = "" + dCount;
+        int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+        diamondsText.text = "" + diamondCount;
         continueCnt = 0;
         if (InventoryController.instance.CurrentCharacter == CharacterType.Templar ||
             InventoryController.instance.CurrentItems.Contains(ItemType.ExtraShield))
@@ -304,11 +304,11 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (InventoryController.instance.CampaignMode)
         {
             int savedLevel = EncryptedPlayerPrefs.GetInt("StateCampaignLevel", -1);
-            int unluckedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
+            int unlockedLevel = EncryptedPlayerPrefs.GetInt(InventoryController.instance.CampaignIslandNo == 0 ? "Campaign_A_UnlockedLevel" : "CampaignUnlockedLevel", 1);
             int currLevel = InventoryController.instance.CampaignLevel;
             // A campaign save is resumed only for the highest unlocked level, and only when that
             // is the level and the island being played. Any other level starts fresh.
-            if (savedLevel == unluckedLevel && savedLevel == currLevel &&
+            if (savedLevel == unlockedLevel && savedLevel == currLevel &&
                 EncryptedPlayerPrefs.GetInt("StateCampaignIsland", -1) == InventoryController.instance.CampaignIslandNo)
             {
                 LoadStateCampaign();
@@ -396,14 +396,14 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else
         {
-            Touch[] tchs = Input.touches;
+            Touch[] touches = Input.touches;
             for (int i = 0; i < Input.touchCount; i++)
             {
-                Vector2 tp = Camera.main.ScreenToWorldPoint(tchs[i].position);
+                Vector2 touchPos = Camera.main.ScreenToWorldPoint(touches[i].position);
                 // Only touches on the right half of the screen (world x > 0) control the shield.
                 // The left half is left for aiming.
-                if (tchs[i].phase == TouchPhase.Began 
-                    && tp.x > 0f 
+                if (touches[i].phase == TouchPhase.Began 
+                    && touchPos.x > 0f 
                     && shieldUse > 0 
                     && !shield.activeSelf)
                 {
@@ -419,7 +419,7 @@ public class GameManager : SingletonBehaviour<GameManager>
                     {
                         // A touch in the top-right corner (x > 7, y > 3 in world units) is left
                         // for the UI button there, so it does not use up a shield charge.
-                        if (tp.x > 7f && tp.y > 3f)
+                        if (touchPos.x > 7f && touchPos.y > 3f)
                         {
                             // do not active shield
                         }
@@ -448,7 +448,7 @@ public class GameManager : SingletonBehaviour<GameManager>
                         }
                     }
                 }
-                else if (tchs[i].phase == TouchPhase.Ended && tp.x > 0f)
+                else if (touches[i].phase == TouchPhase.Ended && touchPos.x > 0f)
                 {
                     shieldImage.sprite = shieldImageNormalSprite;
                     shieldImage2.sprite = shieldImageNormalSprite;
@@ -600,8 +600,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         // The list always holds at least the coin case, so this index is always valid.
         GameObject prefab = prefabs[Random.Range(0, prefabs.Count)];
 
-        float potX = 2f;
-        float potY = 0f;
+        float giftX = 2f;
+        float giftY = 0f;
 
         // The gift drops above the enemy furthest to the right, or at x = 2 if none is further
         // right than that. Enemies already destroyed are skipped.
@@ -610,42 +610,42 @@ public class GameManager : SingletonBehaviour<GameManager>
             if (activeEnemies[i])
             {
                 Vector3 ep = activeEnemies[i].transform.position;
-                if (potX < ep.x)
+                if (giftX < ep.x)
                 {
-                    potX = ep.x;
-                    potY = ep.y;    
+                    giftX = ep.x;
+                    giftY = ep.y;    
                 }
             }
         }
 
-        Vector3 pos = new Vector3(potX, potY + 2.7f, 0f);
+        Vector3 pos = new Vector3(giftX, giftY + 2.7f, 0f);
 
         // On dragon levels the gift is placed at x = -4 instead.
         if (InventoryController.instance.CampaignMode && 
             InventoryController.instance.DragonLevels.Contains(InventoryController.instance.CampaignLevel))
         {
-            pos = new Vector3(-4f, potY + 2.7f, 0f);
+            pos = new Vector3(-4f, giftY + 2.7f, 0f);
         }
 
-        GameObject prefabTemp = Instantiate(prefab, pos, Quaternion.identity);
-        if (prefabTemp.tag == "HelmetPrefab")
+        GameObject gift = Instantiate(prefab, pos, Quaternion.identity);
+        if (gift.tag == "HelmetPrefab")
         {
             HelmetType hType = InventoryController.instance.CurrentHelmet;
             List<HelmetType> allHelmetTypes = InventoryController.instance.AllHelmetTypes;
             // Here the helmet sprite is found by position in AllHelmetTypes. CreateNewHelmet casts
             // the enum directly, and the two match only while that list follows enum order.
-            prefabTemp.GetComponent<SpriteRenderer>().sprite = helmetSprites[allHelmetTypes.IndexOf(hType)];
+            gift.GetComponent<SpriteRenderer>().sprite = helmetSprites[allHelmetTypes.IndexOf(hType)];
         }
     }
 
     private void CreateNewHelmet()
     {
-        GameObject goNew = Instantiate(giftPrefabs[4]);
+        GameObject helmet = Instantiate(giftPrefabs[4]);
         // Removes the prefab's first child before the helmet is put straight on the head.
-        Destroy(goNew.transform.GetChild(0).gameObject);
+        Destroy(helmet.transform.GetChild(0).gameObject);
         HelmetType hType = InventoryController.instance.CurrentHelmet;
-        goNew.GetComponent<SpriteRenderer>().sprite = helmetSprites[(int) hType];
-        PlayerShotHelmet(goNew);
+        helmet.GetComponent<SpriteRenderer>().sprite = helmetSprites[(int) hType];
+        PlayerShotHelmet(helmet);
     }
 
     #region player tag
@@ -758,9 +758,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         {
             coinAmount *= 2;
         }
-        string coinCnt = "" + coinAmount;
         GameObject txt = Instantiate(coinGainTextPrefab, coin.transform.position, Quaternion.identity);
-        txt.GetComponent<TextMesh>().text = coinCnt;
+        txt.GetComponent<TextMesh>().text = "" + coinAmount;
         // z is kept at -6 during the scale tween so the text stays in front.
         txt.transform.localScale = new Vector3(0.1f, 0.1f, -6f);
         LeanTween.scale(txt, new Vector3(1.5f, 1.5f, -6f), 0.5f).setEaseOutBack();
@@ -861,9 +860,9 @@ public class GameManager : SingletonBehaviour<GameManager>
 
     private IEnumerator _SadakAnimation()
     {
-        int ind = (int) InventoryController.instance.CurrentBow;
-        pstart = Instantiate(playerStartArrow);
-        pstart.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[ind];
+        int bowInt = (int) InventoryController.instance.CurrentBow;
+        startArrow = Instantiate(playerStartArrow);
+        startArrow.transform.Find("arrow").GetComponent<SpriteRenderer>().sprite = arrowUpSprites[bowInt];
 
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
@@ -871,7 +870,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
 
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(pstart);
+        Destroy(startArrow);
 
         if (!isGameOver)
         {
@@ -1148,12 +1147,12 @@ public class GameManager : SingletonBehaviour<GameManager>
             InventoryController.instance.Add2SingleTotalKills(1);
             // The high score is stored under a key shared with InventoryController. The
             // leaderboard is sent a report only when this run beats it.
-            ObscuredInt sing = EncryptedPlayerPrefs.GetInt("SingleMaxKillStreak", 0);
-            if (score > sing)
+            ObscuredInt maxKillStreak = EncryptedPlayerPrefs.GetInt("SingleMaxKillStreak", 0);
+            if (score > maxKillStreak)
             {
-                sing = score;
-                InventoryController.instance.SetSingleMaxKillStreak(sing);
-                GPGSController.instance.ReportScore2Leaderboard(sing);
+                maxKillStreak = score;
+                InventoryController.instance.SetSingleMaxKillStreak(maxKillStreak);
+                GPGSController.instance.ReportScore2Leaderboard(maxKillStreak);
             }
         }
         
@@ -1402,33 +1401,33 @@ public class GameManager : SingletonBehaviour<GameManager>
         // Chance that a campaign spawn request is replaced by bats. Any negative value means it
         // never happens, because Random.value is never below 0. The value is chosen per level, on
         // island 0 or on the other islands.
-        float r = 0.2f;
+        float batChance = 0.2f;
         int cl = InventoryController.instance.CampaignLevel;
         if(InventoryController.instance.CampaignIslandNo == 0)
         {
             if (cl < 12 || cl == 16 || cl == 19 || cl == 22 || cl == 23 || cl == 26 || cl == 30)
             {
-                r = -1f;
+                batChance = -1f;
             }
             else if (cl == 15 || cl == 24 || cl == 25 || cl == 27)
             {
-                r = 0.2f;
+                batChance = 0.2f;
             }
             else if (cl == 12 || cl == 14)
             {
-                r = 0.5f;
+                batChance = 0.5f;
             }
             else if (cl == 13 || cl == 18)
             {
-                r = 0.25f;
+                batChance = 0.25f;
             }
             else if (cl == 28)
             {
-                r = 0.1f;
+                batChance = 0.1f;
             }
             else
             {
-                r = -1f;
+                batChance = -1f;
             }
         }
         else
@@ -1438,31 +1437,31 @@ public class GameManager : SingletonBehaviour<GameManager>
                 cl == 38 || cl == 41 || cl == 42 || cl == 43 || cl == 45 || 
                 (cl > 46 && cl < 56) || cl == 57 || cl == 58 || cl == 60)
             {
-                r = -1f;
+                batChance = -1f;
             }
             else if (cl == 1 || cl == 3 || cl == 6 || cl == 8 || cl == 9 || cl == 8 || cl == 13 || cl == 17 || cl == 18 ||
                      cl == 21 || cl == 22 || cl == 24 || cl == 25 || cl == 27 || cl == 33 || cl == 35 || cl == 36 ||
                      cl == 39 || cl == 44 || cl == 46 || cl == 56 || cl == 59)
             {
-                r = 0.2f;
+                batChance = 0.2f;
             }
             else if (cl == 4)
             {
-                r = 0.25f;
+                batChance = 0.25f;
             }
             else if (cl == 12 || cl == 19 || cl == 40)
             {
-                r = 0.3f;
+                batChance = 0.3f;
             }
             else if (cl == 37)
             {
-                r = 0.5f;
+                batChance = 0.5f;
             }
         }
 
         if(type == "green")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 InstantiateBat(1f);
             }
@@ -1473,7 +1472,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else if(type == "yellow")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 InstantiateBat(1f);
             }
@@ -1484,7 +1483,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
         else if(type == "red")
         {
-            if(Random.value <= r)
+            if(Random.value <= batChance)
             {
                 // A red slot becomes two bats worth half a kill each, so killing both still counts
                 // as one man.
@@ -1501,9 +1500,9 @@ public class GameManager : SingletonBehaviour<GameManager>
         }else if(type== "bat")
         {
             InstantiateBat(1f);
-        }else if(Random.value <= r)
+        }else if(Random.value <= batChance)
         {
-            // For any type not matched above, the r roll is made before the named enemy is chosen.
+            // For any type not matched above, the bat roll is made before the named enemy is chosen.
             // Three bats at 0.34 each add up to a little over one kill.
             InstantiateBat(0.34f);
             InstantiateBat(0.34f);
@@ -1584,9 +1583,9 @@ public class GameManager : SingletonBehaviour<GameManager>
             loadSPIs.RemoveAt(0);
         }
         Vector3 spawnPointPosition = spawnPoints[spawnPointIndex].position;
-        GameObject objTmp = Instantiate(enemyPrefab, spawnPointPosition, Quaternion.identity);
-        activeEnemies.Add(objTmp);
-        objTmp.GetComponent<EnemyBehaviour>().SpawnPointIndex = spawnPointIndex;
+        GameObject enemy = Instantiate(enemyPrefab, spawnPointPosition, Quaternion.identity);
+        activeEnemies.Add(enemy);
+        enemy.GetComponent<EnemyBehaviour>().SpawnPointIndex = spawnPointIndex;
         availableSpawnIndexes.Remove(spawnPointIndex);
         enemyInstantiateTime = Time.time;
         shieldUse = SEMI_PERMEABLE_SHIELD_ACTIVE_USE;
@@ -1606,8 +1605,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         // The caller must make sure at least one index is free. An empty list makes
         // Random.Range(0, 0) return 0, and indexing it then throws.
         int index = Random.Range(0, availableSpawnIndexes.Count);
-        int retIndex = availableSpawnIndexes[index];
-        return retIndex;
+        return availableSpawnIndexes[index];
     }
 
     #endregion
@@ -1849,7 +1847,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
 
         playerBow.GetComponent<Rigidbody2D>().isKinematic = false;
-        Destroy(pstart);
+        Destroy(startArrow);
         SoundController.instance.PlayDeathPlayerSound();
         if (playerCopy.transform.Find("head").Find("helmet"))
         {
@@ -1908,8 +1906,8 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (continueCnt > 1)
         {
             continueVideoAdButton.SetActive(false);
-            Vector3 somVecTmp = continuePayCoinButton.transform.localPosition;
-            continuePayCoinButton.transform.localPosition = new Vector3(0f, somVecTmp.y, somVecTmp.z);
+            Vector3 buttonPos = continuePayCoinButton.transform.localPosition;
+            continuePayCoinButton.transform.localPosition = new Vector3(0f, buttonPos.y, buttonPos.z);
         }
 
         // Revive price doubles with each continue already used: 250 coins for the first, 500 for
@@ -2064,7 +2062,7 @@ public class GameManager : SingletonBehaviour<GameManager>
             }
         }
         BowEmpty();
-        shieldUse = 1;
+        shieldUse = SEMI_PERMEABLE_SHIELD_ACTIVE_USE;
         if (InventoryController.instance.CurrentCharacter == CharacterType.Templar ||
             InventoryController.instance.CurrentItems.Contains(ItemType.ExtraShield))
         {
@@ -2266,12 +2264,12 @@ public class GameManager : SingletonBehaviour<GameManager>
         }
 
         EncryptedPlayerPrefs.SetInt("StateCampaignNumOfEnemies", eCnt);
-        GameObject[] eae = GameObject.FindGameObjectsWithTag("EnemyArrow");
-        Debug.Log("eas length:  " + eae.Length);
+        GameObject[] eas = GameObject.FindGameObjectsWithTag("EnemyArrow");
+        Debug.Log("eas length:  " + eas.Length);
         int eaCnt = 0;
-        for (int i = 0; i < eae.Length; i++)
+        for (int i = 0; i < eas.Length; i++)
         {
-            Rigidbody2D ear = eae[i].GetComponent<Rigidbody2D>();
+            Rigidbody2D ear = eas[i].GetComponent<Rigidbody2D>();
             if (!ear.isKinematic)
             {
                 EncryptedPlayerPrefs.SetFloat("StateCampaignEnemyArrow" + eaCnt + "PosX", ear.transform.position.x);
