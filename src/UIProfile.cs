@@ -165,45 +165,45 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// set the statistics according to saved stats
 	private void SetStatistics () {
-		int val = EncryptedPlayerPrefs.GetInt ("CoinsSpent", 0);
-		CoinsSpentText.text = LocalizationManager.Instance.GetText("COINS_SPENT") + val;
+		int coinsSpent = EncryptedPlayerPrefs.GetInt ("CoinsSpent", 0);
+		CoinsSpentText.text = LocalizationManager.Instance.GetText("COINS_SPENT") + coinsSpent;
 		CoinsSpentText.font = LocalizationManager.Instance.GetFont ();
 		// hours played
-		int val1 = EncryptedPlayerPrefs.GetInt ("HoursPlayed", 0);
+		int secondsPlayed = EncryptedPlayerPrefs.GetInt ("HoursPlayed", 0);
 		// The stored value is in seconds; the hours are the total hours, so 90061 seconds shows as
 		// 25:01:01.
-		System.TimeSpan time = System.TimeSpan.FromSeconds(val1);
+		System.TimeSpan time = System.TimeSpan.FromSeconds(secondsPlayed);
 		string timeText = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds);
 		HoursPlayedText.text = LocalizationManager.Instance.GetText("HOURS_PLAYED") + timeText;
 		HoursPlayedText.font = LocalizationManager.Instance.GetFont ();
 		// single player kills and deaths
-		int val2 = EncryptedPlayerPrefs.GetInt ("SingleMaxKillStreak", 0);
-		SingleMaxKillText.text = LocalizationManager.Instance.GetText("MAX_KILL_STREAK") + val2;
+		int maxKillStreak = EncryptedPlayerPrefs.GetInt ("SingleMaxKillStreak", 0);
+		SingleMaxKillText.text = LocalizationManager.Instance.GetText("MAX_KILL_STREAK") + maxKillStreak;
 		SingleMaxKillText.font = LocalizationManager.Instance.GetFont ();
-		int val3 = EncryptedPlayerPrefs.GetInt ("SingleTotalKills", 0);
-		SingleTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + val3;
+		int singleKills = EncryptedPlayerPrefs.GetInt ("SingleTotalKills", 0);
+		SingleTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + singleKills;
 		SingleTotalKillText.font = LocalizationManager.Instance.GetFont ();
-		int val4 = EncryptedPlayerPrefs.GetInt ("SingleTotalDeaths", 0);
-		SingleTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + val4;
+		int singleDeaths = EncryptedPlayerPrefs.GetInt ("SingleTotalDeaths", 0);
+		SingleTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + singleDeaths;
 		SingleTotalDeathsText.font = LocalizationManager.Instance.GetFont ();
 		// The rate is the share of kills among kills plus deaths, rounded down; 7 kills and 3
 		// deaths give 70%, and no fights give 0%.
-		int sktdRatio = 0;
-		if (val3 + val4 != 0) {
-			sktdRatio = (100 * val3) / (val3 + val4);
+		int singleRatio = 0;
+		if (singleKills + singleDeaths != 0) {
+			singleRatio = (100 * singleKills) / (singleKills + singleDeaths);
 		}
-		SingleKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + sktdRatio + "%";
+		SingleKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + singleRatio + "%";
 		SingleKillDeathRatioText.font = LocalizationManager.Instance.GetFont ();
 		// multi-player kills and deaths
-		int val5 = EncryptedPlayerPrefs.GetInt ("MultiTotalKills", 0);
-		MultiTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + val5;
+		int multiKills = EncryptedPlayerPrefs.GetInt ("MultiTotalKills", 0);
+		MultiTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + multiKills;
 		MultiTotalKillText.font = LocalizationManager.Instance.GetFont ();
-		int val6 = EncryptedPlayerPrefs.GetInt ("MultiTotalDeaths", 0);
-		MultiTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + val6;
+		int multiDeaths = EncryptedPlayerPrefs.GetInt ("MultiTotalDeaths", 0);
+		MultiTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + multiDeaths;
 		MultiTotalDeathsText.font = LocalizationManager.Instance.GetFont ();
 		int multiRatio = 0;
-		if (val5 + val6 != 0) {
-			multiRatio = (100 * val5) / (val5 + val6);
+		if (multiKills + multiDeaths != 0) {
+			multiRatio = (100 * multiKills) / (multiKills + multiDeaths);
 		}
 		MultiKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + multiRatio + "%";
 		MultiKillDeathRatioText.font = LocalizationManager.Instance.GetFont ();
