@@ -263,49 +263,49 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		// go throug the container and if character is not owned then make it blank
 		for (int w = 0; w < container.transform.childCount; w++) {
 			GameObject child = container.transform.GetChild (w).gameObject;
-			bool hType = false;
+			bool notOwned = false;
 			switch (activeIndex) {
 			case 0:
 				CharacterType tCType = (CharacterType)w;
 				if (!InventoryController.instance.OwnedCharacters.Contains (tCType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			case 1:
 				BowType bType = (BowType)w;
 				if (!InventoryController.instance.OwnedBows.Contains (bType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			case 2:
 				HelmetType hlType = (HelmetType)w;
 				if (!InventoryController.instance.OwnedHelmets.Contains (hlType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			case 3:
 				ArmorType aType = (ArmorType)w;
 				if (!InventoryController.instance.OwnedArmors.Contains (aType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			case 4:
 				ArrowType arType = (ArrowType)w;
 				if (!InventoryController.instance.OwnedArrows.Contains (arType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			case 5:
 				ShieldType sType = (ShieldType)w;
 				if (!InventoryController.instance.OwnedShields.Contains (sType)) {
-					hType = true;
+					notOwned = true;
 				}
 				break;
 			}
 
 			// Items not owned are shown faded and can't be clicked; owned ones are left as they
 			// are.
-			if (hType) 
+			if (notOwned) 
 			{
 				child.GetComponent<Button> ().enabled = false;
 				child.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.2f);
