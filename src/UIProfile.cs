@@ -83,33 +83,33 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 	// get the current items
 	private void GetCurrentItems () {
 		// bow related
-		int tempVal = (int)InventoryController.instance.CurrentBow;
+		int spriteIndex = (int)InventoryController.instance.CurrentBow;
 		// Bow, arrow and sadak sprites share one index, so all three arrays must stay aligned and
 		// as long as the bow enum.
-		bowSR.sprite = bowSprites [tempVal];
-		arrowSR.sprite = arrowSprites [tempVal];
-		sadakSR.sprite = sadakSprites [tempVal];
+		bowSR.sprite = bowSprites [spriteIndex];
+		arrowSR.sprite = arrowSprites [spriteIndex];
+		sadakSR.sprite = sadakSprites [spriteIndex];
 
 		// helmet
-		tempVal = (int)InventoryController.instance.CurrentHelmet;
-		helmetSR.sprite = helmetSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentHelmet;
+		helmetSR.sprite = helmetSprites [spriteIndex];
 
 		// armor
-		tempVal = (int)InventoryController.instance.CurrentArmor;
-		armorSR.sprite = armorSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentArmor;
+		armorSR.sprite = armorSprites [spriteIndex];
 
 
 		// shield related
-		tempVal = (int)InventoryController.instance.CurrentShield;
-		shieldSR.sprite = shieldSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentShield;
+		shieldSR.sprite = shieldSprites [spriteIndex];
 
 		List<ItemType> owned = InventoryController.instance.OwnedItems;
 		for (int i = 0; i < owned.Count; i++) {
-			int tIndex = (int)owned [i];
+			int itemIndex = (int)owned [i];
 			// Item values start at 1, because sprite 0 is the empty slot, so owned image i-1
 			// stands for item i.
-			ownedItemImages [tIndex - 1].color = Color.white;
-			ownedItemImages [tIndex - 1].GetComponent<Button> ().enabled = true;
+			ownedItemImages [itemIndex - 1].color = Color.white;
+			ownedItemImages [itemIndex - 1].GetComponent<Button> ().enabled = true;
 		}
 		// set the item slots according to the current items
 		SetItemSlots ();
@@ -126,7 +126,7 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// set the item slots according to current items
 	private void SetItemSlots () {
-		List<ItemType> itus = InventoryController.instance.CurrentItems;
+		List<ItemType> currentItems = InventoryController.instance.CurrentItems;
 		// The stored slot count starts at 1, so the first slot is always open.
 		int slotsCount = EncryptedPlayerPrefs.GetInt ("ActiveItemsCount", 1);
 
@@ -134,9 +134,9 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		// its add button at index slotsCount, then hidden slots. Add button i-1 belongs to slot i,
 		// and slot 0 has none.
 		for (int i = 0; i < currentItemImages.Length; i++) {
-			if (itus.Count > i) {
-				int tIndex = (int)itus [i];
-				currentItemImages [i].sprite = itemSprites [tIndex];
+			if (currentItems.Count > i) {
+				int itemIndex = (int)currentItems [i];
+				currentItemImages [i].sprite = itemSprites [itemIndex];
 				currentItemImages [i].GetComponent<Button> ().enabled = true;
 				if (i > 0) {
 					itemAddButtons [i - 1].SetActive (false);
@@ -451,10 +451,10 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 	public void ButtonCurrentItems (int index) {
 		SoundController.instance.PlayButtonClickSound (0.0f);
 
-		List<ItemType> itus = InventoryController.instance.CurrentItems;
+		List<ItemType> currentItems = InventoryController.instance.CurrentItems;
 		// Taps on an empty slot do nothing.
-		if (index < itus.Count) {
-			InventoryController.instance.RemoveCurrentItem (itus [index]);
+		if (index < currentItems.Count) {
+			InventoryController.instance.RemoveCurrentItem (currentItems [index]);
 			SetItemSlots ();
 		}
 	}
@@ -483,8 +483,8 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		for (int i = 0; i < owned.Count; i++) {
 			if (!current.Contains (owned [i])) {
 				InventoryController.instance.SetCurrentItem (owned [i]);
-				int tIndex = current.IndexOf (owned [i]);
-				currentItemImages [tIndex].sprite = itemSprites[(int)owned[i]];
+				int slotIndex = current.IndexOf (owned [i]);
+				currentItemImages [slotIndex].sprite = itemSprites[(int)owned[i]];
 				break;
 			}
 		}
