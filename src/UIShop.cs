@@ -18,10 +18,8 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	private void Start()
 	{
-		int @int = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-		this.coinsText.text = string.Empty + @int;
-		int int2 = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-		this.diamondsText.text = string.Empty + int2;
+		this.coinsText.text = string.Empty + EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+		this.diamondsText.text = string.Empty + EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
 		this.CheckOwnedItems();
 		// A category index above 0 means the player came back from a Try session, so the shop
 		// reopens on that category's tab.
