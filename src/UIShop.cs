@@ -205,20 +205,20 @@ public class UIShop : SingletonBehaviour<UIShop>
 		// checks for null in the same way.
 		if (ownedItems != null)
 		{
-			for (int num = 1; num < allItemTypes.Count; num++)
+			for (int i = 1; i < allItemTypes.Count; i++)
 			{
-				if (ownedItems.Contains(allItemTypes[num]))
+				if (ownedItems.Contains(allItemTypes[i]))
 				{
-					this.buyItemButtons[num - 1].gameObject.SetActive(false);
-					this.tryItemButtons[num - 1].SetActive(false);
-					this.itemTicks[num - 1].SetActive(true);
+					this.buyItemButtons[i - 1].gameObject.SetActive(false);
+					this.tryItemButtons[i - 1].SetActive(false);
+					this.itemTicks[i - 1].SetActive(true);
 					// Several items can be equipped at once, so this checks membership in
 					// CurrentItems instead of comparing with a single current value.
-					if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(allItemTypes[num]))
+					if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(allItemTypes[i]))
 					{
-						this.itemTicks[num - 1].GetComponent<Image>().sprite = this.tickSprite;
-						this.itemTicks[num - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
-						this.itemTicks[num - 1].transform.Find("EquipText").gameObject.SetActive(false);
+						this.itemTicks[i - 1].GetComponent<Image>().sprite = this.tickSprite;
+						this.itemTicks[i - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
+						this.itemTicks[i - 1].transform.Find("EquipText").gameObject.SetActive(false);
 					}
 				}
 			}
@@ -1158,11 +1158,11 @@ public class UIShop : SingletonBehaviour<UIShop>
 			}
 			break;
 		case "item":
-			for (int num = 0; num < this.itemTicks.Length; num++)
+			for (int i = 0; i < this.itemTicks.Length; i++)
 			{
-				this.itemTicks[num].GetComponent<Image>().sprite = this.equipSprite;
-				this.itemTicks[num].GetComponent<RectTransform>().sizeDelta = new Vector2(321f, 98f);
-				this.itemTicks[num].transform.Find("EquipText").gameObject.SetActive(true);
+				this.itemTicks[i].GetComponent<Image>().sprite = this.equipSprite;
+				this.itemTicks[i].GetComponent<RectTransform>().sizeDelta = new Vector2(321f, 98f);
+				this.itemTicks[i].transform.Find("EquipText").gameObject.SetActive(true);
 			}
 			break;
 		}
