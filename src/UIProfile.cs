@@ -266,38 +266,32 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 			bool notOwned = false;
 			switch (activeIndex) {
 			case 0:
-				CharacterType tCType = (CharacterType)w;
-				if (!InventoryController.instance.OwnedCharacters.Contains (tCType)) {
+				if (!InventoryController.instance.OwnedCharacters.Contains ((CharacterType)w)) {
 					notOwned = true;
 				}
 				break;
 			case 1:
-				BowType bType = (BowType)w;
-				if (!InventoryController.instance.OwnedBows.Contains (bType)) {
+				if (!InventoryController.instance.OwnedBows.Contains ((BowType)w)) {
 					notOwned = true;
 				}
 				break;
 			case 2:
-				HelmetType hlType = (HelmetType)w;
-				if (!InventoryController.instance.OwnedHelmets.Contains (hlType)) {
+				if (!InventoryController.instance.OwnedHelmets.Contains ((HelmetType)w)) {
 					notOwned = true;
 				}
 				break;
 			case 3:
-				ArmorType aType = (ArmorType)w;
-				if (!InventoryController.instance.OwnedArmors.Contains (aType)) {
+				if (!InventoryController.instance.OwnedArmors.Contains ((ArmorType)w)) {
 					notOwned = true;
 				}
 				break;
 			case 4:
-				ArrowType arType = (ArrowType)w;
-				if (!InventoryController.instance.OwnedArrows.Contains (arType)) {
+				if (!InventoryController.instance.OwnedArrows.Contains ((ArrowType)w)) {
 					notOwned = true;
 				}
 				break;
 			case 5:
-				ShieldType sType = (ShieldType)w;
-				if (!InventoryController.instance.OwnedShields.Contains (sType)) {
+				if (!InventoryController.instance.OwnedShields.Contains ((ShieldType)w)) {
 					notOwned = true;
 				}
 				break;
