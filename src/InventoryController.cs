@@ -796,14 +796,12 @@ public class InventoryController : SingletonBehaviour<InventoryController>
     public void Add2CoinsSpent(int coins)
     {
         // No overflow check, so a very large total wraps around.
-        int temp = EncryptedPlayerPrefs.GetInt("CoinsSpent", 0) + coins;
-        EncryptedPlayerPrefs.SetInt("CoinsSpent", temp);
+        EncryptedPlayerPrefs.SetInt("CoinsSpent", EncryptedPlayerPrefs.GetInt("CoinsSpent", 0) + coins);
     }
 
     public void Add2HoursPlayed(int t)
     {
-        int temp = EncryptedPlayerPrefs.GetInt("HoursPlayed", 0) + t;
-        EncryptedPlayerPrefs.SetInt("HoursPlayed", temp);
+        EncryptedPlayerPrefs.SetInt("HoursPlayed", EncryptedPlayerPrefs.GetInt("HoursPlayed", 0) + t);
     }
 
     public void SetSingleMaxKillStreak(int k)
@@ -813,26 +811,22 @@ public class InventoryController : SingletonBehaviour<InventoryController>
 
     public void Add2SingleTotalKills(int k)
     {
-        int temp = EncryptedPlayerPrefs.GetInt("SingleTotalKills", 0) + k;
-        EncryptedPlayerPrefs.SetInt("SingleTotalKills", temp);
+        EncryptedPlayerPrefs.SetInt("SingleTotalKills", EncryptedPlayerPrefs.GetInt("SingleTotalKills", 0) + k);
     }
 
     public void Add2SingleTotalDeaths(int d)
     {
-        int temp = EncryptedPlayerPrefs.GetInt("SingleTotalDeaths", 0) + d;
-        EncryptedPlayerPrefs.SetInt("SingleTotalDeaths", temp);
+        EncryptedPlayerPrefs.SetInt("SingleTotalDeaths", EncryptedPlayerPrefs.GetInt("SingleTotalDeaths", 0) + d);
     }
 
     public void Add2MultiTotalKills(int k)
     {
-        int temp = EncryptedPlayerPrefs.GetInt("MultiTotalKills", 0) + k;
-        EncryptedPlayerPrefs.SetInt("MultiTotalKills", temp);
+        EncryptedPlayerPrefs.SetInt("MultiTotalKills", EncryptedPlayerPrefs.GetInt("MultiTotalKills", 0) + k);
     }
 
     public void Add2MultiTotalDeaths(int d)
     {
-        int temp = EncryptedPlayerPrefs.GetInt("MultiTotalDeaths", 0) + d;
-        EncryptedPlayerPrefs.SetInt("MultiTotalDeaths", temp);
+        EncryptedPlayerPrefs.SetInt("MultiTotalDeaths", EncryptedPlayerPrefs.GetInt("MultiTotalDeaths", 0) + d);
     }
 
     #endregion
