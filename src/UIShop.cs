@@ -1191,10 +1191,10 @@ public class UIShop : SingletonBehaviour<UIShop>
 	/// </summary>
 	public void CoinAdd(int n)
 	{
-		int num = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-		num += n;
-		this.coinsText.text = string.Empty + num;
-		EncryptedPlayerPrefs.SetInt("CoinCount", num);
+		int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+		coinCount += n;
+		this.coinsText.text = string.Empty + coinCount;
+		EncryptedPlayerPrefs.SetInt("CoinCount", coinCount);
 	}
 
 	/// <summary>
@@ -1235,10 +1235,10 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	public void DiamondAdd(int n)
 	{
-		int num = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-		num += n;
-		this.diamondsText.text = string.Empty + num;
-		EncryptedPlayerPrefs.SetInt("DiamondCount", num);
+		int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+		diamondCount += n;
+		this.diamondsText.text = string.Empty + diamondCount;
+		EncryptedPlayerPrefs.SetInt("DiamondCount", diamondCount);
 		SingletonBehaviour<SoundController>.instance.PlayDiamondBuy(0f);
 	}
 
