@@ -261,37 +261,37 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		container.SetActive (true);
 		buttonImages [activeIndex].sprite = pressedSprites [activeIndex];
 		// go throug the container and if character is not owned then make it blank
-		for (int w = 0; w < container.transform.childCount; w++) {
-			GameObject child = container.transform.GetChild (w).gameObject;
+		for (int i = 0; i < container.transform.childCount; i++) {
+			GameObject child = container.transform.GetChild (i).gameObject;
 			bool notOwned = false;
 			switch (activeIndex) {
 			case 0:
-				if (!InventoryController.instance.OwnedCharacters.Contains ((CharacterType)w)) {
+				if (!InventoryController.instance.OwnedCharacters.Contains ((CharacterType)i)) {
 					notOwned = true;
 				}
 				break;
 			case 1:
-				if (!InventoryController.instance.OwnedBows.Contains ((BowType)w)) {
+				if (!InventoryController.instance.OwnedBows.Contains ((BowType)i)) {
 					notOwned = true;
 				}
 				break;
 			case 2:
-				if (!InventoryController.instance.OwnedHelmets.Contains ((HelmetType)w)) {
+				if (!InventoryController.instance.OwnedHelmets.Contains ((HelmetType)i)) {
 					notOwned = true;
 				}
 				break;
 			case 3:
-				if (!InventoryController.instance.OwnedArmors.Contains ((ArmorType)w)) {
+				if (!InventoryController.instance.OwnedArmors.Contains ((ArmorType)i)) {
 					notOwned = true;
 				}
 				break;
 			case 4:
-				if (!InventoryController.instance.OwnedArrows.Contains ((ArrowType)w)) {
+				if (!InventoryController.instance.OwnedArrows.Contains ((ArrowType)i)) {
 					notOwned = true;
 				}
 				break;
 			case 5:
-				if (!InventoryController.instance.OwnedShields.Contains ((ShieldType)w)) {
+				if (!InventoryController.instance.OwnedShields.Contains ((ShieldType)i)) {
 					notOwned = true;
 				}
 				break;
