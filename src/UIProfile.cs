@@ -83,33 +83,33 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 	// get the current items
 	private void GetCurrentItems () {
 		// bow related
-		int tempVal = (int)InventoryController.instance.CurrentBow;
+		int spriteIndex = (int)InventoryController.instance.CurrentBow;
 		// Bow, arrow and sadak sprites share one index, so all three arrays must stay aligned and
 		// as long as the bow enum.
-		bowSR.sprite = bowSprites [tempVal];
-		arrowSR.sprite = arrowSprites [tempVal];
-		sadakSR.sprite = sadakSprites [tempVal];
+		bowSR.sprite = bowSprites [spriteIndex];
+		arrowSR.sprite = arrowSprites [spriteIndex];
+		sadakSR.sprite = sadakSprites [spriteIndex];
 
 		// helmet
-		tempVal = (int)InventoryController.instance.CurrentHelmet;
-		helmetSR.sprite = helmetSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentHelmet;
+		helmetSR.sprite = helmetSprites [spriteIndex];
 
 		// armor
-		tempVal = (int)InventoryController.instance.CurrentArmor;
-		armorSR.sprite = armorSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentArmor;
+		armorSR.sprite = armorSprites [spriteIndex];
 
 
 		// shield related
-		tempVal = (int)InventoryController.instance.CurrentShield;
-		shieldSR.sprite = shieldSprites [tempVal];
+		spriteIndex = (int)InventoryController.instance.CurrentShield;
+		shieldSR.sprite = shieldSprites [spriteIndex];
 
 		List<ItemType> owned = InventoryController.instance.OwnedItems;
 		for (int i = 0; i < owned.Count; i++) {
-			int tIndex = (int)owned [i];
+			int itemIndex = (int)owned [i];
 			// Item values start at 1, because sprite 0 is the empty slot, so owned image i-1
 			// stands for item i.
-			ownedItemImages [tIndex - 1].color = Color.white;
-			ownedItemImages [tIndex - 1].GetComponent<Button> ().enabled = true;
+			ownedItemImages [itemIndex - 1].color = Color.white;
+			ownedItemImages [itemIndex - 1].GetComponent<Button> ().enabled = true;
 		}
 		// set the item slots according to the current items
 		SetItemSlots ();
@@ -126,7 +126,7 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// set the item slots according to current items
 	private void SetItemSlots () {
-		List<ItemType> itus = InventoryController.instance.CurrentItems;
+		List<ItemType> currentItems = InventoryController.instance.CurrentItems;
 		// The stored slot count starts at 1, so the first slot is always open.
 		int slotsCount = EncryptedPlayerPrefs.GetInt ("ActiveItemsCount", 1);
 
@@ -134,9 +134,9 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		// its add button at index slotsCount, then hidden slots. Add button i-1 belongs to slot i,
 		// and slot 0 has none.
 		for (int i = 0; i < currentItemImages.Length; i++) {
-			if (itus.Count > i) {
-				int tIndex = (int)itus [i];
-				currentItemImages [i].sprite = itemSprites [tIndex];
+			if (currentItems.Count > i) {
+				int itemIndex = (int)currentItems [i];
+				currentItemImages [i].sprite = itemSprites [itemIndex];
 				currentItemImages [i].GetComponent<Button> ().enabled = true;
 				if (i > 0) {
 					itemAddButtons [i - 1].SetActive (false);
@@ -165,45 +165,45 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 
 	// set the statistics according to saved stats
 	private void SetStatistics () {
-		int val = EncryptedPlayerPrefs.GetInt ("CoinsSpent", 0);
-		CoinsSpentText.text = LocalizationManager.Instance.GetText("COINS_SPENT") + val;
+		int coinsSpent = EncryptedPlayerPrefs.GetInt ("CoinsSpent", 0);
+		CoinsSpentText.text = LocalizationManager.Instance.GetText("COINS_SPENT") + coinsSpent;
 		CoinsSpentText.font = LocalizationManager.Instance.GetFont ();
 		// hours played
-		int val1 = EncryptedPlayerPrefs.GetInt ("HoursPlayed", 0);
+		int secondsPlayed = EncryptedPlayerPrefs.GetInt ("HoursPlayed", 0);
 		// The stored value is in seconds; the hours are the total hours, so 90061 seconds shows as
 		// 25:01:01.
-		System.TimeSpan time = System.TimeSpan.FromSeconds(val1);
+		System.TimeSpan time = System.TimeSpan.FromSeconds(secondsPlayed);
 		string timeText = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds);
 		HoursPlayedText.text = LocalizationManager.Instance.GetText("HOURS_PLAYED") + timeText;
 		HoursPlayedText.font = LocalizationManager.Instance.GetFont ();
 		// single player kills and deaths
-		int val2 = EncryptedPlayerPrefs.GetInt ("SingleMaxKillStreak", 0);
-		SingleMaxKillText.text = LocalizationManager.Instance.GetText("MAX_KILL_STREAK") + val2;
+		int maxKillStreak = EncryptedPlayerPrefs.GetInt ("SingleMaxKillStreak", 0);
+		SingleMaxKillText.text = LocalizationManager.Instance.GetText("MAX_KILL_STREAK") + maxKillStreak;
 		SingleMaxKillText.font = LocalizationManager.Instance.GetFont ();
-		int val3 = EncryptedPlayerPrefs.GetInt ("SingleTotalKills", 0);
-		SingleTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + val3;
+		int singleKills = EncryptedPlayerPrefs.GetInt ("SingleTotalKills", 0);
+		SingleTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + singleKills;
 		SingleTotalKillText.font = LocalizationManager.Instance.GetFont ();
-		int val4 = EncryptedPlayerPrefs.GetInt ("SingleTotalDeaths", 0);
-		SingleTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + val4;
+		int singleDeaths = EncryptedPlayerPrefs.GetInt ("SingleTotalDeaths", 0);
+		SingleTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + singleDeaths;
 		SingleTotalDeathsText.font = LocalizationManager.Instance.GetFont ();
 		// The rate is the share of kills among kills plus deaths, rounded down; 7 kills and 3
 		// deaths give 70%, and no fights give 0%.
-		int sktdRatio = 0;
-		if (val3 + val4 != 0) {
-			sktdRatio = (100 * val3) / (val3 + val4);
+		int singleRatio = 0;
+		if (singleKills + singleDeaths != 0) {
+			singleRatio = (100 * singleKills) / (singleKills + singleDeaths);
 		}
-		SingleKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + sktdRatio + "%";
+		SingleKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + singleRatio + "%";
 		SingleKillDeathRatioText.font = LocalizationManager.Instance.GetFont ();
 		// multi-player kills and deaths
-		int val5 = EncryptedPlayerPrefs.GetInt ("MultiTotalKills", 0);
-		MultiTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + val5;
+		int multiKills = EncryptedPlayerPrefs.GetInt ("MultiTotalKills", 0);
+		MultiTotalKillText.text = LocalizationManager.Instance.GetText("TOTAL_KILLS") + multiKills;
 		MultiTotalKillText.font = LocalizationManager.Instance.GetFont ();
-		int val6 = EncryptedPlayerPrefs.GetInt ("MultiTotalDeaths", 0);
-		MultiTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + val6;
+		int multiDeaths = EncryptedPlayerPrefs.GetInt ("MultiTotalDeaths", 0);
+		MultiTotalDeathsText.text = LocalizationManager.Instance.GetText("TOTAL_DEATHS") + multiDeaths;
 		MultiTotalDeathsText.font = LocalizationManager.Instance.GetFont ();
 		int multiRatio = 0;
-		if (val5 + val6 != 0) {
-			multiRatio = (100 * val5) / (val5 + val6);
+		if (multiKills + multiDeaths != 0) {
+			multiRatio = (100 * multiKills) / (multiKills + multiDeaths);
 		}
 		MultiKillDeathRatioText.text = LocalizationManager.Instance.GetText("SUCCESS_RATE") + multiRatio + "%";
 		MultiKillDeathRatioText.font = LocalizationManager.Instance.GetFont ();
@@ -261,51 +261,45 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		container.SetActive (true);
 		buttonImages [activeIndex].sprite = pressedSprites [activeIndex];
 		// go throug the container and if character is not owned then make it blank
-		for (int w = 0; w < container.transform.childCount; w++) {
-			GameObject child = container.transform.GetChild (w).gameObject;
-			bool hType = false;
+		for (int i = 0; i < container.transform.childCount; i++) {
+			GameObject child = container.transform.GetChild (i).gameObject;
+			bool notOwned = false;
 			switch (activeIndex) {
 			case 0:
-				CharacterType tCType = (CharacterType)w;
-				if (!InventoryController.instance.OwnedCharacters.Contains (tCType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedCharacters.Contains ((CharacterType)i)) {
+					notOwned = true;
 				}
 				break;
 			case 1:
-				BowType bType = (BowType)w;
-				if (!InventoryController.instance.OwnedBows.Contains (bType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedBows.Contains ((BowType)i)) {
+					notOwned = true;
 				}
 				break;
 			case 2:
-				HelmetType hlType = (HelmetType)w;
-				if (!InventoryController.instance.OwnedHelmets.Contains (hlType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedHelmets.Contains ((HelmetType)i)) {
+					notOwned = true;
 				}
 				break;
 			case 3:
-				ArmorType aType = (ArmorType)w;
-				if (!InventoryController.instance.OwnedArmors.Contains (aType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedArmors.Contains ((ArmorType)i)) {
+					notOwned = true;
 				}
 				break;
 			case 4:
-				ArrowType arType = (ArrowType)w;
-				if (!InventoryController.instance.OwnedArrows.Contains (arType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedArrows.Contains ((ArrowType)i)) {
+					notOwned = true;
 				}
 				break;
 			case 5:
-				ShieldType sType = (ShieldType)w;
-				if (!InventoryController.instance.OwnedShields.Contains (sType)) {
-					hType = true;
+				if (!InventoryController.instance.OwnedShields.Contains ((ShieldType)i)) {
+					notOwned = true;
 				}
 				break;
 			}
 
 			// Items not owned are shown faded and can't be clicked; owned ones are left as they
 			// are.
-			if (hType) 
+			if (notOwned) 
 			{
 				child.GetComponent<Button> ().enabled = false;
 				child.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.2f);
@@ -451,10 +445,10 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 	public void ButtonCurrentItems (int index) {
 		SoundController.instance.PlayButtonClickSound (0.0f);
 
-		List<ItemType> itus = InventoryController.instance.CurrentItems;
+		List<ItemType> currentItems = InventoryController.instance.CurrentItems;
 		// Taps on an empty slot do nothing.
-		if (index < itus.Count) {
-			InventoryController.instance.RemoveCurrentItem (itus [index]);
+		if (index < currentItems.Count) {
+			InventoryController.instance.RemoveCurrentItem (currentItems [index]);
 			SetItemSlots ();
 		}
 	}
@@ -483,8 +477,8 @@ public class UIProfile : SingletonBehaviour<UIProfile> {
 		for (int i = 0; i < owned.Count; i++) {
 			if (!current.Contains (owned [i])) {
 				InventoryController.instance.SetCurrentItem (owned [i]);
-				int tIndex = current.IndexOf (owned [i]);
-				currentItemImages [tIndex].sprite = itemSprites[(int)owned[i]];
+				int slotIndex = current.IndexOf (owned [i]);
+				currentItemImages [slotIndex].sprite = itemSprites[(int)owned[i]];
 				break;
 			}
 		}

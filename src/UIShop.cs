@@ -18,10 +18,8 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	private void Start()
 	{
-		int @int = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-		this.coinsText.text = string.Empty + @int;
-		int int2 = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-		this.diamondsText.text = string.Empty + int2;
+		this.coinsText.text = string.Empty + EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+		this.diamondsText.text = string.Empty + EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
 		this.CheckOwnedItems();
 		// A category index above 0 means the player came back from a Try session, so the shop
 		// reopens on that category's tab.
@@ -207,20 +205,20 @@ public class UIShop : SingletonBehaviour<UIShop>
 		// checks for null in the same way.
 		if (ownedItems != null)
 		{
-			for (int num = 1; num < allItemTypes.Count; num++)
+			for (int i = 1; i < allItemTypes.Count; i++)
 			{
-				if (ownedItems.Contains(allItemTypes[num]))
+				if (ownedItems.Contains(allItemTypes[i]))
 				{
-					this.buyItemButtons[num - 1].gameObject.SetActive(false);
-					this.tryItemButtons[num - 1].SetActive(false);
-					this.itemTicks[num - 1].SetActive(true);
+					this.buyItemButtons[i - 1].gameObject.SetActive(false);
+					this.tryItemButtons[i - 1].SetActive(false);
+					this.itemTicks[i - 1].SetActive(true);
 					// Several items can be equipped at once, so this checks membership in
 					// CurrentItems instead of comparing with a single current value.
-					if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(allItemTypes[num]))
+					if (SingletonBehaviour<InventoryController>.instance.CurrentItems.Contains(allItemTypes[i]))
 					{
-						this.itemTicks[num - 1].GetComponent<Image>().sprite = this.tickSprite;
-						this.itemTicks[num - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
-						this.itemTicks[num - 1].transform.Find("EquipText").gameObject.SetActive(false);
+						this.itemTicks[i - 1].GetComponent<Image>().sprite = this.tickSprite;
+						this.itemTicks[i - 1].GetComponent<RectTransform>().sizeDelta = new Vector2(126f, 126f);
+						this.itemTicks[i - 1].transform.Find("EquipText").gameObject.SetActive(false);
 					}
 				}
 			}
@@ -1160,11 +1158,11 @@ public class UIShop : SingletonBehaviour<UIShop>
 			}
 			break;
 		case "item":
-			for (int num = 0; num < this.itemTicks.Length; num++)
+			for (int i = 0; i < this.itemTicks.Length; i++)
 			{
-				this.itemTicks[num].GetComponent<Image>().sprite = this.equipSprite;
-				this.itemTicks[num].GetComponent<RectTransform>().sizeDelta = new Vector2(321f, 98f);
-				this.itemTicks[num].transform.Find("EquipText").gameObject.SetActive(true);
+				this.itemTicks[i].GetComponent<Image>().sprite = this.equipSprite;
+				this.itemTicks[i].GetComponent<RectTransform>().sizeDelta = new Vector2(321f, 98f);
+				this.itemTicks[i].transform.Find("EquipText").gameObject.SetActive(true);
 			}
 			break;
 		}
@@ -1193,10 +1191,10 @@ public class UIShop : SingletonBehaviour<UIShop>
 	/// </summary>
 	public void CoinAdd(int n)
 	{
-		int num = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
-		num += n;
-		this.coinsText.text = string.Empty + num;
-		EncryptedPlayerPrefs.SetInt("CoinCount", num);
+		int coinCount = EncryptedPlayerPrefs.GetInt("CoinCount", 0);
+		coinCount += n;
+		this.coinsText.text = string.Empty + coinCount;
+		EncryptedPlayerPrefs.SetInt("CoinCount", coinCount);
 	}
 
 	/// <summary>
@@ -1237,10 +1235,10 @@ public class UIShop : SingletonBehaviour<UIShop>
 
 	public void DiamondAdd(int n)
 	{
-		int num = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
-		num += n;
-		this.diamondsText.text = string.Empty + num;
-		EncryptedPlayerPrefs.SetInt("DiamondCount", num);
+		int diamondCount = EncryptedPlayerPrefs.GetInt("DiamondCount", 0);
+		diamondCount += n;
+		this.diamondsText.text = string.Empty + diamondCount;
+		EncryptedPlayerPrefs.SetInt("DiamondCount", diamondCount);
 		SingletonBehaviour<SoundController>.instance.PlayDiamondBuy(0f);
 	}
 
