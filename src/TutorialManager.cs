@@ -38,7 +38,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
     private Vector3 arrowStartPos;
     private GameObject[] playerBowPrefabs;
     private GameObject playerHead;
-    private GameObject pstart;
+    private GameObject arrowStartInstance;
     private CircleCollider2D shieldCollider;
 
     private float arrowStartAnimTime = 1f;
@@ -87,17 +87,17 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
 
     void Update()
     {
-        Vector3 p = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector3 pointerPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         // Only a press at world x < 0 starts a draw. touched is never reset, so this happens once.
-        if (!touched && Input.GetMouseButtonDown(0) && p.x < 0f) {
-            touchPos = p;
+        if (!touched && Input.GetMouseButtonDown(0) && pointerPos.x < 0f) {
+            touchPos = pointerPos;
             touched = true;
         }
 
         // Aiming needs the pointer to leave the first press point, or a moving touch, after
         // Stretched has set streched.
         if (touched && streched && readyToAim) {
-            if (p != touchPos || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Moved)) {
+            if (pointerPos != touchPos || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Moved)) {
                 aim = true;
             }
         }
@@ -127,20 +127,20 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
 
         Touch[] myTouches = Input.touches;
         for (int i = 0; i < Input.touchCount; i++) {
-            Vector2 touchPos = Camera.main.ScreenToWorldPoint(myTouches[i].position);
+            Vector2 touchWorldPos = Camera.main.ScreenToWorldPoint(myTouches[i].position);
             if (myTouches[i].phase == TouchPhase.Began) {
-                if (touchPos.x > 0f && !shield.activeSelf) { // Touched right side
+                if (touchWorldPos.x > 0f && !shield.activeSelf) { // Touched right side
                     // Presses in the top-right corner (x > 7, y > 3) never raise the shield, and
                     // neither does a press after the ready popup appears.
-                    bool touchedInsideShield = (touchPos.x > 7f && touchPos.y > 3f);
-                    if (!touchedInsideShield && !popupReady.activeSelf)
+                    bool touchedTopRightCorner = (touchWorldPos.x > 7f && touchWorldPos.y > 3f);
+                    if (!touchedTopRightCorner && !popupReady.activeSelf)
                     {
                         shieldImage.sprite = shieldImagePressedSprite;
                         StartCoroutine(_ShieldActive());
                     }
                 }
             } else if (myTouches[i].phase == TouchPhase.Ended) {
-                if (touchPos.x > 0f) { // Touched right side
+                if (touchWorldPos.x > 0f) { // Touched right side
                     shieldImage.sprite = shieldImageNormalSprite;
                 }
             }
@@ -264,14 +264,14 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
 
     private IEnumerator _SadakAnimation()
     {
-        pstart = Instantiate(playerArrowStart) as GameObject;
+        arrowStartInstance = Instantiate(playerArrowStart) as GameObject;
         // Every bow prefab needs children named upperArmRight, lowerArmRight, handRight and Arrow.
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("handRight").gameObject.SetActive(false);
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(pstart);
+        Destroy(arrowStartInstance);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("handRight").gameObject.SetActive(true);
