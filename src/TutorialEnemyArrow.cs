@@ -118,7 +118,7 @@ public class TutorialEnemyArrow : MonoBehaviour
             rigidBody.velocity = Vector2.zero;
             colli.enabled = false;
 
-            GameObject go = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(new Vector3(0, 90, 0))) as GameObject;
+            GameObject go = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(new Vector3(0, 90, 0)));
             SoundController.instance.PlayBloodSquirtSound(0f);
             // Parented to the hit part, the blood follows that part.
             go.transform.SetParent(coll.transform);

@@ -203,7 +203,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
         // The bow's right arm and arrow stay hidden for arrowStartAnimTime while the
         // playerArrowStart object exists.
         StartCoroutine(_SadakAnimation());
-        activeArrow = Instantiate(arrowPrefab, arrowStartPos, Quaternion.identity) as GameObject;
+        activeArrow = Instantiate(arrowPrefab, arrowStartPos, Quaternion.identity);
     }
 
     /**
@@ -213,7 +213,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
         // Each bow swap destroys and re-creates the bow and straightens the head. _SadakAnimation
         // finds parts through playerBow, so after a swap it re-enables the new bow's parts.
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[0]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[0]);
         playerHead.transform.rotation = Quaternion.identity;
     }
     
@@ -222,7 +222,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
      */
     public void BowPull1() {
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[0]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[0]);
         playerHead.transform.rotation = Quaternion.identity;
     }
 
@@ -231,7 +231,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
      */
     public void BowPull2() {
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[1]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[1]);
         playerHead.transform.rotation = Quaternion.identity;
     }
 
@@ -240,7 +240,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
      */
     public void BowPull3() {
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[2]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[2]);
         playerHead.transform.rotation = Quaternion.identity;
     }
 
@@ -249,7 +249,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
      */
     public void BowPull4() {
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[3]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[3]);
         playerHead.transform.rotation = Quaternion.identity;
     }
 
@@ -258,13 +258,13 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
      */
     public void BowPullShieldActive() {
         Destroy(playerBow);
-        playerBow = Instantiate(playerBowPrefabs[4]) as GameObject;
+        playerBow = Instantiate(playerBowPrefabs[4]);
         playerHead.transform.rotation = Quaternion.identity;
     }
 
     private IEnumerator _SadakAnimation()
     {
-        arrowStartInstance = Instantiate(playerArrowStart) as GameObject;
+        arrowStartInstance = Instantiate(playerArrowStart);
         // Every bow prefab needs children named upperArmRight, lowerArmRight, handRight and Arrow.
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
