@@ -88,10 +88,10 @@ public class TutorialEnemyArrow : MonoBehaviour
         if (!isThrown) {
             lookDir = new Vector3(-0.5f, 0.5f);
 
-            float cur = Time.time - startTime;
-            if (cur > randomWaitTime) {
+            float elapsed = Time.time - startTime;
+            if (elapsed > randomWaitTime) {
                 ThrowArrow();
-            } else if (cur > (randomWaitTime - throwAnimTime) && !isBowAnimPlaying) {
+            } else if (elapsed > (randomWaitTime - throwAnimTime) && !isBowAnimPlaying) {
                 isBowAnimPlaying = true;
 
                 EnemyGO.GetComponent<TutorialEnemy>().PlayBowAnim();
@@ -118,10 +118,10 @@ public class TutorialEnemyArrow : MonoBehaviour
             rigidBody.velocity = Vector2.zero;
             colli.enabled = false;
 
-            GameObject go = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(new Vector3(0, 90, 0)));
+            GameObject blood = Instantiate(bloodParticleSystem, tipOfArrow.position, Quaternion.Euler(new Vector3(0, 90, 0)));
             SoundController.instance.PlayBloodSquirtSound(0f);
             // Parented to the hit part, the blood follows that part.
-            go.transform.SetParent(coll.transform);
+            blood.transform.SetParent(coll.transform);
         }
         else if (coll.tag == "Shield")
         {
