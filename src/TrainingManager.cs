@@ -37,7 +37,7 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
     private GameObject[] playerBowPrefabs;
     private GameObject playerBowChukonu;
     private GameObject activeArrow;
-    private GameObject pstart;
+    private GameObject arrowStartInstance;
     private Vector3 arrowStartPos;
     private CircleCollider2D shieldCollider;
     private bool isGamePaused;
@@ -158,14 +158,14 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
             return;
         }
 
-        Touch[] tchs = Input.touches;
+        Touch[] touches = Input.touches;
         for (int i = 0; i < Input.touchCount; i++)
         {
-            Vector2 tp = Camera.main.ScreenToWorldPoint(tchs[i].position);
+            Vector2 touchPos = Camera.main.ScreenToWorldPoint(touches[i].position);
             // As in the battle, a touch on the right half raises the shield, except in the
             // top-right corner (x > 7, y > 3) left for the buttons there. The range has no limit
             // on shield uses.
-            if (tchs[i].phase == TouchPhase.Began && tp.x > 0f && !shield.activeSelf && !(tp.x > 7f && tp.y > 3f))
+            if (touches[i].phase == TouchPhase.Began && touchPos.x > 0f && !shield.activeSelf && !(touchPos.x > 7f && touchPos.y > 3f))
             {
                 StartCoroutine(_ShieldActive());
             }
@@ -269,8 +269,8 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
 
         try
         {
-            int n = shield.transform.childCount;
-            for (int i = 0; i < n; i++)
+            int childCount = shield.transform.childCount;
+            for (int i = 0; i < childCount; i++)
             {
                 Destroy(shield.transform.GetChild(i).gameObject);
             }
@@ -374,13 +374,13 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
 
     private IEnumerator _SadakAnimation()
     {
-        pstart = Instantiate(playerArrowStart);
+        arrowStartInstance = Instantiate(playerArrowStart);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("handRight").gameObject.SetActive(false);
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(pstart);
+        Destroy(arrowStartInstance);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("handRight").gameObject.SetActive(true);
