@@ -176,9 +176,9 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         Debug.Log("friendIDs.Length: "+friendIDs.Length);
         for(int i=0; i<friendIDs.Length; i++)
         {
-            GameObject newOb = Instantiate(FaceFriendPrefab);
-            newOb.transform.SetParent(ScrollContentTransform,false);
-            newOb.transform.Find("NameText").GetComponent<Text>().text = friendNames[i];
+            GameObject friendRow = Instantiate(FaceFriendPrefab);
+            friendRow.transform.SetParent(ScrollContentTransform,false);
+            friendRow.transform.Find("NameText").GetComponent<Text>().text = friendNames[i];
 
             foreach(FriendInfo fi in PhotonNetwork.Friends)
             {
@@ -188,25 +188,25 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
                     Debug.Log(fi.Name+"  is online: "+fi.IsOnline);
                     if(fi.IsOnline)
                     {
-                        newOb.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("ONLINE");
-                       newOb.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
-                        newOb.transform.Find("Button").GetComponent<Button>().enabled = true;
-                        newOb.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,1f);
+                        friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("ONLINE");
+                       friendRow.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
+                        friendRow.transform.Find("Button").GetComponent<Button>().enabled = true;
+                        friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,1f);
                     }
                     else
                     {
-                        newOb.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("OFFLINE");
-                        newOb.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
-                        newOb.transform.Find("StatusText").GetComponent<Text>().color = Color.red;
-                        newOb.transform.Find("Button").GetComponent<Button>().enabled = false;
-                        newOb.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,0.2f);
+                        friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("OFFLINE");
+                        friendRow.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
+                        friendRow.transform.Find("StatusText").GetComponent<Text>().color = Color.red;
+                        friendRow.transform.Find("Button").GetComponent<Button>().enabled = false;
+                        friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,0.2f);
                     }
                 }
             }
-            string tempFriendID = friendIDs[i];
-            newOb.transform.Find("Button").GetComponent<Button>().onClick.AddListener(()=>{ButtonInviteFriends( tempFriendID );});
+            string friendID = friendIDs[i];
+            friendRow.transform.Find("Button").GetComponent<Button>().onClick.AddListener(()=>{ButtonInviteFriends( friendID );});
 
-            friendStatus.Add(tempFriendID,newOb);
+            friendStatus.Add(friendID,friendRow);
         }
         if(friendIDs.Length == 0)
         {
@@ -220,23 +220,23 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
     public void ButtonInviteFriends(string friendID)
     {
         string[] letters = new string[]{"A","B","C","D","E","F","G","H","I","J","K","L","M","N","O","P","Q","R","S","T","U","V","W","X","Y","Z"};
-        string tempRoomName = roomPrefix+"_"+Random.Range(10,99)+letters[Random.Range(0,letters.Length)]+letters[Random.Range(0,letters.Length)]+Random.Range(10,99); 
+        string roomName = roomPrefix+"_"+Random.Range(10,99)+letters[Random.Range(0,letters.Length)]+letters[Random.Range(0,letters.Length)]+Random.Range(10,99); 
 
         RoomOptions roomOps = new RoomOptions() { IsVisible = false, MaxPlayers = 2 };
-        PhotonNetwork.CreateRoom(tempRoomName,roomOps,TypedLobby.Default);
-        StartCoroutine(_SendInviteMessage(friendID, tempRoomName));
+        PhotonNetwork.CreateRoom(roomName,roomOps,TypedLobby.Default);
+        StartCoroutine(_SendInviteMessage(friendID, roomName));
         chatClient.SetOnlineStatus(ChatUserStatus.Invisible);
         
         if(friendStatus.ContainsKey(friendID))
         {
-            GameObject ob = friendStatus[friendID];
-            ob.transform.Find("Button").GetComponent<Button>().enabled = false;
-            ob.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,0.2f);
+            GameObject friendRow = friendStatus[friendID];
+            friendRow.transform.Find("Button").GetComponent<Button>().enabled = false;
+            friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,0.2f);
         }
 
         isQuickGame = false;
     }
-    IEnumerator _SendInviteMessage(string friendID, string rname)
+    IEnumerator _SendInviteMessage(string friendID, string roomName)
     {
         friendStatusText.text = LocalizationManager.Instance.GetText( "CREATING_ROOM" );
         friendStatusText.font = LocalizationManager.Instance.GetFont();
@@ -247,7 +247,7 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         
         friendStatusText.text = LocalizationManager.Instance.GetText( "INVITE_SEND" );
 
-        if(! chatClient.SendPrivateMessage( friendID, "invite,"+rname, true))
+        if(! chatClient.SendPrivateMessage( friendID, "invite,"+roomName, true))
         {
             PhotonNetwork.LeaveRoom();
         }
@@ -283,10 +283,10 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
             PhotonNetwork.ConnectUsingSettings("1.5.3");
         }
 
-        string name = EncryptedPlayerPrefs.GetString("MultiPlayerName",string.Empty);
-        if( name != string.Empty)
+        string savedName = EncryptedPlayerPrefs.GetString("MultiPlayerName",string.Empty);
+        if( savedName != string.Empty)
         {
-            userNameIField.text = name;
+            userNameIField.text = savedName;
         }
         quickStatusText.font = LocalizationManager.Instance.GetFont();
         friendStatusText.font = LocalizationManager.Instance.GetFont();
@@ -385,9 +385,9 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
                 {
                     if(fi.Name == pair.Key && fi.IsOnline)
                     {
-                        GameObject ob = pair.Value;
-                        ob.transform.Find("Button").GetComponent<Button>().enabled = true;
-                        ob.transform.Find("Button").GetComponent<Image>().color = Color.white;
+                        GameObject friendRow = pair.Value;
+                        friendRow.transform.Find("Button").GetComponent<Button>().enabled = true;
+                        friendRow.transform.Find("Button").GetComponent<Image>().color = Color.white;
                     }
                 }
             }
@@ -513,12 +513,12 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         
         if(sender != chatClient.UserId)
         {
-            string name =sender;
+            string senderName =sender;
             for(int i = 0; i<friendIDs.Length; i++)
             {
                 if(friendIDs[i] == sender)
                 {
-                    name = friendNames[i];
+                    senderName = friendNames[i];
                 }
             }
             string msg = (string)message;
@@ -532,7 +532,7 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
                     inviteRoomName = data[1];
                     Debug.Log("message received from "+sender+ "  message: "+inviteRoomName);
                     lastInviteSenderID = sender;
-                    inviteText.text = LocalizationManager.Instance.GetText( "INVITE_MESSAGE_1" )+name+LocalizationManager.Instance.GetText( "INVITE_MESSAGE_2" );
+                    inviteText.text = LocalizationManager.Instance.GetText( "INVITE_MESSAGE_1" )+senderName+LocalizationManager.Instance.GetText( "INVITE_MESSAGE_2" );
                     inviteText.font = LocalizationManager.Instance.GetFont();
                     invitePopup.SetActive(true);
                     // poppupu aç
@@ -541,7 +541,7 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
                 }
                 else if( data[0] == "decline")
                 {
-                    inviteDeclinedText.text = LocalizationManager.Instance.GetText( "DECLINE_MESSAGE_1" )+name+LocalizationManager.Instance.GetText( "DECLINE_MESSAGE_2" );
+                    inviteDeclinedText.text = LocalizationManager.Instance.GetText( "DECLINE_MESSAGE_1" )+senderName+LocalizationManager.Instance.GetText( "DECLINE_MESSAGE_2" );
                     inviteDeclinedText.font = LocalizationManager.Instance.GetFont();
                     inviteDeclinedPopup.SetActive(true);
                     PhotonNetwork.LeaveRoom();
@@ -563,28 +563,28 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         Debug.Log("Status Update received! user: "+user+"  status: "+status);
         if(friendStatus != null && friendStatus.ContainsKey(user))
         {
-            GameObject ob = friendStatus[user];
-            ob.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
+            GameObject friendRow = friendStatus[user];
+            friendRow.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
             if(status == ChatUserStatus.Online)
             {
-                ob.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("ONLINE");
-                ob.transform.Find("StatusText").GetComponent<Text>().color = Color.green;
-                ob.transform.Find("Button").GetComponent<Button>().enabled = true;
-                ob.transform.Find("Button").GetComponent<Image>().color = Color.white;
+                friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("ONLINE");
+                friendRow.transform.Find("StatusText").GetComponent<Text>().color = Color.green;
+                friendRow.transform.Find("Button").GetComponent<Button>().enabled = true;
+                friendRow.transform.Find("Button").GetComponent<Image>().color = Color.white;
             }
             else if(status == ChatUserStatus.Invisible)
             {
-                ob.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("IN_ROOM");
-                ob.transform.Find("StatusText").GetComponent<Text>().color = Color.yellow;
-                ob.transform.Find("Button").GetComponent<Button>().enabled = false;
-                ob.transform.Find("Button").GetComponent<Image>().color = new Color(1,1,1,0.2f);
+                friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("IN_ROOM");
+                friendRow.transform.Find("StatusText").GetComponent<Text>().color = Color.yellow;
+                friendRow.transform.Find("Button").GetComponent<Button>().enabled = false;
+                friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1,1,1,0.2f);
             }
             else
             {
-                ob.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("OFFLINE");
-                ob.transform.Find("StatusText").GetComponent<Text>().color = Color.red;
-                ob.transform.Find("Button").GetComponent<Button>().enabled = false;
-                ob.transform.Find("Button").GetComponent<Image>().color = new Color(1,1,1,0.2f);
+                friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("OFFLINE");
+                friendRow.transform.Find("StatusText").GetComponent<Text>().color = Color.red;
+                friendRow.transform.Find("Button").GetComponent<Button>().enabled = false;
+                friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1,1,1,0.2f);
             }
         }
     }
