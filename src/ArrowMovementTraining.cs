@@ -326,14 +326,14 @@ public class ArrowMovementTraining : MonoBehaviour
                     {
                         // Started every frame while aiming behind an active solid shield, so
                         // several warning coroutines can overlap.
-                        StartCoroutine(_ShielWaitWarning());
+                        StartCoroutine(_ShieldWaitWarning());
                     }                    
                 }
             }
         }
     }
 
-    IEnumerator _ShielWaitWarning()
+    IEnumerator _ShieldWaitWarning()
     {
         TrainingManager.instance.ShieldWaitWarning.SetActive(true);
         yield return new WaitForSeconds(0.4f);
@@ -478,9 +478,9 @@ public class ArrowMovementTraining : MonoBehaviour
 
     LineRenderer CreateAndGetLine()
     {
-        GameObject _lgo = new GameObject();
-        _lgo.transform.position = this.transform.position;
-        LineRenderer _lr = _lgo.AddComponent<LineRenderer>();
+        GameObject _lineObject = new GameObject();
+        _lineObject.transform.position = this.transform.position;
+        LineRenderer _lr = _lineObject.AddComponent<LineRenderer>();
         _lr.SetWidth(0.08f, 0.08f);
         _lr.material = currentLineMaterial;
 
