@@ -110,9 +110,9 @@ public class MultiGameContPhoton : SingletonBehaviourPhoton<MultiGameContPhoton>
     private void StartRound()
     {
         StopAllCoroutines();
-        foreach (GameObject a in shotArrows)
+        foreach (GameObject arrow in shotArrows)
         {
-            Destroy(a);
+            Destroy(arrow);
         }
         shotArrows.Clear();
         playerArrows.Clear();
@@ -189,12 +189,12 @@ public class MultiGameContPhoton : SingletonBehaviourPhoton<MultiGameContPhoton>
 
     private void Shoot(Vector3 from, Vector2 force, List<Rigidbody2D> arrows)
     {
-        GameObject a = Instantiate(arrowPrefab, from, Quaternion.identity);
-        Rigidbody2D rb = a.GetComponent<Rigidbody2D>();
+        GameObject arrow = Instantiate(arrowPrefab, from, Quaternion.identity);
+        Rigidbody2D rb = arrow.GetComponent<Rigidbody2D>();
         rb.isKinematic = false;
         rb.AddForce(force, ForceMode2D.Impulse);
         arrows.Add(rb);
-        shotArrows.Add(a);
+        shotArrows.Add(arrow);
         SoundController.instance.PlayArrowThrowSound();
     }
 
