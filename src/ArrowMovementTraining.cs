@@ -449,8 +449,7 @@ public class ArrowMovementTraining : MonoBehaviour
         // maxDistance still ends the loop.
         for (int i = 1; ; i++)
         {
-            float _t = timestep * i;
-            Vector3 _currentPos = PlotTrajectoryAtTime(start, startVelocity, _t);
+            Vector3 _currentPos = PlotTrajectoryAtTime(start, startVelocity, timestep * i);
             if (Vector3.Distance(start, _currentPos) > maxDistance)
                 break;
             _index++;

@@ -9,8 +9,7 @@ public class TutorialHeadScript : MonoBehaviour
     void OnTriggerEnter2D(Collider2D coll)
     {
         if (coll.gameObject.tag == "Arrow" && transform.parent.tag == "Enemy") {
-            ArrowType arrowType = ArrowType.Standard;
-            transform.parent.GetComponent<TutorialEnemy>().HeadShotEnemy(gameObject.GetComponent<Rigidbody2D>(), arrowType);
+            transform.parent.GetComponent<TutorialEnemy>().HeadShotEnemy(gameObject.GetComponent<Rigidbody2D>(), ArrowType.Standard);
             StartCoroutine(_Anim());
         }
     }
