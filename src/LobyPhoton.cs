@@ -191,7 +191,7 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
                         friendRow.transform.Find("StatusText").GetComponent<Text>().text = LocalizationManager.Instance.GetText("ONLINE");
                        friendRow.transform.Find("StatusText").GetComponent<Text>().font = LocalizationManager.Instance.GetFont();
                         friendRow.transform.Find("Button").GetComponent<Button>().enabled = true;
-                        friendRow.transform.Find("Button").GetComponent<Image>().color = new Color(1f,1f,1f,1f);
+                        friendRow.transform.Find("Button").GetComponent<Image>().color = Color.white;
                     }
                     else
                     {
