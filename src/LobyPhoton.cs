@@ -139,13 +139,13 @@ public class LobyPhoton : PunBehaviour, IChatClientListener
         if (result.Error == null)
         {
             Dictionary<string,object> data = Json.Deserialize(result.RawResult) as Dictionary<string,object>;
-            List<object> idsList = data["data"] as List<object>;
-            friendIDs = new string[idsList.Count];
-            friendNames = new string[idsList.Count];
+            List<object> friendList = data["data"] as List<object>;
+            friendIDs = new string[friendList.Count];
+            friendNames = new string[friendList.Count];
 
-            for(int i= 0; i<idsList.Count; i++)
+            for(int i= 0; i<friendList.Count; i++)
             {
-                Dictionary<string,object> item = idsList[i] as Dictionary<string,object>;
+                Dictionary<string,object> item = friendList[i] as Dictionary<string,object>;
                 friendIDs[i] = item["id"] as string;
                 friendNames[i] = item["name"] as string;
                 Debug.Log("ID: "+friendIDs[i]+"    name: "+friendNames[i]);
