@@ -37,7 +37,7 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
     private GameObject[] playerBowPrefabs;
     private GameObject playerBowChukonu;
     private GameObject activeArrow;
-    private GameObject arrowStartInstance;
+    private GameObject startArrow;
     private Vector3 arrowStartPos;
     private CircleCollider2D shieldCollider;
     private bool isGamePaused;
@@ -374,13 +374,13 @@ public class TrainingManager : SingletonBehaviour<TrainingManager>
 
     private IEnumerator _SadakAnimation()
     {
-        arrowStartInstance = Instantiate(playerArrowStart);
+        startArrow = Instantiate(playerArrowStart);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("handRight").gameObject.SetActive(false);
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(arrowStartInstance);
+        Destroy(startArrow);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("handRight").gameObject.SetActive(true);

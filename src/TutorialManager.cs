@@ -38,7 +38,7 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
     private Vector3 arrowStartPos;
     private GameObject[] playerBowPrefabs;
     private GameObject playerHead;
-    private GameObject arrowStartInstance;
+    private GameObject startArrow;
     private CircleCollider2D shieldCollider;
 
     private float arrowStartAnimTime = 1f;
@@ -264,14 +264,14 @@ public class TutorialManager : SingletonBehaviour<TutorialManager>
 
     private IEnumerator _SadakAnimation()
     {
-        arrowStartInstance = Instantiate(playerArrowStart);
+        startArrow = Instantiate(playerArrowStart);
         // Every bow prefab needs children named upperArmRight, lowerArmRight, handRight and Arrow.
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(false);
         playerBow.transform.Find("handRight").gameObject.SetActive(false);
         playerBow.transform.Find("Arrow").gameObject.SetActive(false);
         yield return new WaitForSeconds(arrowStartAnimTime);
-        Destroy(arrowStartInstance);
+        Destroy(startArrow);
         playerBow.transform.Find("upperArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("lowerArmRight").gameObject.SetActive(true);
         playerBow.transform.Find("handRight").gameObject.SetActive(true);
